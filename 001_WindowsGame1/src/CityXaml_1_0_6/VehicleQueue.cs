@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace WindowsGame1.CityXaml_1_0_6
+{
+    /// <summary>
+    /// Vehicles in a lane held in order in a linked list.
+    /// </summary>
+    public class VehicleQueue : LinkedList<Vehicle>
+    {
+        public LaneSeg ParentLaneSeg { get; set; }
+    }
+}

@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using WindowsGame1.MyUI;
+
+namespace WindowsGame1.CityXaml_1_0_7
+{
+    public class Road : IVehicleRouter
+    {
+        private RoadSegCollection _segments;
+
+        public RoadSegCollection Segments
+        {
+            get
+            { 
+                return _segments;
+            }
+            set
+            {
+                _segments = value;
+            }
+        }
+
+        public IEnumerable<RoadSeg> SegmentsToDraw
+        {
+            get
+            {
+                return _segments;
+            }
+        }
+
+
+        /// <summary>
+        /// Builds a new road from reversed copies of each segment, added in the same order as the
+        /// originals.
+        /// </summary>
+        public Road CloneReverse()
+        {
+            var r = new Road();
+            foreach (var seg in Segments)
+                r.Segments.Add(seg.CloneReverse());
+            return r;
+        }
+
+
+        public Road() { _segments = new RoadSegCollection(this); }
+        /// <summary>
+        /// The City argument is not used.
+        /// </summary>
+        public Road(City c) { _segments = new RoadSegCollection(this); }
+    }
+
+
+
+}
