@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using WindowsGame1.CityXaml_1_0_7;
 using System.Xml.Serialization;
 using WindowsGame1;
-using Editory;
 using System.Diagnostics;
 using WindowsGame1.Modes;
 using System.Xaml;

@@ -54,7 +54,7 @@ namespace WindowsGame1
 
         public void Draw(VertexManager vertices)
         {
-            vertices.Add(ShapeHelper.Circle(OriginalLocation, radius: 3, color: Color, layerDepth: 2, opacity: 0.5f));
+            vertices.Add(ShapeHelper.Circle(OriginalLocation, radius: 3, color: Color, width: 1f, elevation: 2));
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using WindowsGame1.Tools;
 
 namespace WindowsGame1 {
 	/// <summary>

@@ -100,6 +100,54 @@ namespace WindowsGame1
             set { shadowMap.DepthBias = value; }
         }
 
+        /// <summary>
+        /// Renders into the given control; with no file name the default sample city is loaded.
+        /// The city itself is loaded in LoadContent, once Run has started.
+        /// </summary>
+        public Game1(IntPtr drawingSurface, string fileName)
+        {
+            this.drawingSurface = drawingSurface;
+            this.fileName = fileName;
+
+            graphics = new GraphicsDeviceManager(this);
+            graphics.PreparingDeviceSettings += graphics_PreparingDeviceSettings;
+            Content.RootDirectory = "Content";
+            Window.ClientSizeChanged += Window_ClientSizeChanged;
+
+            EventInput = new List<UserCmd>();
+            KeyInput = new KeyboardUserInput();
+            logger = new InputLogger();
+
+            _dragWorldMode = new DragWorldMode(null);
+            _modes = new List<GameMode>
+            {
+                new InspectMode(),
+                new EditMode(),
+                new DeleteMode(),
+                new RoadsCreateMode(),
+                new EntryExitAddMode(),
+                new CarsAddMode(),
+                new NewCrossingMode(),
+                new ClickTestMode(),
+                new ClosestPtOnSpecLsTestMode(),
+                new RoadSegIsValidPointTestMode(),
+                new GetBasicLocationTestMode(),
+                new ShowTravelPlanTestMode(),
+                new ForceLaneChangeTestMode(),
+                new ConflictingLaneSegsTestMode(),
+                new ConflictingCrossingsTestMode(),
+                new EffectParamsTestMode(),
+                new CurveTypesTestMode()
+            };
+
+            ActiveDisplay = new AerialDisplay();
+        }
+
+        void graphics_PreparingDeviceSettings(object sender, PreparingDeviceSettingsEventArgs e)
+        {
+            e.GraphicsDeviceInformation.PresentationParameters.DeviceWindowHandle = drawingSurface;
+        }
+
         //Functional mode: what kind of operations can they do?
         WindowsGame1.Modes.GameMode _activeMode;
         public List<WindowsGame1.Modes.GameMode> _modes;
@@ -564,7 +612,7 @@ namespace WindowsGame1
                 if (scrollEvt != null && cam != null)
                 {
                     if (ActiveDisplay != null)
-                        ActiveDisplay.HandleScrollWheel((float)(scrollEvt as ScrollDeltaCmd).Delta, cam, worldMousePos);
+                        ActiveDisplay.HandleScrollWheel((scrollEvt as ScrollDeltaCmd).Delta, cam, worldMousePos);
                 }
 
                 var clickEvt = frame.EventInput?.FirstOrDefault(evt => evt is MouseDownCmd);

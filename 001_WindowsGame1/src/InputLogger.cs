@@ -89,7 +89,7 @@ namespace WindowsGame1
                         settings.NewLineHandling = NewLineHandling.Replace;
                         // One XAML document per frame; GetFrames relies on the indented layout to
                         // find where each document ends.
-                        XamlServices.Save(XmlTextWriter.Create(writer, settings), frame);
+                        FilesHelper.SaveXaml(XmlTextWriter.Create(writer, settings), frame);
                         writer.Flush();
                         writer.Close();
 
@@ -151,7 +151,7 @@ namespace WindowsGame1
                         var str = new StreamReader(m).ReadToEnd();
                         try
                         {
-                            frame = (FrameDebugInfo)XamlServices.Load(new StringReader(str));
+                            frame = (FrameDebugInfo)FilesHelper.LoadXaml(XmlReader.Create(new StringReader(str)));
                         }
                         catch (ArgumentNullException)
                         {

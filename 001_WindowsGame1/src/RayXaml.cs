@@ -9,7 +9,7 @@ namespace WindowsGame1
     /// <summary>
     /// Lets a ray be written as one line of text in a saved city file.
     /// </summary>
-    [TypeConverter(typeof(RayXamlConverter))]
+    [TypeConverter(typeof(RayXamlConverter.LengthConverter))]
     public class RayXaml
     {
         public RayXaml() { }

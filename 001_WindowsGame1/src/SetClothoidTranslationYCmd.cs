@@ -1,10 +1,8 @@
 using System.Drawing.Drawing2D;
 using Microsoft.Xna.Framework;
 using WindowsGame1.CityXaml_1_0_7;
-using WindowsGame1.UxViews;
 using Microsoft.Xna.Framework.Input;
 using WindowsGame1.Modes;
-using WindowsGame1.Tectile;
 
 namespace WindowsGame1
 {

@@ -7,7 +7,6 @@ using WindowsGame1.Modes;
 
 using WindowsGame1.MyUI;
 using WindowsGame1.Stats;
-using MonoGameUtils;
 using static WindowsGame1.EdVertexBuffer;
 
 namespace WindowsGame1

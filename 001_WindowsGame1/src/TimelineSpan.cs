@@ -17,7 +17,7 @@ namespace WindowsGame1 {
 		}
 
 		public void Draw(VertexManager staticVertices) {
-			staticVertices.Add(ShapeHelper.LineCentered(coord1, coord2, Color, width: width));
+			staticVertices.Add(ShapeHelper.LineCentered(coord1, coord2, Color, width: width, elevation: 0f));
 		}
 
 		/// <summary>
@@ -36,7 +36,7 @@ namespace WindowsGame1 {
 		/// </summary>
 		public override void DrawHovered(VertexManager userVertices) {
 			Color c = Color.Lerp(Color, Color.White, 0.6f);
-			userVertices.Add(ShapeHelper.LineCentered(coord1, coord2, c, width: width, z: 0.025f));
+			userVertices.Add(ShapeHelper.LineCentered(coord1, coord2, c, width: width, elevation: 0.025f));
 		}
 		public override void DrawSelected(VertexManager userVertices) {
 		}

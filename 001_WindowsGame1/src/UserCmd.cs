@@ -1,7 +1,6 @@
 using WindowsGame1.CityXaml_1_0_7;
 using WindowsGame1.CityXaml_1_0_7.TrafficControllers;
 using WindowsGame1.Modes;
-using WindowsGame1.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using WindowsGame1.CityXaml_1_0_7;
-using TickTock;
 
 namespace WindowsGame1
 {
@@ -111,7 +110,7 @@ namespace WindowsGame1
             checkCoordHelper(p.Center + new Vector2(-p.Radius, -p.Radius), bounds);
         }
 
-        internal static ZoomBounds ZoomFitBounds(List<TickTock.TimelineSpan> spans)
+        internal static ZoomBounds ZoomFitBounds(List<TimelineSpan> spans)
         {
             ZoomBounds res = new ZoomBounds();
             foreach(TimelineSpan span in spans)

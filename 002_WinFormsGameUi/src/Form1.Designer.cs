@@ -225,7 +225,8 @@ namespace WinFormsGameUi
             this.toolStripButtonRoads.Text = "Add Roads";
             this.toolStripButtonRoads.DropDownClosed += new System.EventHandler(this.toolStripButtonRoads_DropDownClosed);
             this.toolStripButtonRoads.DropDownOpening += new System.EventHandler(this.toolStripButtonRoads_DropDownOpening);
-            this.toolStripButtonRoads.Click += new System.EventHandler(this.toolStripButtonRoads_ButtonClick);
+            // Mono's PerformButtonClick (used by the shortcuts) raises only ButtonClick, so Roads and Delete are hooked on it.
+            this.toolStripButtonRoads.ButtonClick += new System.EventHandler(this.toolStripButtonRoads_ButtonClick);
             // 
             // toolStripButtonEntryExit
             // 
@@ -261,7 +262,7 @@ namespace WinFormsGameUi
             this.toolStripButtonDelete.Name = "toolStripButtonDelete";
             this.toolStripButtonDelete.Size = new System.Drawing.Size(72, 22);
             this.toolStripButtonDelete.Text = "Delete";
-            this.toolStripButtonDelete.Click += new System.EventHandler(this.toolStripButtonDelete_Click);
+            this.toolStripButtonDelete.ButtonClick += new System.EventHandler(this.toolStripButtonDelete_Click);
             // 
             // toolStripDropDownButtonDebug
             // 

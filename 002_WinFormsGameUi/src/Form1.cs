@@ -9,14 +9,12 @@ using System.Windows.Forms;
 using WindowsGame1;
 using WindowsGame1.CityXaml_1_0_7.TrafficControllers;
 using WindowsGame1.CityXaml_1_0_7;
-using WindowsGame1.History;
+using static WindowsGame1.History;
 using WindowsGame1.Modes;
 using WindowsGame1.MyUI;
 using WindowsGame1.Stats;
 using WindowsGame1.TestData;
-using WindowsGame1.Util;
 using WinFormsGameUi.Panels;
-using WindowsGame1.Backends;
 using Ai.Control;
 using System.ComponentModel;
 
@@ -63,6 +61,23 @@ namespace WinFormsGameUi
             RoadSeg = 2,
             Intersection = 3,
             Statistic = 4,
+        }
+
+        public Form1()
+        {
+            InitializeComponent();
+            initializeNoDataLabel();
+
+            // Handlers the designer does not hook.
+            pictureBox1.SizeChanged += pictureBox1_SizeChanged;
+            MouseWheel += Form1_MouseWheel;
+            lblFps.DoubleClickEnabled = true;
+            lblFps.DoubleClick += lblFps_DoubleClick;
+
+            // Tree icons in IconIndex order.
+            treeView1.ImageList = new ImageList();
+            treeView1.ImageList.Images.AddRange(new Image[] { new Bitmap(16, 16), Properties.Resources.folder_open_icon,
+                Properties.Resources.Road, Properties.Resources.Intersection, Properties.Resources.chart_icon });
         }
 
         private void lblFps_DoubleClick(object sender, EventArgs e)
@@ -223,6 +238,8 @@ namespace WinFormsGameUi
         {
             // When the simulation finishes, the Run button is shown unpressed and Step is enabled
             // again.
+            running = false;
+            toolStripButtonRun.Image = global::WinFormsGameUi.Properties.Resources.Step_Forward_Normal_Red_icon;
             toolStripButtonRun.EmulateChecked(false);
             toolStripButtonStep.Enabled = true;
             MessageBox.Show("Simulation done.");

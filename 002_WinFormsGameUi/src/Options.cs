@@ -34,7 +34,7 @@ namespace WinFormsGameUi
                 FileStream fs = File.OpenRead(filepath);
                 try
                 {
-                    result = (Options)XamlServices.Load(fs);
+                    result = (Options)FilesHelper.LoadXaml(XmlReader.Create(fs));
                 }
                 finally
                 {
@@ -61,7 +61,7 @@ namespace WinFormsGameUi
             XmlWriter xw = XmlWriter.Create(writer, settings);
             try
             {
-                XamlServices.Save(xw, this);
+                FilesHelper.SaveXaml(xw, this);
                 success = true;
             }
             catch (ArgumentNullException)

@@ -69,7 +69,8 @@ namespace WinFormsGameUi
             {
                 var monoGameForm = Control.FromHandle(game.Window.Handle);
                 monoGameForm.VisibleChanged += delegate (Object sender, EventArgs e) {
-                    monoGameForm.Visible = false;
+                    // Mono still maps a window hidden from its own VisibleChanged while it is being shown, so the hiding waits for the message loop.
+                    monoGameForm.BeginInvoke((Action)(() => monoGameForm.Visible = false));
                 };
 
                 game.IsMouseInWindow = form.IsMouseInWindow;
@@ -103,7 +104,7 @@ namespace WinFormsGameUi
         private static void beforeNotify(Report report)
         {
             report.Event.Context = form?.game?.ActiveMode?.GetType()?.Name ?? "unknown";
-            Exception ex = report.OriginalException;
+            System.Exception ex = report.OriginalException;
             if (MessageBox.Show("Exception: " + ex.Message + Environment.NewLine + Environment.NewLine +
                 "Report this error to ObleRex?",
                 "Report error?",

@@ -7,7 +7,6 @@ using WindowsGame1.MyUI;
 using System.ComponentModel;
 using WindowsGame1.TrafficModel;
 using WindowsGame1.Modes;
-using WindowsGame1.Renderer;
 
 namespace WindowsGame1.CityXaml_1_0_7
 {

@@ -16,6 +16,8 @@ namespace WindowsGame1.CityXaml_1_0_7
             set
             {
                 _segments = value;
+                // A collection made by the loader does not know its road yet.
+                _segments.Parent = this;
             }
         }
 

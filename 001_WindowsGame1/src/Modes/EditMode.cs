@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WindowsGame1.CityXaml_1_0_7;
-using WindowsGame1.CityXaml_1_0_7.Cameras;
 using WindowsGame1.CityXaml_1_0_7.TrafficControllers;
 using WindowsGame1.MyUI;
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using System;
 using WindowsGame1.CityXaml_1_0_7;
-using WindowsGame1.CityXaml_1_0_7.Cameras;
 using WindowsGame1.MyUI;
 
 namespace WindowsGame1.Modes

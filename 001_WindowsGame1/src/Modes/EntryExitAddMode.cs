@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using System.Collections.Generic;
 using WindowsGame1.CityXaml_1_0_7;
-using WindowsGame1.CityXaml_1_0_7.Cameras;
 using WindowsGame1.MyUI;
 
 namespace WindowsGame1.Modes
@@ -192,7 +191,7 @@ namespace WindowsGame1.Modes
         {
             foreach(var c in getArrows())
             {
-                vertices.Add(ShapeHelper.Arrow(c.ArrowStart, c.ArrowEnd, 2f, Color.Yellow));
+                vertices.Add(ShapeHelper.Arrow(c.ArrowStart, c.ArrowEnd, 2f, Color.Yellow, 1.5f, 1.5f));
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using WindowsGame1.CityXaml_1_0_7;
-using static WindowsGame1.PolygonHelper;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 
 namespace WindowsGame1.Modes

@@ -1,15 +1,12 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using RoadTrafficSim;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WindowsGame1.CityHistory;
 using WindowsGame1.CityXaml_1_0_7;
 using WindowsGame1.CityXaml_1_0_7.TrafficControllers;
 using WindowsGame1.MyUI;
-using WindowsGame1.MyUI.Helpers;
 
 namespace WindowsGame1.Modes
 {

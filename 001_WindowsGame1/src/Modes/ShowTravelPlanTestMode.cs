@@ -3,8 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using WindowsGame1.CityXaml_1_0_7;
-using static WindowsGame1.PolygonHelper;
-using static WindowsGame1.Logger;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 
 

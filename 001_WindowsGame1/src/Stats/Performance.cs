@@ -219,10 +219,10 @@ namespace WindowsGame1.Stats
 				Color frameColor = ((frame.Index % 2 == 0) ? Color.Gray : Color.DarkGray);
 				FrameTimelineSpan frameSpan = new FrameTimelineSpan(
 						name: string.Format("Frame {0}", frame.Index),
-						ticksSinceTimelineStart: frame.StartTicks - globalStart,
-						endTicksSinceTimelineStart: frame.EndTicks - globalStart,
+						startTicks: frame.StartTicks - globalStart,
+						endTicks: frame.EndTicks - globalStart,
 						color: frameColor,
-						index: frame.Index);
+						frameIndex: frame.Index);
 				frameSpan.Tag = frame;
 
 				foreach (int intTimedFunc in Enum.GetValues(typeof(TimedFunction)))
@@ -259,10 +259,10 @@ namespace WindowsGame1.Stats
 							long start = startEvt.ElapsedTicks - globalStart;
 							long stop = stopEvt.ElapsedTicks - globalStart;
 							TimelineSpan span = new TimelineSpan(name,
-								ticksSinceTimelineStart: start,
-								endTicksSinceTimelineStart: stop,
+								startTicks: start,
+								endTicks: stop,
 								color: getColor(timedFunc) ?? Color.Gray,
-								index: (int)intTimedFunc,
+								category: (int)intTimedFunc,
 								thread: startEvt.Thread.GetValueOrDefault());
 							tmp.Add(span);
 						}

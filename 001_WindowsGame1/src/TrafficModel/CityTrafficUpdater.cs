@@ -58,7 +58,7 @@ namespace WindowsGame1.TrafficModel {
 					}
 					return new ParallelRunner<RoadSeg>.Result();
 				}
-			}.RunWorkers(city.GetAllDrawableRoadSegs(), perf, Performance.TimedFunction.Update_CalculateNearbyVehicles);
+			}.RunWorkers(city.GetAllDrawableRoadSegs(), perf, Performance.TimedFunction.Update_CalculateNearbyVehicles, null);
 		}
 
 		private void updateSegTraffic(Performance perf, Dictionary<Vehicle, IAfterUpdateTrafficAction> afterUpdateTrafficActions) {
@@ -71,7 +71,7 @@ namespace WindowsGame1.TrafficModel {
 					}
 					return new ParallelRunner<RoadSeg>.Result();
 				}
-			}.RunWorkers(city.GetAllDrawableRoadSegs().OrderByDescending(rs => rs.LaneSegments.VehicleCount), perf, Performance.TimedFunction.Update_Traffic);
+			}.RunWorkers(city.GetAllDrawableRoadSegs().OrderByDescending(rs => rs.LaneSegments.VehicleCount), perf, Performance.TimedFunction.Update_Traffic, null);
 		}
 
 		internal void DrawVehicles(CarManager carMgr, VertexManager userVertices, Performance perf, bool drawAccelMarker) {
@@ -85,7 +85,7 @@ namespace WindowsGame1.TrafficModel {
 					}
 					return new ParallelRunner<RoadSeg>.Result();
 				}
-			}.RunWorkers(city.GetAllDrawableRoadSegs().OrderByDescending(rs=>rs.LaneSegments.VehicleCount), perf, Performance.TimedFunction.Draw_GenerateVertices_Vehicles);
+			}.RunWorkers(city.GetAllDrawableRoadSegs().OrderByDescending(rs=>rs.LaneSegments.VehicleCount), perf, Performance.TimedFunction.Draw_GenerateVertices_Vehicles, null);
 		}
 	}
 }

@@ -9,7 +9,6 @@ using WindowsGame1.CityXaml_1_0_7;
 using WindowsGame1.CityXaml_1_0_7.TrafficControllers;
 using Microsoft.Xna.Framework.Graphics;
 using WindowsGame1.TrafficModel;
-using WindowsGame1.Road_related;
 
 namespace WindowsGame1.TrafficModel
 {
@@ -182,7 +181,7 @@ namespace WindowsGame1.TrafficModel
 
             if (myNext == null)
             {
-                return new TrafficVehicleInfo(null, null);
+                return new TrafficVehicleInfo((Vehicle)null, null);
             }
             if (myNext.Queue.Count == 0)
             {

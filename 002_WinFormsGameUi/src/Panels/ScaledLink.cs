@@ -87,7 +87,7 @@ namespace WinFormsGameUi.Panels
 			if (ok)
 			{
 				// With no gradient set, a valid number shows white.
-				var color = _gradient == null ? System.Drawing.Color.White : _gradient.GetColor(value).ToSystemDrawing();
+				var color = _gradient == null ? System.Drawing.Color.White : ToSystemDrawing(_gradient.GetColor(value));
 				TextBox.BackColor = color;
 			}
 			else

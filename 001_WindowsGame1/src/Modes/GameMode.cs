@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using WindowsGame1.CityXaml_1_0_7;
+using WindowsGame1.MyUI;
+
+namespace WindowsGame1.Modes
+{
+    /// <summary>
+    /// What the user's mouse does to the city. Game1 activates one mode at a time and hands it
+    /// the mouse events; a drag the mode does not take pans the world instead.
+    /// </summary>
+    public abstract class GameMode
+    {
+        protected Game1 game;
+
+        protected GameMode() : this(null) { }
+
+        protected GameMode(City c)
+        {
+            City = c;
+        }
+
+        public City City { get; set; }
+
+        /// <summary>
+        /// Called by Game1 when the mode becomes the active one.
+        /// </summary>
+        public void Activate(Game1 game)
+        {
+            this.game = game;
+            Start();
+        }
+
+        protected virtual void Start() { }
+
+        public virtual void End() { }
+
+        public abstract void Hover(Vector2 location, Keys[] keys);
+
+        public virtual void SingleClick(Vector2 location, Keys[] keys) { }
+
+        public virtual void RightClick(Vector2 location, Keys[] keys) { }
+
+        public virtual void DoubleClick(Vector2 location, Keys[] keys) { }
+
+        /// <summary>
+        /// Returns whether the mode takes the drag; otherwise the world is panned.
+        /// </summary>
+        public virtual bool StartDrag(Vector2 location, Keys[] keys) { return false; }
+
+        public virtual bool Drag(Vector2 prevLocation, Vector2 newLocation, Keys[] keys) { return false; }
+
+        public virtual bool EndDrag(Vector2 newLocation, Keys[] keys) { return false; }
+
+        public virtual void ModeSpecificDraw(VertexManager vertices, Keys[] keys) { }
+
+        /// <summary>
+        /// The objects the display highlights while this mode is active.
+        /// </summary>
+        public virtual IEnumerable<Editable> FilterEditableObjects(IEnumerable<Editable> editableObjects)
+        {
+            return editableObjects;
+        }
+
+        public virtual IEnumerable<IContextItem> ContextItems
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The portal is unhooked from its roads and taken out of the city; undo hooks it back.
+        /// </summary>
+        protected void takeAction_DeletePortal(Portal p)
+        {
+            var generatorOutput = p.GeneratorOutput;
+            var finalizerInput = p.FinalizerInput2;
+
+            var ha = new HistoryAction();
+            ha.Description = String.Format("Deleting entry/exit, ID {0}", p.ID);
+            ha.Redo = () =>
+            {
+                p.IsSelected = false;
+                if (generatorOutput != null && generatorOutput.EndpointA == p)
+                    generatorOutput.EndpointA = null;
+                if (finalizerInput != null && finalizerInput.EndpointB == p)
+                    finalizerInput.EndpointB = null;
+                City.Portals.Remove(p);
+            };
+            ha.Undo = () =>
+            {
+                if (generatorOutput != null)
+                    generatorOutput.EndpointA = p;
+                if (finalizerInput != null)
+                    finalizerInput.EndpointB = p;
+                City.Portals.Add(p);
+            };
+            City.History.TakeAction(ha);
+        }
+
+        /// <summary>
+        /// The crossing leaves its intersection, which stays even with no crossings left.
+        /// </summary>
+        protected void takeAction_DeleteCrossing(CrossingInfo c)
+        {
+            var i = City.Intersections.First(x => x.Crossings.Contains(c));
+
+            var ha = new HistoryAction();
+            ha.Description = String.Format("Deleting crossing, ID {0}", c.ID);
+            ha.Redo = () =>
+            {
+                c.IsSelected = false;
+                i.Crossings.Remove(c);
+                i.Recalc();
+            };
+            ha.Undo = () =>
+            {
+                i.Crossings.Add(c);
+                i.Recalc();
+            };
+            City.History.TakeAction(ha);
+        }
+
+        /// <summary>
+        /// The intersection leaves the city with its crossings, and the roads that ended or
+        /// started at it are left loose; undo puts it back between them.
+        /// </summary>
+        protected void takeAction_DeleteIntersection(Intersection i)
+        {
+            var crossings = i.Crossings.ToList();
+
+            var ha = new HistoryAction();
+            ha.Description = String.Format("Deleting intersection, ID {0}", i.ID);
+            ha.Redo = () =>
+            {
+                i.IsSelected = false;
+                foreach (var c in crossings)
+                {
+                    c.IsSelected = false;
+                    if (c.Src.EndpointB == i)
+                        c.Src.EndpointB = null;
+                    if (c.Dest.EndpointA == i)
+                        c.Dest.EndpointA = null;
+                }
+                City.Intersections.Remove(i);
+            };
+            ha.Undo = () =>
+            {
+                City.Intersections.Add(i);
+                foreach (var c in crossings)
+                {
+                    c.Src.EndpointB = i;
+                    c.Dest.EndpointA = i;
+                }
+            };
+            City.History.TakeAction(ha);
+        }
+
+        /// <summary>
+        /// Each segment leaves its road (which records the change for relinking, redrawing and the
+        /// tree), its ends are told of the deletion, and a road left with no segments leaves the
+        /// city; vehicles on a segment go with it. Undo runs backwards.
+        /// </summary>
+        protected void takeAction_DeleteRoadSegs(List<Tuple<Road, RoadSeg>> roadsSegs)
+        {
+            var entries = roadsSegs.ToList();
+            // Filled by each Redo with what its Undo must restore, in the same order as entries.
+            var undoA = new Action[entries.Count];
+            var undoB = new Action[entries.Count];
+            var roadRemoved = new bool[entries.Count];
+
+            var ha = new HistoryAction();
+            ha.Description = String.Format("Deleting road segs, IDs {0}", String.Join(", ", entries.Select(e => e.Item2.ID)));
+            ha.Redo = () =>
+            {
+                for (int k = 0; k < entries.Count; k++)
+                {
+                    var road = entries[k].Item1;
+                    var seg = entries[k].Item2;
+
+                    seg.IsSelected = false;
+                    road.Segments.Remove(seg);
+                    undoA[k] = null;
+                    undoB[k] = null;
+                    seg.EndpointA?.NotifyOfDeletion(seg, ref undoA[k]);
+                    seg.EndpointB?.NotifyOfDeletion(seg, ref undoB[k]);
+
+                    roadRemoved[k] = road.Segments.Count == 0;
+                    if (roadRemoved[k])
+                        City.Roads.Remove(road);
+                }
+            };
+            ha.Undo = () =>
+            {
+                for (int k = entries.Count - 1; k >= 0; k--)
+                {
+                    var road = entries[k].Item1;
+                    var seg = entries[k].Item2;
+
+                    if (roadRemoved[k])
+                        City.Roads.Add(road);
+                    road.Segments.Add(seg);
+                    undoB[k]?.Invoke();
+                    undoA[k]?.Invoke();
+                }
+            };
+            City.History.TakeAction(ha);
+        }
+    }
+}

@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Xna.Framework;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
+using WindowsGame1;
+using WindowsGame1.CityXaml_1_0_7;
+using WindowsGame1.Modes;
+using WindowsGame1.MyUI;
+using WindowsGame1.Stats;
+using WindowsGame1.TestData;
+using WinFormsGameUi;
+using Xunit;
+
+namespace Tests
+{
+    public class CoreTests
+    {
+        /// <summary>
+        /// A frame as the front end's input ends up: the commands, and the mouse straight above the
+        /// given world location.
+        /// </summary>
+        static FrameDebugInfo frame(Vector2? mouseAt, double ms, params UserCmd[] cmds)
+        {
+            return new FrameDebugInfo
+            {
+                ElapsedMilliseconds = ms,
+                EventInput = cmds.Length > 0 ? cmds.ToList() : null,
+                MouseRay = mouseAt == null ? null : new RayXaml { PositionX = mouseAt.Value.X, PositionY = mouseAt.Value.Y, PositionZ = 100, DirectionZ = -1 }
+            };
+        }
+
+        [Fact]
+        public void Game1_RunsFrontEndCommands_ThroughItsMockFrames()
+        {
+            MyUIManager.Instance = new MyWinFormsPlatformUIManager();
+            var treeUpdates = new List<TreeEventArgs>();
+            MyUIManager.Instance.TreeUpdated = e => treeUpdates.Add(e);
+
+            using (var surface = new Panel())
+            using (var game = new Game1(surface.Handle, null))
+            {
+                GameMode mode<T>() => game.ModeList.First(m => m is T);
+                RoadSeg seg = null;
+                Vector2 onRoad = Vector2.Zero;
+                Vehicle car = null;
+                DateTime time = default(DateTime);
+                double distAtStep = 0;
+
+                // Each step builds its frame when it is due, then checks what the frame did.
+                var steps = new List<Tuple<Func<FrameDebugInfo>, Action>>
+                {
+                    Tuple.Create<Func<FrameDebugInfo>, Action>(() =>
+                    {
+                        // The default sample (Circle): its third quarter has no cars yet.
+                        seg = game.City.GetAllSegsInRoads().ElementAt(2);
+                        var ls = seg.LaneSegments[1];
+                        onRoad = ls.GetLocation(ls.CurveCompensatedLength / 2);
+                        return frame(null, 16, new StopCmd(), new ModeCmd(mode<InspectMode>()));
+                    }, () =>
+                    {
+                        Assert.IsType<InspectMode>(game.ActiveMode);
+                    }),
+                    Tuple.Create<Func<FrameDebugInfo>, Action>(() => frame(onRoad, 16, new ClickCmd()), () =>
+                    {
+                        // The first Draw handed the new city's objects to the tree.
+                        Assert.True(treeUpdates[0].ClearAll);
+                        Assert.True(treeUpdates[0].ToAdd.Contains(seg));
+                        Assert.Same(seg, game.City.ClosestHoveredObject);
+                        Assert.True(seg.IsSelected);
+                    }),
+                    Tuple.Create<Func<FrameDebugInfo>, Action>(() => frame(null, 16, new ModeCmd(mode<EditMode>())), () =>
+                    {
+                        Assert.True(treeUpdates.Any(e => e.ToSelect.Contains(seg)));
+                        Assert.IsType<EditMode>(game.ActiveMode);
+                    }),
+                    // Leaving EditMode ends it, which clears the selection.
+                    Tuple.Create<Func<FrameDebugInfo>, Action>(() => frame(null, 16, new ModeCmd(mode<CarsAddMode>())), () =>
+                    {
+                        Assert.IsType<CarsAddMode>(game.ActiveMode);
+                        Assert.False(seg.IsSelected);
+                    }),
+                    Tuple.Create<Func<FrameDebugInfo>, Action>(() => frame(onRoad, 16, new ClickCmd()), () =>
+                    {
+                        car = seg.LaneSegments[1].Queue.Single();
+                        time = game.City.WorldTime;
+                        distAtStep = car.State.DistOnControllingLs;
+                    }),
+                    // Stopped: only a single step moves time on, by that frame's time.
+                    Tuple.Create<Func<FrameDebugInfo>, Action>(() => frame(null, 50), () => Assert.Equal(time, game.City.WorldTime)),
+                    Tuple.Create<Func<FrameDebugInfo>, Action>(() => frame(null, 50, new DoSingleTimestepCmd()), () =>
+                    {
+                        Assert.Equal(time.AddMilliseconds(50), game.City.WorldTime);
+                        time = game.City.WorldTime;
+                    }),
+                    Tuple.Create<Func<FrameDebugInfo>, Action>(() => frame(null, 100, new RunCmd()), () => Assert.Equal(time.AddMilliseconds(100), game.City.WorldTime)),
+                };
+                for (int i = 0; i < 30; i++)
+                    steps.Add(Tuple.Create<Func<FrameDebugInfo>, Action>(() => frame(null, 100), () => { }));
+
+                int index = 0;
+                game.IsMouseInWindow = () => false;
+                game.GetMockFrame = () => steps[index].Item1();
+                game.AfterMockFrameProcessed = () =>
+                {
+                    steps[index].Item2();
+                    if (++index == steps.Count)
+                        game.Exit();
+                };
+                game.Run();
+
+                Assert.Equal(steps.Count, index);
+                // The added car drove on once the simulation ran.
+                Assert.True(car.State.ControllingLs != seg.LaneSegments[1] || car.State.DistOnControllingLs > distAtStep);
+            }
+        }
+
+        /// <summary>
+        /// Delete in EditMode removes the selected objects, one history entry each; undo puts back
+        /// everything the deletion unhooked, and redo deletes again.
+        /// </summary>
+        [Fact]
+        public void DeleteKey_DeletesSelected_UndoRestoresLinks()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var mode = new EditMode(city);
+            mode.Activate(null);
+            var isec = city.Intersections.Single();
+            Action delete = () => mode.Hover(new Vector2(1000, 1000), new[] { Keys.Delete });
+            Action undo = () => new UndoCmd(1).Process(city);
+            Action redo = () => new RedoCmd(1).Process(city);
+
+            // A road of one segment, from the intersection to a portal, goes with its segment.
+            var portal = city.Portals.First();
+            var exitSeg = portal.FinalizerInput2;
+            var exitRoad = city.Roads.Single(r => r.Segments.Contains(exitSeg));
+            var exitCrossings = isec.Crossings.Where(c => c.Dest == exitSeg).ToList();
+            Assert.NotEmpty(exitCrossings);
+            exitSeg.IsSelected = true;
+            delete();
+            Assert.False(city.Roads.Contains(exitRoad));
+            Assert.Null(portal.FinalizerInput2);
+            Assert.Empty(isec.Crossings.Where(c => c.Dest == exitSeg));
+            undo();
+            Assert.True(city.Roads.Contains(exitRoad));
+            Assert.True(exitRoad.Segments.Contains(exitSeg));
+            Assert.Same(exitSeg, portal.FinalizerInput2);
+            Assert.True(exitCrossings.All(isec.Crossings.Contains));
+
+            portal.IsSelected = true;
+            delete();
+            Assert.False(city.Portals.Contains(portal));
+            Assert.Null(exitSeg.EndpointB);
+            undo();
+            Assert.True(city.Portals.Contains(portal));
+            Assert.Same(portal, exitSeg.EndpointB);
+            Assert.False(portal.IsSelected);
+
+            var crossing = isec.Crossings.First();
+            crossing.IsSelected = true;
+            delete();
+            Assert.False(isec.Crossings.Contains(crossing));
+            undo();
+            Assert.True(isec.Crossings.Contains(crossing));
+
+            isec.IsSelected = true;
+            delete();
+            Assert.False(city.Intersections.Contains(isec));
+            Assert.Null(crossing.Src.EndpointB);
+            Assert.Null(crossing.Dest.EndpointA);
+            undo();
+            Assert.True(city.Intersections.Contains(isec));
+            Assert.Same(isec, crossing.Src.EndpointB);
+            Assert.Same(isec, crossing.Dest.EndpointA);
+            redo();
+            Assert.False(city.Intersections.Contains(isec));
+        }
+
+        /// <summary>
+        /// A sample is taken once world time reaches each whole interval; vehicles are counted per
+        /// route, and a sub-view holds only its entry's routes.
+        /// </summary>
+        [Fact]
+        public void Statistics_SampleEveryIntervalOfWorldTime()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var count = new VehicleCountStat(city);
+            var planned = new PlannedDestinationStat(city);
+            var speed = new AverageSpeedStat(city);
+
+            Assert.True(count.Run());
+            Assert.False(count.Run());
+            Assert.True(speed.Run());
+
+            var west = city.Portals.First();
+            var north = city.Portals.ElementAt(1);
+            var lane = west.GeneratorOutput.LaneSegments[0];
+            lane.AddCarCenteredAt(50);
+            var v = lane.Queue.Single();
+            v.State.Plan = new TravelPlan(v) { Entry = west, Exit = north };
+
+            city.WorldTime = city.BeginningOfTime.AddSeconds(9);
+            Assert.False(count.Run());
+            city.WorldTime = city.BeginningOfTime.AddSeconds(25);
+            Assert.True(count.Run());
+            Assert.True(planned.Run());
+            city.WorldTime = city.BeginningOfTime.AddSeconds(29);
+            Assert.False(count.Run());
+
+            var counts = count.Results(null).Single();
+            Assert.Equal(new[] { Tuple.Create(0.0, 0.0), Tuple.Create(25.0, 1.0) }, counts);
+            Assert.Equal(2, count.AllSeriesResultsCount);
+            // No vehicles means no speed: a gap, not zero.
+            Assert.Equal(double.MinValue, speed.Results(null).Single().Single().Item2);
+
+            var westView = planned.MatchingSeriesNames("Entry ID " + west.ID);
+            Assert.Equal(2, westView.Length);
+            Assert.True(planned.MatchingSeriesNames(null).Length > westView.Length);
+            var westResults = planned.Results("Entry ID " + west.ID);
+            Assert.Equal(1.0, westResults[Array.FindIndex(westView, n => n.EndsWith("Exit ID " + north.ID))].Single().Item2);
+            Assert.Equal(0.0, westResults.Sum(r => r.Single().Item2) - 1.0);
+        }
+    }
+}
