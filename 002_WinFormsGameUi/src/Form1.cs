@@ -73,6 +73,8 @@ namespace WinFormsGameUi
             MouseWheel += Form1_MouseWheel;
             lblFps.DoubleClickEnabled = true;
             lblFps.DoubleClick += lblFps_DoubleClick;
+            // Mono shows an empty context menu, as a small strip that keeps the mouse until an item is clicked.
+            contextMenuStrip1.Opening += (sender, e) => e.Cancel = contextMenuStrip1.Items.Count == 0;
 
             // Tree icons in IconIndex order.
             treeView1.ImageList = new ImageList();
@@ -358,6 +360,8 @@ namespace WinFormsGameUi
         private void initTreeRoot()
         {
             treeView1.Nodes.Clear();
+            // Mono's Nodes.Clear keeps the removed node as SelectedNode.
+            treeView1.SelectedNode = null;
             game.ActiveDisplay.InitTreeRoot();
             // All root nodes share the folder icon. Leaf icons are set in game_TreeUpdated.
             int i = (int)IconIndex.Folder;

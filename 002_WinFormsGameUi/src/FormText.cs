@@ -16,6 +16,8 @@ namespace WinFormsGameUi
         {
             textBox = new TextBox();
             closeButton = new Button();
+            // Sized first, so the anchors keep the layout below.
+            ClientSize = new Size(700, 470);
 
             textBox.Multiline = true;
             textBox.ReadOnly = true;
@@ -33,11 +35,12 @@ namespace WinFormsGameUi
             closeButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             closeButton.DialogResult = DialogResult.OK;
 
-            ClientSize = new Size(700, 470);
             Controls.Add(textBox);
             Controls.Add(closeButton);
             AcceptButton = closeButton;
             CancelButton = closeButton;
+            // Focus starts on the button, so the text is not shown all selected.
+            ActiveControl = closeButton;
             StartPosition = FormStartPosition.CenterParent;
             Text = "Info";
         }

@@ -1,6 +1,7 @@
 // Stand-in for Ai.Control's ToolTip (not served here), which gives tool strip items a tooltip with a
 // title and a text. It hands on to WinForms' own tooltip, shown under the item while the mouse is
 // over it.
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -46,7 +47,7 @@ namespace Ai.Control
             }
         }
 
-        private void item_MouseEnter(object sender, System.EventArgs e)
+        private void item_MouseEnter(object sender, EventArgs e)
         {
             var item = (ToolStripItem)sender;
             ToolStrip owner = item.Owner;
@@ -68,14 +69,19 @@ namespace Ai.Control
                 return;
             }
 
-            tip.ToolTipTitle = title ?? "";
+            // Mono's ToolTip does not draw ToolTipTitle, so the title leads the text.
+            if (!string.IsNullOrEmpty(title))
+            {
+                text = title + Environment.NewLine + Environment.NewLine + text;
+            }
+
             tip.UseAnimation = AnimationSpeed > 0;
             tip.UseFading = AnimationSpeed > 0;
             shownOn = owner;
             tip.Show(text, owner, item.Bounds.Left, item.Bounds.Bottom + 2, EnableAutoClose ? 5000 : int.MaxValue);
         }
 
-        private void item_MouseLeave(object sender, System.EventArgs e)
+        private void item_MouseLeave(object sender, EventArgs e)
         {
             if (shownOn != null)
             {

@@ -11,7 +11,7 @@ namespace WindowsGame1.Modes
         /// <summary>
         /// Rebuilt on every hover so highlights from the previous hovered crossing never linger.
         /// </summary>
-        List<Tuple<RoadSeg, Color>> toDraw;
+        List<Tuple<RoadSeg, Color>> toDraw = new List<Tuple<RoadSeg, Color>>();
 
         public ConflictingCrossingsTestMode() : base(null) { }
         public ConflictingCrossingsTestMode(City c) : base(c) { }

@@ -9,7 +9,7 @@ namespace WindowsGame1.Modes
 {
     public class ConflictingLaneSegsTestMode : GameMode
     {
-        List<Tuple<RoadSeg, Color>> toDraw;
+        List<Tuple<RoadSeg, Color>> toDraw = new List<Tuple<RoadSeg, Color>>();
 
         public ConflictingLaneSegsTestMode() : base(null) { }
         public ConflictingLaneSegsTestMode(City c) : base(c) { }

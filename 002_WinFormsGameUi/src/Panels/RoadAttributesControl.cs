@@ -31,7 +31,7 @@ namespace WinFormsGameUi.Panels
         public RoadAttributesControl()
         {
             int y = 8;
-            txtName = new TextBox { Location = new Point(150, y), Size = new Size(220, 23) };
+            txtName = new TextBox { Location = new Point(175, y), Size = new Size(225, 23) };
             Controls.Add(new Label { Text = "Name:", AutoSize = true, Location = new Point(8, y + 3) });
             Controls.Add(txtName);
             y += 30;
@@ -46,12 +46,12 @@ namespace WinFormsGameUi.Panels
             shoulderWidthOuter = addScaled("Outer shoulder (m):", 0, 10 * scale, ref y);
             speedLimit = addScaled("Speed limit (m/s):", 1 * scale, 60 * scale, ref y);
 
-            Size = new Size(380, y + 4);
+            Size = new Size(405, y + 4);
         }
 
         private NumericUpDown addCount(string text, ref int y)
         {
-            var num = new NumericUpDown { Minimum = 0, Maximum = 20, Location = new Point(150, y), Size = new Size(60, 23) };
+            var num = new NumericUpDown { Minimum = 0, Maximum = 20, Location = new Point(175, y), Size = new Size(60, 23) };
             Controls.Add(new Label { Text = text, AutoSize = true, Location = new Point(8, y + 3) });
             Controls.Add(num);
             y += 30;
@@ -60,8 +60,8 @@ namespace WinFormsGameUi.Panels
 
         private ScaledLink addScaled(string text, int minimum, int maximum, ref int y)
         {
-            var box = new TextBox { Location = new Point(150, y), Size = new Size(60, 23) };
-            var bar = new TrackBar { Minimum = minimum, Maximum = maximum, TickStyle = TickStyle.None, AutoSize = false, Location = new Point(215, y), Size = new Size(160, 28) };
+            var box = new TextBox { Location = new Point(175, y), Size = new Size(60, 23) };
+            var bar = new TrackBar { Minimum = minimum, Maximum = maximum, TickStyle = TickStyle.None, AutoSize = false, Location = new Point(240, y), Size = new Size(160, 28) };
             Controls.Add(new Label { Text = text, AutoSize = true, Location = new Point(8, y + 3) });
             Controls.Add(box);
             Controls.Add(bar);
