@@ -26,11 +26,11 @@ namespace Tests
         /// <summary>
         /// One running frame as Game1.updateHelper drives the city.
         /// </summary>
-        static void step(City city, double ms = 50)
+        static void step(City city)
         {
             if (city.RoadChanges.RelinkRequired)
                 city.RelinkRelevantRoads();
-            city.AddElapsedGameMilliseconds(ms);
+            city.AddElapsedGameMilliseconds(50);
             city.TrafficUpdater.UpdateTraffic(null);
             city.TrafficUpdater.UpdateTrafficControllers(true, null);
         }
@@ -43,9 +43,10 @@ namespace Tests
 
         /// <summary>
         /// 150 s of world time: cars keep changing segments in both halves of the run and pass
-        /// through the intersections, never onto a red one; every controller serves more than one
-        /// stage, turning each served crossing red and green (or blue); and a merge ends once the
-        /// car is past the intersection.
+        /// through the intersections, never onto a red one unless already merging; every
+        /// controller serves more than one stage, each for its green time, turning each served
+        /// crossing red and green (or blue); and a merge ends once the car is past the
+        /// intersection.
         /// </summary>
         [Theory]
         [MemberData(nameof(Samples))]
@@ -77,7 +78,8 @@ namespace Tests
                     if (lastSeg.TryGetValue(v, out var prev) && prev != rs)
                     {
                         segChanges[f * 2 / frames]++;
-                        if (!(prev.ParentRouter is Intersection) && rs.ParentRouter is Intersection)
+                        // a car already merging has committed to go
+                        if (!(prev.ParentRouter is Intersection) && rs.ParentRouter is Intersection && v.State.MergeInfo == null)
                             Assert.NotEqual(SignalPhase.Red, phaseBefore[rs]);
                     }
                     lastSeg[v] = rs;

@@ -87,7 +87,7 @@ namespace WindowsGame1
         double totalMs = 0;
         static Vector2 worldMousePos;
 
-        bool running = true;
+        bool running = false;
         
         DirectionalLight light;
         MainEffectParams effectParams;

@@ -63,6 +63,8 @@ namespace Microsoft.Xna.Framework
             if (graphicsDeviceManager != null && graphicsDeviceManager.GraphicsDevice == null)
                 graphicsDeviceManager.ApplyChanges();
             Initialize();
+            // Mono's Application.DoEvents skips PreProcessMessage, so forms never see their command keys.
+            Application.AddMessageFilter(new KeyPreProcessFilter());
 
             TimeSpan totalGameTime = TimeSpan.Zero;
             TimeSpan nextTick = TimeSpan.Zero;
@@ -133,6 +135,21 @@ namespace Microsoft.Xna.Framework
         public void Dispose()
         {
             Window.Form.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Hands key-down messages to the target control's PreProcessMessage (ProcessCmdKey, menu
+    /// shortcuts), as a WinForms message loop does.
+    /// </summary>
+    internal class KeyPreProcessFilter : IMessageFilter
+    {
+        public bool PreFilterMessage(ref Message m)
+        {
+            const int WM_KEYDOWN = 0x100, WM_SYSKEYDOWN = 0x104;
+            if (m.Msg != WM_KEYDOWN && m.Msg != WM_SYSKEYDOWN)
+                return false;
+            return Control.FromChildHandle(m.HWnd)?.PreProcessMessage(ref m) ?? false;
         }
     }
 

@@ -20,10 +20,15 @@ namespace WinFormsGameUi.Panels
             set => Value = value ?? AutoValue;
         }
 
+        /// <summary>
+        /// While the user edits, the base parses the text first; ChangingText marks "Auto" as set
+        /// by code, not typed.
+        /// </summary>
         protected override void UpdateEditText()
         {
-            if (Value == AutoValue)
+            if (!UserEdit && Value == AutoValue)
             {
+                ChangingText = true;
                 Text = "Auto";
             }
             else
@@ -34,8 +39,9 @@ namespace WinFormsGameUi.Panels
 
         protected override void ValidateEditText()
         {
-            if (string.Equals(Text?.Trim(), "Auto", StringComparison.OrdinalIgnoreCase) && Minimum <= AutoValue)
+            if (UserEdit && Minimum <= AutoValue && string.Equals(Text.Trim(), "Auto", StringComparison.OrdinalIgnoreCase))
             {
+                UserEdit = false;
                 Value = AutoValue;
                 UpdateEditText();
             }
