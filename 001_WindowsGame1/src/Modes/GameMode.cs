@@ -42,6 +42,22 @@ namespace WindowsGame1.Modes
 
         public virtual void SingleClick(Vector2 location, Keys[] keys) { }
 
+        /// <summary>
+        /// Selects the hovered object alone; with Shift or Ctrl, toggles it and keeps the rest of the selection.
+        /// </summary>
+        protected void selectHoveredObject(Keys[] keys)
+        {
+            if (keys.Contains(Keys.LeftShift) || keys.Contains(Keys.RightShift) ||
+                keys.Contains(Keys.LeftControl) || keys.Contains(Keys.RightControl))
+            {
+                if (City.ClosestHoveredObject != null)
+                    City.ClosestHoveredObject.IsSelected = !City.ClosestHoveredObject.IsSelected;
+            }
+            else
+                foreach (Editable e in City.EditableObjects)
+                    e.IsSelected = City.ClosestHoveredObject == e;
+        }
+
         public virtual void RightClick(Vector2 location, Keys[] keys) { }
 
         public virtual void DoubleClick(Vector2 location, Keys[] keys) { }

@@ -1,4 +1,3 @@
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using WindowsGame1.CityXaml_1_0_7;
@@ -19,16 +18,7 @@ namespace WindowsGame1.Modes
 
         public override void SingleClick(Vector2 location, Keys[] keys)
         {
-            // Shift or Ctrl toggles the hovered object and keeps the rest of the selection.
-            if (keys.Contains(Keys.LeftShift) || keys.Contains(Keys.RightShift) ||
-                keys.Contains(Keys.LeftControl) || keys.Contains(Keys.RightControl))
-            {
-                if (City.ClosestHoveredObject != null)
-                    City.ClosestHoveredObject.IsSelected = !City.ClosestHoveredObject.IsSelected;
-            }
-            else
-                foreach (Editable e in City.EditableObjects)
-                    e.IsSelected = City.ClosestHoveredObject == e;
+            selectHoveredObject(keys);
         }
     }
 }
