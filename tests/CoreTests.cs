@@ -223,5 +223,24 @@ namespace Tests
             Assert.Equal(1.0, westResults[Array.FindIndex(westView, n => n.EndsWith("Exit ID " + north.ID))].Single().Item2);
             Assert.Equal(0.0, westResults.Sum(r => r.Single().Item2) - 1.0);
         }
+
+        [Fact]
+        public void IntersectionDialog_RemovingTheController_IsOneUndoableCommand()
+        {
+            MyUIManager.Instance = new MyWinFormsPlatformUIManager();
+            City city = new TIntersection().GetSample();
+            Intersection isec = city.Intersections.Single();
+            using (var surface = new Panel())
+            using (var game = new Game1(surface.Handle, null))
+            {
+                // The user picks "(none)" and closes the dialog.
+                MyUIManager.Instance.ShowDialog = req => { ((IFormIntersection)req.Form).ControllerType = null; req.Closed(req.Form); };
+                ShowWindowHelper.ShowIntersectionWindow(isec, game);
+                ((SetIntersectionControllerCmd)game.EventInput.Single()).Process(city);
+                Assert.Null(isec.Controller);
+                new UndoCmd(1).Process(city);
+                Assert.IsType<WindowsGame1.CityXaml_1_0_7.TrafficControllers.TimedTrafficLight>(isec.Controller);
+            }
+        }
     }
 }

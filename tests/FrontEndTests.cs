@@ -224,6 +224,19 @@ namespace Tests
                 Assert.Equal(segs.Skip(1), roads.Nodes.Cast<TreeNode>().Select(n => n.Tag));
                 Assert.Same(segs[1], tree.SelectedNode.Tag);
 
+                // A selection the game makes is not sent back to it as a deselection.
+                game.EventInput.Clear();
+                ui.TreeSelect(segs[2]);
+                ui.ProcessTreeUpdates();
+                Assert.Empty(game.EventInput);
+
+                // The stats view has no root for road segments: their removal is skipped.
+                game.ActiveDisplay = new StatsDisplay();
+                ui.TreeReInit(true, false);
+                ui.TreeRemove(segs[3]);
+                ui.ProcessTreeUpdates();
+                game.ActiveDisplay = new AerialDisplay();
+
                 // A rebuild starts from empty roots, without the old selection.
                 ui.TreeReInit(true, false);
                 ui.ProcessTreeUpdates();

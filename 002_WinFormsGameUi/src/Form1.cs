@@ -404,7 +404,7 @@ namespace WinFormsGameUi
                         break;
                     }
                 }
-                root.Nodes.Remove(item.GetTreeNode() as MyWinFormsPlatformUIManager.MyWinFormsTreeNode);
+                root?.Nodes.Remove(item.GetTreeNode() as MyWinFormsPlatformUIManager.MyWinFormsTreeNode);
             }
 
             foreach (var item in e.ToAdd)
@@ -442,7 +442,7 @@ namespace WinFormsGameUi
                     treeNode.SelectedImageIndex = (int)IconIndex.Statistic;
                 }
 
-                root.Nodes.Add(treeNode);
+                root?.Nodes.Add(treeNode);
             }
 
             // Every leaf in ToSelect is visited. When several match, the last one found in tree
@@ -1412,6 +1412,9 @@ namespace WinFormsGameUi
         /// </summary>
         private void treeView1_BeforeSelect(object sender, TreeViewCancelEventArgs e)
         {
+            // As in AfterSelect, a selection set in code is not echoed back as a deselection.
+            if (e.Action == TreeViewAction.Unknown)
+                return;
             if (game.ActiveDisplay is AerialDisplay || game.ActiveDisplay is TimelineDisplay)
             {
                 if (treeView1.SelectedNode != null)

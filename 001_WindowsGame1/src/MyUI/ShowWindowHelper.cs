@@ -87,7 +87,7 @@ namespace WindowsGame1.MyUI
             show(f, () =>
             {
                 bool changed = f.ControllerType?.GetType() != originalType || f.StageCount != originalStageCount || f.TimeGreenSec != originalTimeGreenSec;
-                game.EventInput.Add(new SetIntersectionControllerCmd(i.ID.Value, f.ControllerType?.GetType().Name, changed ? f.StageCount : null, f.TimeGreenSec));
+                game.EventInput.Add(new SetIntersectionControllerCmd(i.ID.Value, f.ControllerType?.GetType().Name, changed ? f.StageCount : null, f.ControllerType == null ? null : f.TimeGreenSec));
             });
         }
 
