@@ -8,7 +8,7 @@ namespace WinFormsGameUi
 {
     /// <summary>
     /// Shows the forms the game asks for. A request made during a game tick is only queued; the
-    /// form is shown when the message loop is idle, outside the tick.
+    /// form is shown when the message loop is idle, outside the tick. Both run on the UI thread.
     /// </summary>
     public class DialogHelper
     {
@@ -22,10 +22,7 @@ namespace WinFormsGameUi
                 return;
             }
 
-            lock (requests)
-            {
-                requests.Enqueue(r);
-            }
+            requests.Enqueue(r);
         }
 
         /// <summary>
@@ -45,20 +42,9 @@ namespace WinFormsGameUi
 
             try
             {
-                while (true)
+                while (requests.Count > 0)
                 {
-                    ShowDialogRequest r;
-
-                    lock (requests)
-                    {
-                        if (requests.Count == 0)
-                        {
-                            break;
-                        }
-
-                        r = requests.Dequeue();
-                    }
-
+                    ShowDialogRequest r = requests.Dequeue();
                     var form = (Form)r.Form;
                     var enabledForms = Application.OpenForms.Cast<Form>().Where(f => f != form && f.Enabled).ToList();
                     form.ShowDialog();

@@ -12,7 +12,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
 {
     public enum SeriesChartType
     {
-        Point,
         Line
     }
 
