@@ -180,9 +180,7 @@ namespace WindowsGame1.CityXaml_1_0_7
                 {
                     foreach (RoadSeg seg in r.Segments)
                     {
-                        this.RoadChanges.AddedRoadSegs.Add(seg);
-                        seg.NeedsRedraw = true;
-                        MyUIManager.Instance?.TreeAdd(seg);
+                        ReportRoadSegAdded(seg);
                     }
                 }
             }
@@ -192,12 +190,30 @@ namespace WindowsGame1.CityXaml_1_0_7
                 {
                     foreach (RoadSeg seg in r.Segments)
                     {
-                        this.RoadChanges.RemovedRoadSegs.Add(seg);
-                        this.ReportRequiresUndraw(seg);
-                        MyUIManager.Instance?.TreeRemove(seg);
+                        ReportRoadSegRemoved(seg);
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Records a segment that joined the city's roads for relinking, drawing and the tree.
+        /// </summary>
+        internal void ReportRoadSegAdded(RoadSeg seg)
+        {
+            this.RoadChanges.AddedRoadSegs.Add(seg);
+            seg.NeedsRedraw = true;
+            MyUIManager.Instance?.TreeAdd(seg);
+        }
+
+        /// <summary>
+        /// Records a segment that left the city's roads for relinking, undrawing and the tree.
+        /// </summary>
+        internal void ReportRoadSegRemoved(RoadSeg seg)
+        {
+            this.RoadChanges.RemovedRoadSegs.Add(seg);
+            this.ReportRequiresUndraw(seg);
+            MyUIManager.Instance?.TreeRemove(seg);
         }
 
         private void intersections_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

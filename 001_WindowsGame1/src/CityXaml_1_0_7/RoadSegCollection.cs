@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using WindowsGame1.MyUI;
 
 namespace WindowsGame1.CityXaml_1_0_7
 {
@@ -48,12 +47,13 @@ namespace WindowsGame1.CityXaml_1_0_7
             {
                 seg.ParentRouter = Parent;
             }
-            seg.NeedsRedraw = true;
-
             if (parentIsInCity(seg))
             {
-                seg.City.RoadChanges.AddedRoadSegs.Add(seg);
-                MyUIManager.Instance?.TreeAdd(seg);
+                seg.City.ReportRoadSegAdded(seg);
+            }
+            else
+            {
+                seg.NeedsRedraw = true;
             }
         }
 
@@ -64,9 +64,7 @@ namespace WindowsGame1.CityXaml_1_0_7
 
             if (parentIsInCity(seg))
             {
-                seg.City.RoadChanges.RemovedRoadSegs.Add(seg);
-                seg.City.ReportRequiresUndraw(seg);
-                MyUIManager.Instance?.TreeRemove(seg);
+                seg.City.ReportRoadSegRemoved(seg);
             }
             seg.ParentRouter = null;
         }

@@ -10,10 +10,6 @@ namespace WindowsGame1.CityXaml_1_0_7
     /// </summary>
     public class SegFan : HashSet<RoadSeg>, IRoadEndpoint
     {
-        public SegFan()
-        {
-        }
-
         public SegFan(RoadSeg seg)
         {
             Add(seg);

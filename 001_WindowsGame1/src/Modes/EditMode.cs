@@ -149,24 +149,7 @@ namespace WindowsGame1.Modes
                 splitExistingRoad(foundRs);
                 return;
             }
-            if(    keys.Contains(Keys.LeftShift)
-                || keys.Contains(Keys.RightShift)
-                || keys.Contains(Keys.LeftControl)
-                || keys.Contains(Keys.RightControl)
-                  )
-            {
-                if(City.ClosestHoveredObject != null)
-                    City.ClosestHoveredObject.IsSelected = !City.ClosestHoveredObject.IsSelected;
-            }
-            else
-            {
-                foreach (var e in City.EditableObjects)
-                {
-                    // A plain click selects only the hovered object and clears every other
-                    // selection.
-                    e.IsSelected = City.ClosestHoveredObject == e ? true : false;
-                }
-            }
+            selectHoveredObject(keys);
 
             changeStageIfAppropriate(keys);
         }

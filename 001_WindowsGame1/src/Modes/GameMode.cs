@@ -182,45 +182,44 @@ namespace WindowsGame1.Modes
         protected void takeAction_DeleteRoadSegs(List<Tuple<Road, RoadSeg>> roadsSegs)
         {
             var entries = roadsSegs.ToList();
-            // Filled by each Redo with what its Undo must restore, in the same order as entries.
-            var undoA = new Action[entries.Count];
-            var undoB = new Action[entries.Count];
-            var roadRemoved = new bool[entries.Count];
+            // Filled by each Redo with one step per segment that puts it back; Undo runs them backwards.
+            var restore = new List<Action>();
 
             var ha = new HistoryAction();
             ha.Description = String.Format("Deleting road segs, IDs {0}", String.Join(", ", entries.Select(e => e.Item2.ID)));
             ha.Redo = () =>
             {
-                for (int k = 0; k < entries.Count; k++)
+                restore.Clear();
+                foreach (var entry in entries)
                 {
-                    var road = entries[k].Item1;
-                    var seg = entries[k].Item2;
+                    var road = entry.Item1;
+                    var seg = entry.Item2;
 
                     seg.IsSelected = false;
                     road.Segments.Remove(seg);
-                    undoA[k] = null;
-                    undoB[k] = null;
-                    seg.EndpointA?.NotifyOfDeletion(seg, ref undoA[k]);
-                    seg.EndpointB?.NotifyOfDeletion(seg, ref undoB[k]);
+                    Action undoA = null;
+                    Action undoB = null;
+                    seg.EndpointA?.NotifyOfDeletion(seg, ref undoA);
+                    seg.EndpointB?.NotifyOfDeletion(seg, ref undoB);
 
-                    roadRemoved[k] = road.Segments.Count == 0;
-                    if (roadRemoved[k])
+                    bool roadRemoved = road.Segments.Count == 0;
+                    if (roadRemoved)
                         City.Roads.Remove(road);
+
+                    restore.Add(() =>
+                    {
+                        if (roadRemoved)
+                            City.Roads.Add(road);
+                        road.Segments.Add(seg);
+                        undoB?.Invoke();
+                        undoA?.Invoke();
+                    });
                 }
             };
             ha.Undo = () =>
             {
-                for (int k = entries.Count - 1; k >= 0; k--)
-                {
-                    var road = entries[k].Item1;
-                    var seg = entries[k].Item2;
-
-                    if (roadRemoved[k])
-                        City.Roads.Add(road);
-                    road.Segments.Add(seg);
-                    undoB[k]?.Invoke();
-                    undoA[k]?.Invoke();
-                }
+                for (int k = restore.Count - 1; k >= 0; k--)
+                    restore[k]();
             };
             City.History.TakeAction(ha);
         }

@@ -26,16 +26,7 @@ namespace WindowsGame1.Modes
 
         public override void SingleClick(Vector2 location, Keys[] keys)
         {
-            // Shift or Ctrl toggles the hovered object and keeps the rest of the selection.
-            if (keys.Contains(Keys.LeftShift) || keys.Contains(Keys.RightShift) ||
-                keys.Contains(Keys.LeftControl) || keys.Contains(Keys.RightControl))
-            {
-                if (City.ClosestHoveredObject != null)
-                    City.ClosestHoveredObject.IsSelected = !City.ClosestHoveredObject.IsSelected;
-            }
-            else
-                foreach (Editable p in City.EditableObjects)
-                    p.IsSelected = City.ClosestHoveredObject == p;
+            selectHoveredObject(keys);
         }
 
         public override void ModeSpecificDraw(VertexManager vertices, Keys[] keys)

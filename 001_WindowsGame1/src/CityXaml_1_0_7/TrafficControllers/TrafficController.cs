@@ -110,7 +110,7 @@ namespace WindowsGame1.CityXaml_1_0_7.TrafficControllers
         }
 
         /// <summary>
-        /// Adds new stages or drops them from the end.
+        /// Adds new stages or drops them from the end; each change raises StagesChanged.
         /// </summary>
         public void SetStageCount(int count)
         {
@@ -123,7 +123,6 @@ namespace WindowsGame1.CityXaml_1_0_7.TrafficControllers
                 Stages.RemoveAt(Stages.Count - 1);
             }
             currentStageIndex = Math.Max(0, Math.Min(currentStageIndex, Stages.Count - 1));
-            StagesChanged?.Invoke();
         }
 
         /// <summary>
