@@ -207,6 +207,7 @@ namespace WindowsGame1
         private class MonoXamlSchemaContext : XamlSchemaContext
         {
             public readonly bool Saving;
+            private readonly Dictionary<Type, XamlType> types = new Dictionary<Type, XamlType>();
 
             public MonoXamlSchemaContext(bool saving)
                 : base(assembliesInScope())
@@ -220,7 +221,13 @@ namespace WindowsGame1
                 {
                     return base.GetXamlType(type);
                 }
-                return new MonoXamlType(type, this);
+                XamlType xamlType;
+                if (!types.TryGetValue(type, out xamlType))
+                {
+                    xamlType = new MonoXamlType(type, this);
+                    types.Add(type, xamlType);
+                }
+                return xamlType;
             }
 
             /// <summary>
@@ -268,6 +275,10 @@ namespace WindowsGame1
 
         private class MonoXamlType : XamlType
         {
+            // Mono's XamlType looks its members up again on every call; they are kept here.
+            private List<XamlMember> allMembers;
+            private readonly Dictionary<string, XamlMember> members = new Dictionary<string, XamlMember>();
+
             public MonoXamlType(Type type, MonoXamlSchemaContext context)
                 : base(type, context)
             {
@@ -279,11 +290,11 @@ namespace WindowsGame1
             /// </summary>
             protected override IEnumerable<XamlMember> LookupAllMembers()
             {
-                return base.LookupAllMembers()
+                return allMembers ?? (allMembers = base.LookupAllMembers()
                     .Where(m => !isHidden(m))
                     .Select(wrap)
                     .OrderBy(m => m.TypeConverter != null && !m.Type.IsCollection && !m.Type.IsDictionary ? 0 : 1)
-                    .ToList();
+                    .ToList());
             }
 
             /// <summary>
@@ -301,7 +312,14 @@ namespace WindowsGame1
 
             protected override XamlMember LookupMember(string name, bool skipReadOnlyCheck)
             {
-                return wrap(base.LookupMember(name, skipReadOnlyCheck));
+                string key = name + (skipReadOnlyCheck ? "+" : "");
+                XamlMember member;
+                if (!members.TryGetValue(key, out member))
+                {
+                    member = wrap(base.LookupMember(name, skipReadOnlyCheck));
+                    members.Add(key, member);
+                }
+                return member;
             }
 
             private XamlMember wrap(XamlMember member)
