@@ -11,7 +11,7 @@ namespace WindowsGame1.Stats
 	/// </summary>
 	public class PlannedDestinationStat : Statistic
 	{
-		const string noPlan = "No planned destination";
+		static readonly string noPlan = new Destination(null).DisplayName;
 
 		public PlannedDestinationStat(City city) : base("Planned Destinations", new TimeSpan(0, 0, 0, 10), city, lowPassFactor: 1) { }
 
@@ -48,9 +48,8 @@ namespace WindowsGame1.Stats
 
 		protected override double?[] GatherData()
 		{
-			var counts = new Dictionary<string, int>();
-			foreach (var name in SeriesNames)
-				counts[name] = 0;
+			string[] names = SeriesNames;
+			var counts = names.ToDictionary(n => n, n => 0);
 
 			foreach (Vehicle v in city.GetAllVehicles())
 			{
@@ -61,7 +60,7 @@ namespace WindowsGame1.Stats
 					counts[name]++;
 			}
 
-			return SeriesNames.Select(n => (double?)counts[n]).ToArray();
+			return names.Select(n => (double?)counts[n]).ToArray();
 		}
 	}
 }
