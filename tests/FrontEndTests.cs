@@ -178,6 +178,49 @@ namespace Tests
             Assert.True(options.ShowDebugMenu);
         }
 
+        [Fact]
+        public void IntersectionDialog_TakesTheNumbersTypedOnEveryOpening()
+        {
+            MyUIManager.Instance = new MyWinFormsPlatformUIManager();
+            City city = new TIntersection().GetSample();
+            Intersection isec = city.Intersections.Single();
+            using (var surface = new Panel())
+            using (var game = new Game1(surface.Handle, null))
+            {
+                // The one kept form is opened three times; the numbers are typed, then Return or Tab.
+                foreach (var (stages, greenSec, pressReturn) in new[] { (2, 45, true), (3, 20, false), (4, 60, true) })
+                {
+                    MyUIManager.Instance.ShowDialog = req =>
+                    {
+                        var form = (Form)req.Form;
+                        var stagesBox = (NumericUpDown)form.Controls.Find("numericUpDownStages", true).Single();
+                        Assert.Equal(isec.Controller.Stages.Count.ToString(), stagesBox.Text);
+                        type(stagesBox, stages, pressReturn);
+                        type((NumericUpDown)form.Controls.Find("numericUpDownTimeGreen", true).Single(), greenSec, pressReturn);
+                        req.Closed(req.Form);
+                    };
+                    game.EventInput.Clear();
+                    ShowWindowHelper.ShowIntersectionWindow(isec, game);
+                    ((SetIntersectionControllerCmd)game.EventInput.Single()).Process(city);
+
+                    Assert.Equal(stages, isec.Controller.Stages.Count);
+                    Assert.All(isec.Controller.Stages, s => Assert.Equal(greenSec, s.TimeGreen.TotalSeconds));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Types the number into the box's text box, then presses Return or leaves it as Tab does.
+        /// </summary>
+        static void type(NumericUpDown box, int number, bool pressReturn)
+        {
+            var textBox = box.Controls.OfType<TextBox>().Single();
+            textBox.Text = number.ToString();
+            string method = pressReturn ? "OnKeyPress" : "OnLostFocus";
+            EventArgs args = pressReturn ? new KeyPressEventArgs('\r') : EventArgs.Empty;
+            textBox.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(textBox, new object[] { args });
+        }
+
         static IEnumerable<Control> allControls(Control c)
         {
             foreach (Control child in c.Controls)

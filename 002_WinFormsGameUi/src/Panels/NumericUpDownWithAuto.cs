@@ -35,6 +35,9 @@ namespace WinFormsGameUi.Panels
             {
                 base.UpdateEditText();
             }
+            // Mono: text set to what the box already shows raises no TextChanged, which would
+            // have cleared ChangingText, so the next keystroke would not count as typed.
+            ChangingText = false;
         }
 
         protected override void ValidateEditText()
