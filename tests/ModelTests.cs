@@ -139,6 +139,9 @@ namespace Tests
             }
 
             new UnsetControllerStageCmd { IntersectionID = isec.ID.Value }.Process(city);
+            // Its green has run long enough, so after yellow and all-clear the next stage follows.
+            run(city, 8);
+            Assert.Same(ctrl.Stages[3], ctrl.CurrentStage);
             run(city, 90);
             Assert.NotSame(third, ctrl.CurrentStage);
         }

@@ -57,6 +57,8 @@ namespace WindowsGame1.CityXaml_1_0_7.TrafficControllers
                 // when user requests stay on current stage
                 if(userRequestedStageIndex.HasValue && userRequestedStageIndex.Value == currentStageIndex)
                 {
+                    // The held stage is not queued as next, so the cycle moves on after release.
+                    nextStageIndex = int.MinValue;
                     return false; // manual control
                 }
 
