@@ -47,12 +47,11 @@ namespace WindowsGame1
         }
 
         /// <summary>
-        /// Throws when BarValue is null, so BarValue must be set before the object goes into a
-        /// hashed collection.
+        /// A null BarValue hashes as 0.
         /// </summary>
         public override int GetHashCode()
         {
-            return BarValue.Value;
+            return BarValue.GetValueOrDefault();
         }
 
         /// <summary>
@@ -122,8 +121,7 @@ namespace WindowsGame1
             if (list == null)
                 return;
 
-            // Keys hash by BarValue, so every item needs one here and Add throws on two equal
-            // entries.
+            // Keys hash by BarValue, and Add throws on two equal entries.
             Dictionary<Destination, int> dict = new Dictionary<Destination, int>();
             foreach (var item in list)
             {
@@ -153,8 +151,7 @@ namespace WindowsGame1
         }
 
         /// <summary>
-        /// With a zero total the division is 0/0 and every portion becomes NaN in double
-        /// arithmetic.
+        /// With a zero total every portion is 0.
         /// </summary>
         public static Dictionary<Destination, double> GetPortionsFromBarValues(Dictionary<Destination, int> dictBarValues)
         {
@@ -166,7 +163,7 @@ namespace WindowsGame1
             }
             foreach (var item in dictBarValues)
             {
-                double portion = 1.0 * item.Value / denom;
+                double portion = denom == 0 ? 0 : 1.0 * item.Value / denom;
                 ret.Add(item.Key, portion);
             }
             return ret;

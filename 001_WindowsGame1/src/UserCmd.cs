@@ -447,8 +447,8 @@ namespace WindowsGame1 {
 						intersection.Controller.SetStageCount(originalStageCount.Value);
 					}
 					// The per-stage green times are restored by index from the snapshot taken
-					// before the change.
-					if (TimeGreenSec != null) {
+					// before the change, when there was a controller with stages.
+					if (TimeGreenSec != null && originalTimeGreen != null) {
 						for (int i = 0; i < intersection.Controller.Stages.Count; i++) {
 							intersection.Controller.Stages[i].TimeGreen = originalTimeGreen[i];
 						}
