@@ -28,7 +28,7 @@ namespace WindowsGame1
             // 1000; for example 500 gives the midpoint.
             if (rankingInfo.Reachability == DirectPath) return Color.Lerp(Color.Green, Color.Blue, (float)(rankingInfo.DistAfterThisLs/1000d));
             else if (rankingInfo.Reachability == IndirectPath) return Color.LightGreen;
-            else if (rankingInfo.Reachability < 0) return Color.Lerp(Color.Yellow, Color.Red, (-rankingInfo.Reachability)/10f);
+            else if (rankingInfo.Reachability < 0) return Color.Lerp(Color.Yellow, Color.Red, (-(float)rankingInfo.Reachability)/10f);
             else return Color.Purple;
         }
     }

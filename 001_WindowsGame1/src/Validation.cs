@@ -191,7 +191,7 @@ namespace WindowsGame1
                     foreach (LaneSeg ls in lane.NextList)
                     {
                     }
-                    foreach(LaneSeg ls in lane.NextList)
+                    foreach(LaneSeg ls in lane.PrevList)
                     {
                     }
                 }

@@ -444,7 +444,8 @@ namespace WindowsGame1.CityXaml_1_0_7
 
         public City BinaryClone(string tempFile = null)
         {
-            if (tempFile == null)
+            bool ownTempFile = tempFile == null;
+            if (ownTempFile)
             {
                 tempFile = System.IO.Path.GetTempFileName();
             }
@@ -452,6 +453,10 @@ namespace WindowsGame1.CityXaml_1_0_7
             FilesHelper.SerializeCity(this, tempFile);
 
             City clonedCity = FilesHelper.DeserializeCity(tempFile);
+            if (ownTempFile)
+            {
+                System.IO.File.Delete(tempFile);
+            }
             return clonedCity;
         }
 

@@ -54,6 +54,10 @@ namespace WindowsGame1.CityXaml_1_0_7
 
             set
             {
+                if (_controller != null)
+                {
+                    _controller.StagesChanged -= setNodeAttributes;
+                }
                 if(value == null)
                 {
                     _controller = null;

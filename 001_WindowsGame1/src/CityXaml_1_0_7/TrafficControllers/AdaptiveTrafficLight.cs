@@ -80,8 +80,8 @@ namespace WindowsGame1.CityXaml_1_0_7.TrafficControllers
                     }
                 }
 
-                // start transitioning immediately
-                if(nextStageIndex != currentStageIndex)
+                // start transitioning immediately; without demand the current stage stays green
+                if(nextStageIndex != -1 && nextStageIndex != currentStageIndex)
                 {
                     state = AdaptiveLightState.StraightYellow;
                     return true;
