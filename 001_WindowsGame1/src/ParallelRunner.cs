@@ -61,10 +61,9 @@ namespace WindowsGame1
             // The end event for thread 0 is recorded before waiting, so it covers the caller's own
             // work, not the wait for the other tasks.
             perf?.RecordStopwatchEvent(func, Performance.FunctionStartOrEnd.End, 0);
-            // Spins until every task completes, so RunWorkers only returns after all workers have
-            // drained the collection.
-            while (tasks.Count(t => !t.IsCompleted) > 0)
-                continue;
+            // Waits until every task completes, so RunWorkers only returns after all workers have
+            // drained the collection; a worker's exception is thrown here.
+            Task.WaitAll(tasks);
         }
 
         private void workerWrapper(int thread, Performance perf, Performance.TimedFunction func, Input input)
