@@ -138,6 +138,8 @@ namespace WindowsGame1
                     minSpan = span;
                 }
             }
+            if (minSpan == null)
+                return;
             var newFrame = frames.FirstOrDefault(f => f.Index == minSpan.Tag.Index + direction);
             foreach (var span in frameSpans)
             {
