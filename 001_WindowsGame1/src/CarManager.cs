@@ -55,7 +55,7 @@ namespace WindowsGame1
         internal void CreateInstanceBuffer(int vehiclesCount)
         {
             // Sets the capacity for one frame; DrawCar past this count throws, and unwritten slots
-            // still get drawn with whatever they hold.
+            // are not drawn.
             instances = new CarInstanceInfo[vehiclesCount];
         }
         internal void Clear()
@@ -103,10 +103,10 @@ namespace WindowsGame1
             graphicsDevice.Indices = indexBuffer;
 
             graphicsDevice.SetVertexBuffers(bindings);
-            // The whole instances array is drawn, not just the first i entries filled this frame.
+            // Only the first i entries, the ones filled this frame, are drawn.
             graphicsDevice.DrawInstancedPrimitives(
                 PrimitiveType.TriangleList, 0, 0, geometryBuffer.VertexCount,
-                0, geometryBuffer.VertexCount / 3, instances.Length);
+                0, geometryBuffer.VertexCount / 3, i);
         }
 
         private void initializeInstanceBuffer()
