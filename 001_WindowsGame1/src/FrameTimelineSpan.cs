@@ -44,6 +44,6 @@ namespace WindowsGame1
             spanNode.Nodes.Clear();
         }
 
-        private double ms { get { return (EndTicks - StartTicks) / 10000; } }
+        private double ms { get { return (EndTicks - StartTicks) / 10000.0; } }
     }
 }

@@ -244,9 +244,10 @@ namespace WindowsGame1.Stats
 					for (int i = 0; i < startEvts.Length; i++)
 					{
 						StopwatchEvent startEvt = startEvts[i];
-						// This takes the first end on the same thread, so repeated calls of one
-						// function on one thread all pair with that single end.
-						StopwatchEvent stopEvt = stopEvts.FirstOrDefault(evt => evt.Thread == startEvt.Thread);
+						// This takes the first end on the same thread that is not before the start,
+						// so a repeated call of one function on one thread pairs with its own end
+						// rather than an earlier call's.
+						StopwatchEvent stopEvt = stopEvts.FirstOrDefault(evt => evt.Thread == startEvt.Thread && evt.ElapsedTicks >= startEvt.ElapsedTicks);
 
 						if (globalStart == long.MinValue)
 						{
