@@ -64,10 +64,9 @@ namespace WindowsGame1
                 var task = Task.Factory.StartNew(() => { executePart(i_local, parts[i_local], perf, ray); });
                 all_tasks.Add(task);
             }
-            // Busy-waits until every task is done, so closestPerThread is complete before it is
-            // read.
-            while (all_tasks.Where(t => !t.IsCompleted).Count() > 0)
-            { }
+            // Waits until every task is done, so closestPerThread is complete before it is
+            // read; a task's exception is thrown here.
+            Task.WaitAll(all_tasks.ToArray());
         }
 
         private void executePart(int thread, List<Editable> part, Performance perf, Ray ray)
