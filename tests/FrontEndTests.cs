@@ -288,5 +288,33 @@ namespace Tests
                 Assert.Empty(tree.Nodes[0].Nodes);
             }
         }
+
+        [Fact]
+        public void CrossingDialog_ListsOnlyTheCurrentCrossingsOptions_WhenShownForAnother()
+        {
+            City city = new TIntersection().GetSample();
+            var crossings = city.GetAllCrossings().ToList();
+            var changes = new List<object>();
+            using (var form = new WinFormsGameUi.Panels.FormCrossing())
+            {
+                form.SrcFilterChanged = x => changes.Add(x);
+                form.DestFilterChanged = x => changes.Add(x);
+                form.MappingMethodChanged = x => changes.Add(x);
+                ComboBox list(string name) => (ComboBox)form.Controls.Find(name, true).Single();
+
+                // The same form shows one crossing, then another.
+                foreach (CrossingInfo cr in new[] { crossings.First(), crossings.Last() })
+                {
+                    form.Crossing = cr;
+                    Assert.Equal(6 + cr.Src.LaneSegments.Count, list("comboBoxSrcFilter").Items.Count);
+                    Assert.Equal(6 + cr.Dest.LaneSegments.Count, list("comboBoxDestFilter").Items.Count);
+                    Assert.Equal(3, list("comboBoxMappingMethod").Items.Count);
+                    Assert.Equal(cr.SrcFilter, list("comboBoxSrcFilter").SelectedItem);
+                    Assert.Equal(cr.DestFilter, list("comboBoxDestFilter").SelectedItem);
+                }
+                // Showing a crossing changes none of them.
+                Assert.Empty(changes);
+            }
+        }
     }
 }

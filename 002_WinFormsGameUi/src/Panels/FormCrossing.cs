@@ -46,6 +46,11 @@ namespace WinFormsGameUi.Panels
             comboBoxDestFilter.DropDownStyle = ComboBoxStyle.DropDownList;
             comboBoxMappingMethod.DropDownStyle = ComboBoxStyle.DropDownList;
 
+            // A reused form starts its lists anew for each crossing.
+            comboBoxSrcFilter.Items.Clear();
+            comboBoxDestFilter.Items.Clear();
+            comboBoxMappingMethod.Items.Clear();
+
             comboBoxSrcFilter.Items.Add(new AllFilter());
             comboBoxSrcFilter.Items.Add(new AllLeftFilter());
             comboBoxSrcFilter.Items.Add(new AllRightFilter());
@@ -82,8 +87,9 @@ namespace WinFormsGameUi.Panels
             get => _crossing;
             set
             {
-                // Items are added, never cleared, so assigning Crossing again appends a second set
-                // of options to each list.
+                // Cleared first, so that the change handlers raised while the lists are refilled
+                // return early instead of sending the new crossing's values to the previous one.
+                _crossing = null;
                 initDropDownOptions(value);
 
                 foreach (LaneFilter item in comboBoxSrcFilter.Items)
@@ -112,9 +118,8 @@ namespace WinFormsGameUi.Panels
                     }
                 }
                 // The setter selects items before assigning _crossing, so the SelectedIndexChanged
-                // handlers still see the old Crossing; on the first assignment it is null and they
-                // return early, so setting a crossing does not raise the change callbacks for its
-                // own values.
+                // handlers see a null Crossing and return early; setting a crossing does not raise
+                // the change callbacks for its own values.
                 _crossing = value;
                 // Throws if CrossingPairs is empty; the result is null when the pair's
                 // ParentRouter is not an Intersection.
