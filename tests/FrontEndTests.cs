@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -314,6 +315,38 @@ namespace Tests
                 }
                 // Showing a crossing changes none of them.
                 Assert.Empty(changes);
+            }
+        }
+
+        [Fact]
+        public void Save_KeepsThePreviousCopy_WhenTheCityCannotBeWritten()
+        {
+            MyUIManager.Instance = new MyWinFormsPlatformUIManager();
+            using (var form = new Form1())
+            using (var game = new Game1(form.PictureBox1.Handle, null))
+            {
+                form.game = game;
+                City city = new TIntersection().GetSample();
+                city.FileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".trfgame");
+                typeof(Game1).GetProperty("City").SetValue(game, city);
+                var save = (ToolStripMenuItem)typeof(Form1).GetField("saveToolStripMenuItem1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                save.PerformClick();
+                string name = city.Name;
+
+                // A name pasted with a control character cannot be written as XML.
+                city.Name = "Main\u0001";
+                bool failed = false;
+                try
+                {
+                    save.PerformClick();
+                }
+                catch (ArgumentException)
+                {
+                    failed = true;
+                }
+                Assert.True(failed);
+
+                Assert.Equal(name, FilesHelper.DeserializeCity(city.FileName).Name);
             }
         }
     }

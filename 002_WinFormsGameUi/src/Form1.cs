@@ -1245,9 +1245,6 @@ namespace WinFormsGameUi
                 return saveAs();
             }
 
-            // The existing file is deleted before it is serialized again. If serialization then
-            // fails, the old copy is already gone.
-            File.Delete(game.City.FileName);
             saveHelper();
             return true;
         }
@@ -1275,7 +1272,12 @@ namespace WinFormsGameUi
 
         private void saveHelper()
         {
-            FilesHelper.SerializeCity(game.City, game.City.FileName);
+            // The city is written beside the file first, so the previous copy is replaced only once
+            // the new one is complete.
+            string tempFile = game.City.FileName + ".tmp";
+            FilesHelper.SerializeCity(game.City, tempFile);
+            File.Delete(game.City.FileName);
+            File.Move(tempFile, game.City.FileName);
             // The unsaved flag is cleared only after serialization returns. An exception leaves
             // the city marked dirty.
             game.City.UnsavedChanges = false;
