@@ -7,7 +7,7 @@ namespace WinFormsGameUi
     {
         public static void EmulateChecked(this ToolStripSplitButton btn, bool isChecked)
         {
-            btn.BackgroundImage = new Bitmap(1, 1);
+            btn.BackgroundImage = btn.BackgroundImage ?? new Bitmap(1, 1);
             btn.BackgroundImageLayout = ImageLayout.None;
             btn.BackColor = isChecked ? Color.LightBlue : SystemColors.Control;
         }
