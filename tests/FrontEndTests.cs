@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -286,6 +287,66 @@ namespace Tests
 
                 Assert.Null(tree.SelectedNode);
                 Assert.Empty(tree.Nodes[0].Nodes);
+            }
+        }
+
+        [Fact]
+        public void CrossingDialog_ListsOnlyTheCurrentCrossingsOptions_WhenShownForAnother()
+        {
+            City city = new TIntersection().GetSample();
+            var crossings = city.GetAllCrossings().ToList();
+            var changes = new List<object>();
+            using (var form = new WinFormsGameUi.Panels.FormCrossing())
+            {
+                form.SrcFilterChanged = x => changes.Add(x);
+                form.DestFilterChanged = x => changes.Add(x);
+                form.MappingMethodChanged = x => changes.Add(x);
+                ComboBox list(string name) => (ComboBox)form.Controls.Find(name, true).Single();
+
+                // The same form shows one crossing, then another.
+                foreach (CrossingInfo cr in new[] { crossings.First(), crossings.Last() })
+                {
+                    form.Crossing = cr;
+                    Assert.Equal(6 + cr.Src.LaneSegments.Count, list("comboBoxSrcFilter").Items.Count);
+                    Assert.Equal(6 + cr.Dest.LaneSegments.Count, list("comboBoxDestFilter").Items.Count);
+                    Assert.Equal(3, list("comboBoxMappingMethod").Items.Count);
+                    Assert.Equal(cr.SrcFilter, list("comboBoxSrcFilter").SelectedItem);
+                    Assert.Equal(cr.DestFilter, list("comboBoxDestFilter").SelectedItem);
+                }
+                // Showing a crossing changes none of them.
+                Assert.Empty(changes);
+            }
+        }
+
+        [Fact]
+        public void Save_KeepsThePreviousCopy_WhenTheCityCannotBeWritten()
+        {
+            MyUIManager.Instance = new MyWinFormsPlatformUIManager();
+            using (var form = new Form1())
+            using (var game = new Game1(form.PictureBox1.Handle, null))
+            {
+                form.game = game;
+                City city = new TIntersection().GetSample();
+                city.FileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".trfgame");
+                typeof(Game1).GetProperty("City").SetValue(game, city);
+                var save = (ToolStripMenuItem)typeof(Form1).GetField("saveToolStripMenuItem1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                save.PerformClick();
+                string name = city.Name;
+
+                // A name pasted with a control character cannot be written as XML.
+                city.Name = "Main\u0001";
+                bool failed = false;
+                try
+                {
+                    save.PerformClick();
+                }
+                catch (ArgumentException)
+                {
+                    failed = true;
+                }
+                Assert.True(failed);
+
+                Assert.Equal(name, FilesHelper.DeserializeCity(city.FileName).Name);
             }
         }
     }
