@@ -53,8 +53,7 @@ namespace WinFormsGameUi
         }
 
         /// <summary>
-        /// A new form for each crossing: the form's Crossing setter adds its list items again on
-        /// every assignment.
+        /// A new form for each crossing.
         /// </summary>
         public override IFormCrossing NewFormCrossing()
         {
