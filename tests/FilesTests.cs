@@ -188,11 +188,14 @@ namespace Tests
             File.WriteAllText(notAPackage, "just some text");
             string otherXaml = Pack("<x:String xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\">hello</x:String>");
             string cut = Pack("<City xmlns=\"clr-namespace:WindowsGame1.CityXaml_1_0_7;assembly=WindowsGame1\" Name=\"a\"><City.Roads><Road");
+            string foreign = Pack("<Random xmlns=\"clr-namespace:System;assembly=mscorlib\" />");
 
             Assert.NotNull(openError(notAPackage));
             Assert.Equal("just some text", File.ReadAllText(notAPackage));
             Assert.EndsWith("Not a recognized file format.", openError(otherXaml).Message);
             Assert.StartsWith("Error opening saved traffic game", openError(cut).Message);
+            // Only the game's own types are built from a file.
+            Assert.EndsWith("is not allowed in this file.", openError(foreign).Message);
         }
 
         [Fact]

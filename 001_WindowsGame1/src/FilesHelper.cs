@@ -143,6 +143,7 @@ namespace WindowsGame1
             var writer = new XamlObjectWriter(context);
             while (xamlReader.Read())
             {
+                checkAllowed(xamlReader);
                 // Mono's XamlObjectWriter defers every x:Reference to the end of the document:
                 // collection items are appended out of order and a dictionary key stays null. A
                 // reference to an object already read is handed over where it stands.
@@ -153,6 +154,7 @@ namespace WindowsGame1
                     int depth = 0;
                     do
                     {
+                        checkAllowed(xamlReader);
                         if (xamlReader.NodeType == XamlNodeType.Value)
                             name = xamlReader.Value as string;
                         else if (xamlReader.NodeType == XamlNodeType.StartObject)
@@ -185,6 +187,37 @@ namespace WindowsGame1
             }
             writer.Close();
             return writer.Result;
+        }
+
+        private static readonly HashSet<Type> allowedFrameworkTypes = new HashSet<Type>
+        {
+            typeof(string), typeof(Type), typeof(List<>), typeof(System.Collections.ObjectModel.ObservableCollection<>), typeof(Dictionary<,>),
+            XamlLanguage.Null.UnderlyingType, XamlLanguage.Type.UnderlyingType, XamlLanguage.Reference.UnderlyingType
+        };
+
+        /// <summary>
+        /// A file may build only the game's own types (from this assembly or one built on it, such
+        /// as the front end's options) and the framework types its files hold, and may name no
+        /// factory method, so that a file from elsewhere cannot run code.
+        /// </summary>
+        private static void checkAllowed(XamlXmlReader xamlReader)
+        {
+            if (xamlReader.NodeType == XamlNodeType.StartObject && !isAllowed(xamlReader.Type.UnderlyingType)
+                || xamlReader.NodeType == XamlNodeType.StartMember && xamlReader.Member == XamlLanguage.FactoryMethod)
+            {
+                throw new XamlObjectWriterException("'" + (xamlReader.Type ?? (object)xamlReader.Member) + "' is not allowed in this file.");
+            }
+        }
+
+        private static bool isAllowed(Type type)
+        {
+            Assembly own = typeof(FilesHelper).Assembly;
+            if (type == null)
+                return false;
+            if (type.IsConstructedGenericType)
+                return isAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(isAllowed);
+            return type.IsPrimitive || allowedFrameworkTypes.Contains(type) || type.Assembly == own
+                || type.Assembly.GetReferencedAssemblies().Any(name => name.FullName == own.FullName);
         }
 
         /// <summary>
