@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using WindowsGame1;
+using WindowsGame1.CityXaml_1_0_7;
+using WindowsGame1.TestData;
 using Xunit;
 
 namespace Tests
@@ -107,6 +109,17 @@ namespace Tests
             Assert.True(MyMath.IsInPolygon(square, new Vector2(5, 0)));
             Assert.False(MyMath.IsInPolygon(square, new Vector2(15, 5)));
             Assert.False(MyMath.IsInPolygon(square, new Vector2(5, -1)));
+        }
+
+        [Fact]
+        public void IntersectionIsPickedOnlyByARayHeadingForIt()
+        {
+            Intersection isec = new TIntersection().GetSample().Intersections.First();
+            Vector2 center = isec.GetCenter().Value;
+            // Starts 10 beside the intersection, just above the ground, and slopes down towards it or away.
+            var origin = new Vector3(center.X + 10, center.Y, 2);
+            Assert.NotNull(isec.HitTest(new Ray(origin, new Vector3(-1, 0, -0.05f))));
+            Assert.Null(isec.HitTest(new Ray(origin, new Vector3(1, 0, -0.05f))));
         }
     }
 }

@@ -410,7 +410,9 @@ namespace WindowsGame1
             float c = Vector3.Dot(p, p) - sphere.Radius * sphere.Radius;
             float b24ac = b * b - 4 * pDotD * c;
 
-            return b24ac >= 0;
+            // From outside the sphere (c > 0) both roots share the sign of -b, so a ray pointing
+            // away from it (b >= 0) meets it only behind its origin.
+            return b24ac >= 0 && (c <= 0 || b < 0);
         }
 
         /// <summary>
