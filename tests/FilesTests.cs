@@ -255,5 +255,36 @@ namespace Tests
             Assert.Null(frames[1].Keys);
             Assert.Null(frames[1].EventInput);
         }
+
+        /// <summary>
+        /// Logs the frames and reads the file back once the last of them is written.
+        /// </summary>
+        static List<FrameDebugInfo> logAndReadBack(InputLogger logger, string file, IList<FrameDebugInfo> frames)
+        {
+            foreach (FrameDebugInfo frame in frames)
+            {
+                logger.LogFrameIfEnabled(frame);
+            }
+            string last = "ID=\"" + frames.Last().ID + "\"";
+            for (int i = 0; i < 100 && !(File.Exists(file) && File.ReadAllText(file).Contains(last) && File.ReadAllText(file).EndsWith("\n\n")); i++)
+            {
+                Thread.Sleep(100);
+            }
+            logger.FileName = null;
+            return logger.GetFrames(file).ToList();
+        }
+
+        [Fact]
+        public void InputLog_StartedAgainWhileRunning_WritesEachFrameOnceInOrder()
+        {
+            string file = TempFile();
+            var logger = new InputLogger();
+            logger.FileName = file;
+            logger.FileName = file;
+
+            var frames = logAndReadBack(logger, file, Enumerable.Range(1, 40).Select(id => new FrameDebugInfo { ID = id }).ToList());
+
+            Assert.Equal(Enumerable.Range(1, 40), frames.Select(f => f.ID));
+        }
     }
 }

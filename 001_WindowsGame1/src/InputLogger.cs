@@ -20,10 +20,12 @@ namespace WindowsGame1
         /// File name to save the output to.  If it is set, flush to file is enabled.  If not, it's disabled
         /// </summary>
         private string _fileName;
+        private Thread writerThread;
         /// <summary>
-        /// Setting any non-null value starts a new writer thread, so setting it twice runs two
-        /// writers on the same queue. Setting null makes every running writer stop after its
-        /// current pass.
+        /// Setting any non-null value starts the writer thread unless it is still running, in which
+        /// case it writes to the new name from its next pass. Setting null makes the writer stop
+        /// after its current pass. The writer is a background thread, so it never keeps the
+        /// process alive.
         /// </summary>
         public String FileName
         {
@@ -31,8 +33,8 @@ namespace WindowsGame1
             set
             {
                 _fileName = value;
-                if (value != null)
-                    new Thread(frameLogFileThread).Start();
+                if (value != null && (writerThread == null || !writerThread.IsAlive))
+                    (writerThread = new Thread(frameLogFileThread) { IsBackground = true }).Start();
             }
         }
 
