@@ -286,5 +286,29 @@ namespace Tests
 
             Assert.Equal(Enumerable.Range(1, 40), frames.Select(f => f.ID));
         }
+
+        [Fact]
+        public void InputLog_KeepsTheMouseRayUnderADecimalCommaCulture()
+        {
+            var culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+            var threadCulture = Thread.CurrentThread.CurrentCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                string file = TempFile();
+                var logger = new InputLogger();
+                logger.FileName = file;
+
+                var frames = logAndReadBack(logger, file, new[] { new FrameDebugInfo { ID = 1, MouseRay = new RayXaml { PositionX = 1.5f, PositionY = -2.25f, PositionZ = 100, DirectionZ = -1 } } });
+
+                RayXaml ray = frames.Single().MouseRay;
+                Assert.Equal(new[] { 1.5f, -2.25f, 100, 0, 0, -1 }, new[] { ray.PositionX, ray.PositionY, ray.PositionZ, ray.DirectionX, ray.DirectionY, ray.DirectionZ });
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+                Thread.CurrentThread.CurrentCulture = threadCulture;
+            }
+        }
     }
 }

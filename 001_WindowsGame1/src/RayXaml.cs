@@ -70,15 +70,15 @@ namespace WindowsGame1
                     RayXaml val = new RayXaml();
                     try
                     {
-                        // Parsing uses the current culture, so a culture with a comma as decimal
-                        // separator splits the numbers into the wrong parts.
+                        // Parsed with the invariant culture, so a decimal comma never meets the
+                        // comma separators.
                         var ray = value.ToString().Split(',');
-                        val.PositionX = float.Parse(ray[0]);
-                        val.PositionY = float.Parse(ray[1]);
-                        val.PositionZ = float.Parse(ray[2]);
-                        val.DirectionX = float.Parse(ray[3]);
-                        val.DirectionY = float.Parse(ray[4]);
-                        val.DirectionZ = float.Parse(ray[5]);
+                        val.PositionX = float.Parse(ray[0], CultureInfo.InvariantCulture);
+                        val.PositionY = float.Parse(ray[1], CultureInfo.InvariantCulture);
+                        val.PositionZ = float.Parse(ray[2], CultureInfo.InvariantCulture);
+                        val.DirectionX = float.Parse(ray[3], CultureInfo.InvariantCulture);
+                        val.DirectionY = float.Parse(ray[4], CultureInfo.InvariantCulture);
+                        val.DirectionZ = float.Parse(ray[5], CultureInfo.InvariantCulture);
                         result = val;
                     }
                     catch (Exception)
@@ -94,15 +94,14 @@ namespace WindowsGame1
                 object result = null;
                 if (v != null)
                 {
-                    // Written with the current culture, the same way ConvertFrom reads it, so text
-                    // is read back correctly only under a matching culture.
+                    // Written with the invariant culture, the same way ConvertFrom reads it.
                     result = "" +
-                       v.PositionX.ToString() + "," +
-                       v.PositionY.ToString() + "," +
-                       v.PositionZ.ToString() + "," +
-                       v.DirectionX.ToString() + "," +
-                       v.DirectionY.ToString() + "," +
-                       v.DirectionZ.ToString();
+                       v.PositionX.ToString(CultureInfo.InvariantCulture) + "," +
+                       v.PositionY.ToString(CultureInfo.InvariantCulture) + "," +
+                       v.PositionZ.ToString(CultureInfo.InvariantCulture) + "," +
+                       v.DirectionX.ToString(CultureInfo.InvariantCulture) + "," +
+                       v.DirectionY.ToString(CultureInfo.InvariantCulture) + "," +
+                       v.DirectionZ.ToString(CultureInfo.InvariantCulture);
                 }
 
                 return result ?? base.ConvertTo(context, culture, value, destinationType);
