@@ -331,7 +331,7 @@ namespace WindowsGame1
         public static Vector2 GetLocationOnHorizPlane(Ray mouseRay, float elevation)
         {
             Vector2 mouseWorldPosition = new Vector2(0, 0);
-            Plane groundPlane = new Plane(new Vector3(0, 0, 1), elevation);
+            Plane groundPlane = new Plane(new Vector3(0, 0, 1), -elevation);
             float? distance = mouseRay.Intersects(groundPlane);
             // A ray parallel to the plane, or pointing away from it, gives null and the method
             // returns (0, 0), which cannot be told apart from a real hit at the origin.
