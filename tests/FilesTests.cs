@@ -235,7 +235,7 @@ namespace Tests
                 ElapsedMilliseconds = 16.5,
                 Keys = new[] { Keys.A, Keys.Left },
                 MouseRay = new RayXaml { PositionX = 1.5f, PositionZ = 100, DirectionZ = -1 },
-                EventInput = new List<UserCmd> { new ScrollDeltaCmd(120), new ModeCmd { Mode = typeof(WindowsGame1.Modes.EditMode) } }
+                EventInput = new List<UserCmd> { new ScrollDeltaCmd(120), new ModeCmd { Mode = typeof(WindowsGame1.Modes.EditMode) }, new ChangeRoadAttrCmd(3, new RoadAttributes { Name = "Hauptstraße" }) }
             });
             logger.LogFrameIfEnabled(new FrameDebugInfo { ID = 8, ElapsedMilliseconds = 17 });
             // The logger's thread writes each frame and then the blank lines that end it.
@@ -252,6 +252,7 @@ namespace Tests
             Assert.Equal(1.5f, frames[0].MouseRay.PositionX);
             Assert.Equal(120, ((ScrollDeltaCmd)frames[0].EventInput[0]).Delta);
             Assert.Equal(typeof(WindowsGame1.Modes.EditMode), ((ModeCmd)frames[0].EventInput[1]).Mode);
+            Assert.Equal("Hauptstraße", ((ChangeRoadAttrCmd)frames[0].EventInput[2]).Attributes.Name);
             Assert.Null(frames[1].Keys);
             Assert.Null(frames[1].EventInput);
         }

@@ -125,7 +125,7 @@ namespace WindowsGame1
         /// <returns>The frames stored in the file</returns>
         public IEnumerable<FrameDebugInfo> GetFrames(string fileName)
         {
-            var en = new ASCIIEncoding();
+            var en = new UTF8Encoding();
 
             using (var fileStream = File.OpenRead(fileName))
             using (var reader = new StreamReader(fileStream))
@@ -135,10 +135,9 @@ namespace WindowsGame1
                 var m = new MemoryStream();
                 while ((line = reader.ReadLine()) != null)
                 {
-                    // The bytes are ASCII, with one byte per char, so line.Length matches the byte
-                    // count; non-ASCII chars become '?'. Line breaks are not written, which XAML
-                    // treats as whitespace between elements.
-                    m.Write(en.GetBytes(line), 0, line.Length);
+                    // The line goes back to UTF-8, as the writer wrote it. Line breaks are not
+                    // written, which XAML treats as whitespace between elements.
+                    m.Write(en.GetBytes(line), 0, en.GetByteCount(line));
 
                     // A document ends either at a closing root tag on its own line or at a
                     // self-closing root element. This depends on the indented layout that the
