@@ -188,11 +188,14 @@ namespace Tests
             File.WriteAllText(notAPackage, "just some text");
             string otherXaml = Pack("<x:String xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\">hello</x:String>");
             string cut = Pack("<City xmlns=\"clr-namespace:WindowsGame1.CityXaml_1_0_7;assembly=WindowsGame1\" Name=\"a\"><City.Roads><Road");
+            string foreign = Pack("<Random xmlns=\"clr-namespace:System;assembly=mscorlib\" />");
 
             Assert.NotNull(openError(notAPackage));
             Assert.Equal("just some text", File.ReadAllText(notAPackage));
             Assert.EndsWith("Not a recognized file format.", openError(otherXaml).Message);
             Assert.StartsWith("Error opening saved traffic game", openError(cut).Message);
+            // Only the game's own types are built from a file.
+            Assert.EndsWith("is not allowed in this file.", openError(foreign).Message);
         }
 
         [Fact]
@@ -232,7 +235,7 @@ namespace Tests
                 ElapsedMilliseconds = 16.5,
                 Keys = new[] { Keys.A, Keys.Left },
                 MouseRay = new RayXaml { PositionX = 1.5f, PositionZ = 100, DirectionZ = -1 },
-                EventInput = new List<UserCmd> { new ScrollDeltaCmd(120), new ModeCmd { Mode = typeof(WindowsGame1.Modes.EditMode) } }
+                EventInput = new List<UserCmd> { new ScrollDeltaCmd(120), new ModeCmd { Mode = typeof(WindowsGame1.Modes.EditMode) }, new ChangeRoadAttrCmd(3, new RoadAttributes { Name = "Hauptstraße" }) }
             });
             logger.LogFrameIfEnabled(new FrameDebugInfo { ID = 8, ElapsedMilliseconds = 17 });
             // The logger's thread writes each frame and then the blank lines that end it.
@@ -249,8 +252,64 @@ namespace Tests
             Assert.Equal(1.5f, frames[0].MouseRay.PositionX);
             Assert.Equal(120, ((ScrollDeltaCmd)frames[0].EventInput[0]).Delta);
             Assert.Equal(typeof(WindowsGame1.Modes.EditMode), ((ModeCmd)frames[0].EventInput[1]).Mode);
+            Assert.Equal("Hauptstraße", ((ChangeRoadAttrCmd)frames[0].EventInput[2]).Attributes.Name);
             Assert.Null(frames[1].Keys);
             Assert.Null(frames[1].EventInput);
+        }
+
+        /// <summary>
+        /// Logs the frames and reads the file back once the last of them is written.
+        /// </summary>
+        static List<FrameDebugInfo> logAndReadBack(InputLogger logger, string file, IList<FrameDebugInfo> frames)
+        {
+            foreach (FrameDebugInfo frame in frames)
+            {
+                logger.LogFrameIfEnabled(frame);
+            }
+            string last = "ID=\"" + frames.Last().ID + "\"";
+            for (int i = 0; i < 100 && !(File.Exists(file) && File.ReadAllText(file).Contains(last) && File.ReadAllText(file).EndsWith("\n\n")); i++)
+            {
+                Thread.Sleep(100);
+            }
+            logger.FileName = null;
+            return logger.GetFrames(file).ToList();
+        }
+
+        [Fact]
+        public void InputLog_StartedAgainWhileRunning_WritesEachFrameOnceInOrder()
+        {
+            string file = TempFile();
+            var logger = new InputLogger();
+            logger.FileName = file;
+            logger.FileName = file;
+
+            var frames = logAndReadBack(logger, file, Enumerable.Range(1, 40).Select(id => new FrameDebugInfo { ID = id }).ToList());
+
+            Assert.Equal(Enumerable.Range(1, 40), frames.Select(f => f.ID));
+        }
+
+        [Fact]
+        public void InputLog_KeepsTheMouseRayUnderADecimalCommaCulture()
+        {
+            var culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+            var threadCulture = Thread.CurrentThread.CurrentCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                string file = TempFile();
+                var logger = new InputLogger();
+                logger.FileName = file;
+
+                var frames = logAndReadBack(logger, file, new[] { new FrameDebugInfo { ID = 1, MouseRay = new RayXaml { PositionX = 1.5f, PositionY = -2.25f, PositionZ = 100, DirectionZ = -1 } } });
+
+                RayXaml ray = frames.Single().MouseRay;
+                Assert.Equal(new[] { 1.5f, -2.25f, 100, 0, 0, -1 }, new[] { ray.PositionX, ray.PositionY, ray.PositionZ, ray.DirectionX, ray.DirectionY, ray.DirectionZ });
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+                Thread.CurrentThread.CurrentCulture = threadCulture;
+            }
         }
     }
 }

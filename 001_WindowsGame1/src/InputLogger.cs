@@ -20,10 +20,12 @@ namespace WindowsGame1
         /// File name to save the output to.  If it is set, flush to file is enabled.  If not, it's disabled
         /// </summary>
         private string _fileName;
+        private Thread writerThread;
         /// <summary>
-        /// Setting any non-null value starts a new writer thread, so setting it twice runs two
-        /// writers on the same queue. Setting null makes every running writer stop after its
-        /// current pass.
+        /// Setting any non-null value starts the writer thread unless it is still running, in which
+        /// case it writes to the new name from its next pass. Setting null makes the writer stop
+        /// after its current pass. The writer is a background thread, so it never keeps the
+        /// process alive.
         /// </summary>
         public String FileName
         {
@@ -31,8 +33,8 @@ namespace WindowsGame1
             set
             {
                 _fileName = value;
-                if (value != null)
-                    new Thread(frameLogFileThread).Start();
+                if (value != null && (writerThread == null || !writerThread.IsAlive))
+                    (writerThread = new Thread(frameLogFileThread) { IsBackground = true }).Start();
             }
         }
 
@@ -123,7 +125,7 @@ namespace WindowsGame1
         /// <returns>The frames stored in the file</returns>
         public IEnumerable<FrameDebugInfo> GetFrames(string fileName)
         {
-            var en = new ASCIIEncoding();
+            var en = new UTF8Encoding();
 
             using (var fileStream = File.OpenRead(fileName))
             using (var reader = new StreamReader(fileStream))
@@ -133,10 +135,9 @@ namespace WindowsGame1
                 var m = new MemoryStream();
                 while ((line = reader.ReadLine()) != null)
                 {
-                    // The bytes are ASCII, with one byte per char, so line.Length matches the byte
-                    // count; non-ASCII chars become '?'. Line breaks are not written, which XAML
-                    // treats as whitespace between elements.
-                    m.Write(en.GetBytes(line), 0, line.Length);
+                    // The line goes back to UTF-8, as the writer wrote it. Line breaks are not
+                    // written, which XAML treats as whitespace between elements.
+                    m.Write(en.GetBytes(line), 0, en.GetByteCount(line));
 
                     // A document ends either at a closing root tag on its own line or at a
                     // self-closing root element. This depends on the indented layout that the
