@@ -220,5 +220,24 @@ namespace Tests
                 Assert.Equal(4, game.City.Roads.Single().Segments.Count);
             }
         }
+
+        /// <summary>
+        /// A car projected onto another lane of its curved segment lands at the same fraction of
+        /// that lane, and the distance given is the one of the point given.
+        /// </summary>
+        [Fact]
+        public void ProjectionOntoASiblingLane_ScalesTheDistance()
+        {
+            MyUIManager.Instance = null;
+            var city = new Circle().GetSample();
+            var lanes = city.GetAllSegsInRoads().First().LaneSegments;
+            var car = lanes[0].Queue.First.Value;
+            Assert.NotEqual(lanes[0].CurveCompensatedLength, lanes[2].CurveCompensatedLength, 3);
+
+            var wrt = lanes[2].LocationWrtSpecifiedLs(car.State);
+
+            Assert.Equal(car.State.DistOnControllingLs / lanes[0].CurveCompensatedLength, wrt.DistOnSpecifiedSeg / lanes[2].CurveCompensatedLength, 6);
+            Assert.True(Vector2.Distance(lanes[2].GetLocation(wrt.DistOnSpecifiedSeg), wrt.ClosestLocationOnSpecifiedSeg) < 0.01f);
+        }
     }
 }

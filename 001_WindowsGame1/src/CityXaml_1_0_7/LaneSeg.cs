@@ -251,7 +251,7 @@ namespace WindowsGame1.CityXaml_1_0_7
         {
             var wrt = LocationWrtSpecifiedLs(v.State);
 
-            if (wrt.DistFromActualVehicleLocation > this.RoadSeg.Attributes.LaneWidth * 0.8) return;
+            if (wrt == null || wrt.DistFromActualVehicleLocation > this.RoadSeg.Attributes.LaneWidth * 0.8) return;
 
             merged.Add(new TrafficVehicleInfo(v, wrt));
         }
@@ -321,9 +321,9 @@ namespace WindowsGame1.CityXaml_1_0_7
             }
             else if (item.ControllingLs.RoadSeg == this.RoadSeg)
             {
-                var sameLocation = this.GetLocation(item.DistOnControllingLs * this.CurveCompensatedLength / item.ControllingLs.CurveCompensatedLength);
-                // The distance passed on is the unscaled one from the controlling lane.
-                return new VehicleState.VehicleLocationWrtLaneSeg(this, sameLocation, item.DistOnControllingLs, Vector2.Distance(sameLocation, globalLocation));
+                var sameDist = item.DistOnControllingLs * this.CurveCompensatedLength / item.ControllingLs.CurveCompensatedLength;
+                var sameLocation = this.GetLocation(sameDist);
+                return new VehicleState.VehicleLocationWrtLaneSeg(this, sameLocation, sameDist, Vector2.Distance(sameLocation, globalLocation));
             }
             else
             {
