@@ -222,6 +222,31 @@ namespace Tests
         }
 
         /// <summary>
+        /// A width change from three narrow lanes to two wide ones: the outer two merge into one
+        /// and the third goes on, so the main run starts at the first pair (lane 0 to lane 0)
+        /// and the merging lane 1 gets its own partition, which yields.
+        /// </summary>
+        [Fact]
+        public void WidthChange_MainRunKeepsItsFirstPair()
+        {
+            MyUIManager.Instance = null;
+            var city = new City();
+            var before = RoadSeg.CreateStraight(city, new Vector2(0, 0), new Vector2(100, 0), new RoadAttributes { NumStraight = 3, LaneWidth = 3 });
+            var after = RoadSeg.CreateStraight(city, new Vector2(100, 0), new Vector2(200, 0), new RoadAttributes { NumStraight = 2, LaneWidth = 6 });
+            var b = before.LaneSegments;
+            var a = after.LaneSegments;
+
+            var parts = new WidthChangeMethod().Map(b, a).ToList();
+
+            var main = parts.Single(p => p.IsMain);
+            Assert.Equal(new[] { b[0], b[2] }, main.From);
+            Assert.Equal(new[] { a[0], a[1] }, main.To);
+            var merging = parts.Single(p => p.From.Contains(b[1]));
+            Assert.Equal(new[] { a[0] }, merging.To);
+            Assert.Equal(Priority.Yield, merging.Priority);
+        }
+
+        /// <summary>
         /// A car projected onto another lane of its curved segment lands at the same fraction of
         /// that lane, and the distance given is the one of the point given.
         /// </summary>

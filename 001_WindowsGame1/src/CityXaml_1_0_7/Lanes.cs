@@ -241,12 +241,10 @@ namespace WindowsGame1.CityXaml_1_0_7
                     {
                         if (candidatePart.From.Count == 0)
                         {
-                            // The first accepted pair only sets the baseline, so it is added once
-                            // a second pair proves a run exists. closest[i - 1] is the pair just
-                            // before this one in the list, which need not be the pair that set the
-                            // baseline.
-                            candidatePart.From.Add(closest[i - 1].Item1);
-                            candidatePart.To.Add(closest[i - 1].Item2);
+                            // The first pair is always accepted and only sets the baseline, so it
+                            // is added once a second pair proves a run exists.
+                            candidatePart.From.Add(closest[0].Item1);
+                            candidatePart.To.Add(closest[0].Item2);
                         }
 
                         candidatePart.From.Add(closest[i].Item1);
