@@ -247,6 +247,38 @@ namespace Tests
         }
 
         /// <summary>
+        /// The first car of a lane heading into an empty intersection segment takes as its leader
+        /// the car standing on the segment after it, and so brakes.
+        /// </summary>
+        [Fact]
+        public void FirstCarBeforeAnEmptyIntersectionSeg_FollowsTheCarBeyondIt()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            if (city.RoadChanges.RelinkRequired)
+                city.RelinkRelevantRoads();
+            var inIsec = city.GetAllCrossings().SelectMany(cr => cr.CrossingPairs).First().Item1.LaneSegments[0];
+            var beyond = inIsec.NextList.First();
+            var road = inIsec.PrevList.First();
+            Assert.True(inIsec.Queue.Count == 0 && beyond.Queue.Count == 0 && road.Queue.Count == 0);
+            inIsec.RoadSeg.Phase = SignalPhase.Green;
+
+            var standing = new Vehicle(city);
+            standing.State.DistOnControllingLs = 5;
+            beyond.Queue.AddLast(standing);
+            var coming = new Vehicle(city);
+            coming.State.DistOnControllingLs = road.CurveCompensatedLength - 2;
+            road.Queue.AddLast(coming);
+            coming.State.MyNext = inIsec;
+            coming.State.Speed = 10;
+
+            city.AddElapsedGameMilliseconds(50);
+            city.TrafficUpdater.UpdateTraffic(null);
+
+            Assert.True(coming.State.Acceleration < 0);
+        }
+
+        /// <summary>
         /// A car projected onto another lane of its curved segment lands at the same fraction of
         /// that lane, and the distance given is the one of the point given.
         /// </summary>

@@ -191,7 +191,7 @@ namespace WindowsGame1.TrafficModel
                 foreach (var ls in myNext.NextList)
                 {
                     if (ls.Queue.Count == 0) continue;
-                    var p = myNext.GetMyAndRelevantNearbyVehicles_Ordered().LastOrDefault();
+                    var p = ls.GetMyAndRelevantNearbyVehicles_Ordered().LastOrDefault();
                     if (p != null)
                     {
                         preds.Add(p);
@@ -201,10 +201,11 @@ namespace WindowsGame1.TrafficModel
                 double minDist = Double.MaxValue;
                 foreach (var p in preds)
                 {
-                    if (p.Wrt.DistOnSpecifiedSeg < minDist)
+                    double dist = p.Wrt?.DistOnSpecifiedSeg ?? p.Vehicle.State.DistOnControllingLs;
+                    if (dist < minDist)
                     {
                         closest = p.Vehicle;
-                        minDist = p.Wrt.DistOnSpecifiedSeg;
+                        minDist = dist;
                     }
                 }
 
