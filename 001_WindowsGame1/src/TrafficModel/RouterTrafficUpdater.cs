@@ -428,7 +428,7 @@ namespace WindowsGame1.TrafficModel
                     result.PredecessorSpeed = 0;
                     result.NetDistance = 0;
                 }
-                if (predecessor == null)
+                else if (predecessor == null)
                 {
                     result.NetDistance = Double.MaxValue;
                     result.PredecessorSpeed = Double.MaxValue;
