@@ -100,9 +100,9 @@ namespace WindowsGame1.CityXaml_1_0_7
         public double Acceleration { get; set; }
 
         /// <summary>
-        /// True when the stopping distance v^2/(2*decel), scaled by 0.75, is more than length. For
-        /// example, speed 10 and decel 2 give 25 * 0.75 = 18.75, so this is true for any length
-        /// under 18.75.
+        /// True when the stopping distance v^2/(2*decel), divided by 0.75, is more than length. For
+        /// example, speed 10 and decel 2 give 25 / 0.75 = 33.3, so this is true for any length
+        /// under 33.3.
         /// </summary>
         public bool IsTooCloseToStop(double length)
         {
@@ -114,7 +114,7 @@ namespace WindowsGame1.CityXaml_1_0_7
             // and if speed is greater than that, we're going too fast
 
             // to be realistic we also try to stop 25% before we need to
-            return (Speed * Speed / 2 / Vehicle.ComfDeceleration) * .75 > length;
+            return (Speed * Speed / 2 / Vehicle.ComfDeceleration) / .75 > length;
         }
         public Vector2 BackCenter
         {
