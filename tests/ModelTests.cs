@@ -223,5 +223,81 @@ namespace Tests
                 Assert.Equal(4, game.City.Roads.Single().Segments.Count);
             }
         }
+
+        /// <summary>
+        /// A width change from three narrow lanes to two wide ones: the outer two merge into one
+        /// and the third goes on, so the main run starts at the first pair (lane 0 to lane 0)
+        /// and the merging lane 1 gets its own partition, which yields.
+        /// </summary>
+        [Fact]
+        public void WidthChange_MainRunKeepsItsFirstPair()
+        {
+            MyUIManager.Instance = null;
+            var city = new City();
+            var before = RoadSeg.CreateStraight(city, new Vector2(0, 0), new Vector2(100, 0), new RoadAttributes { NumStraight = 3, LaneWidth = 3 });
+            var after = RoadSeg.CreateStraight(city, new Vector2(100, 0), new Vector2(200, 0), new RoadAttributes { NumStraight = 2, LaneWidth = 6 });
+            var b = before.LaneSegments;
+            var a = after.LaneSegments;
+
+            var parts = new WidthChangeMethod().Map(b, a).ToList();
+
+            var main = parts.Single(p => p.IsMain);
+            Assert.Equal(new[] { b[0], b[2] }, main.From);
+            Assert.Equal(new[] { a[0], a[1] }, main.To);
+            var merging = parts.Single(p => p.From.Contains(b[1]));
+            Assert.Equal(new[] { a[0] }, merging.To);
+            Assert.Equal(Priority.Yield, merging.Priority);
+        }
+
+        /// <summary>
+        /// The first car of a lane heading into an empty intersection segment takes as its leader
+        /// the car standing on the segment after it, and so brakes.
+        /// </summary>
+        [Fact]
+        public void FirstCarBeforeAnEmptyIntersectionSeg_FollowsTheCarBeyondIt()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            if (city.RoadChanges.RelinkRequired)
+                city.RelinkRelevantRoads();
+            var inIsec = city.GetAllCrossings().SelectMany(cr => cr.CrossingPairs).First().Item1.LaneSegments[0];
+            var beyond = inIsec.NextList.First();
+            var road = inIsec.PrevList.First();
+            Assert.True(inIsec.Queue.Count == 0 && beyond.Queue.Count == 0 && road.Queue.Count == 0);
+            inIsec.RoadSeg.Phase = SignalPhase.Green;
+
+            var standing = new Vehicle(city);
+            standing.State.DistOnControllingLs = 5;
+            beyond.Queue.AddLast(standing);
+            var coming = new Vehicle(city);
+            coming.State.DistOnControllingLs = road.CurveCompensatedLength - 2;
+            road.Queue.AddLast(coming);
+            coming.State.MyNext = inIsec;
+            coming.State.Speed = 10;
+
+            city.AddElapsedGameMilliseconds(50);
+            city.TrafficUpdater.UpdateTraffic(null);
+
+            Assert.True(coming.State.Acceleration < 0);
+        }
+
+        /// <summary>
+        /// A car projected onto another lane of its curved segment lands at the same fraction of
+        /// that lane, and the distance given is the one of the point given.
+        /// </summary>
+        [Fact]
+        public void ProjectionOntoASiblingLane_ScalesTheDistance()
+        {
+            MyUIManager.Instance = null;
+            var city = new Circle().GetSample();
+            var lanes = city.GetAllSegsInRoads().First().LaneSegments;
+            var car = lanes[0].Queue.First.Value;
+            Assert.NotEqual(lanes[0].CurveCompensatedLength, lanes[2].CurveCompensatedLength, 3);
+
+            var wrt = lanes[2].LocationWrtSpecifiedLs(car.State);
+
+            Assert.Equal(car.State.DistOnControllingLs / lanes[0].CurveCompensatedLength, wrt.DistOnSpecifiedSeg / lanes[2].CurveCompensatedLength, 6);
+            Assert.True(Vector2.Distance(lanes[2].GetLocation(wrt.DistOnSpecifiedSeg), wrt.ClosestLocationOnSpecifiedSeg) < 0.01f);
+        }
     }
 }
