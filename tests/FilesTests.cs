@@ -229,23 +229,18 @@ namespace Tests
             string file = TempFile();
             var logger = new InputLogger();
             logger.FileName = file;
-            logger.LogFrameIfEnabled(new FrameDebugInfo
+            var frames = logAndReadBack(logger, file, new[]
             {
-                ID = 7,
-                ElapsedMilliseconds = 16.5,
-                Keys = new[] { Keys.A, Keys.Left },
-                MouseRay = new RayXaml { PositionX = 1.5f, PositionZ = 100, DirectionZ = -1 },
-                EventInput = new List<UserCmd> { new ScrollDeltaCmd(120), new ModeCmd { Mode = typeof(WindowsGame1.Modes.EditMode) }, new ChangeRoadAttrCmd(3, new RoadAttributes { Name = "Hauptstraße" }) }
+                new FrameDebugInfo
+                {
+                    ID = 7,
+                    ElapsedMilliseconds = 16.5,
+                    Keys = new[] { Keys.A, Keys.Left },
+                    MouseRay = new RayXaml { PositionX = 1.5f, PositionZ = 100, DirectionZ = -1 },
+                    EventInput = new List<UserCmd> { new ScrollDeltaCmd(120), new ModeCmd { Mode = typeof(WindowsGame1.Modes.EditMode) }, new ChangeRoadAttrCmd(3, new RoadAttributes { Name = "Hauptstraße" }) }
+                },
+                new FrameDebugInfo { ID = 8, ElapsedMilliseconds = 17 }
             });
-            logger.LogFrameIfEnabled(new FrameDebugInfo { ID = 8, ElapsedMilliseconds = 17 });
-            // The logger's thread writes each frame and then the blank lines that end it.
-            for (int i = 0; i < 100 && !(File.Exists(file) && File.ReadAllText(file).Contains("ID=\"8\"") && File.ReadAllText(file).EndsWith("\n\n")); i++)
-            {
-                Thread.Sleep(100);
-            }
-            logger.FileName = null;
-
-            var frames = logger.GetFrames(file).ToList();
 
             Assert.Equal(new[] { 7, 8 }, frames.Select(f => f.ID));
             Assert.Equal(new[] { Keys.A, Keys.Left }, frames[0].Keys);
@@ -258,7 +253,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Logs the frames and reads the file back once the last of them is written.
+        /// Logs the frames and reads the file back once the logger's thread has written the last of
+        /// them and the blank lines that end it. The file is watched with write sharing, as Mono
+        /// refuses the writer's append while a plain reader has the file open.
         /// </summary>
         static List<FrameDebugInfo> logAndReadBack(InputLogger logger, string file, IList<FrameDebugInfo> frames)
         {
@@ -267,8 +264,17 @@ namespace Tests
                 logger.LogFrameIfEnabled(frame);
             }
             string last = "ID=\"" + frames.Last().ID + "\"";
-            for (int i = 0; i < 100 && !(File.Exists(file) && File.ReadAllText(file).Contains(last) && File.ReadAllText(file).EndsWith("\n\n")); i++)
+            for (int i = 0; i < 100; i++)
             {
+                if (File.Exists(file))
+                {
+                    using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    {
+                        string text = reader.ReadToEnd();
+                        if (text.Contains(last) && text.EndsWith("\n\n"))
+                            break;
+                    }
+                }
                 Thread.Sleep(100);
             }
             logger.FileName = null;
