@@ -242,5 +242,21 @@ namespace Tests
                 Assert.IsType<WindowsGame1.CityXaml_1_0_7.TrafficControllers.TimedTrafficLight>(isec.Controller);
             }
         }
+
+        /// <summary>
+        /// A reversed road runs its segments last to first, each one ending where the next
+        /// begins.
+        /// </summary>
+        [Fact]
+        public void Road_CloneReverse_ChainsTheReversedSegments()
+        {
+            MyUIManager.Instance = null;
+            var road = new TIntersection().GetSample().Roads.First();
+            var reversed = road.CloneReverse();
+            Assert.Equal(3, reversed.Segments.Count);
+            Assert.True(Vector2.Distance(road.Segments.Last().Coord2, reversed.Segments.First().Coord1) < 0.01f);
+            for (int i = 0; i < reversed.Segments.Count - 1; i++)
+                Assert.True(Vector2.Distance(reversed.Segments[i].Coord2, reversed.Segments[i + 1].Coord1) < 0.01f);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using WindowsGame1.MyUI;
 
 namespace WindowsGame1.CityXaml_1_0_7
@@ -31,13 +32,13 @@ namespace WindowsGame1.CityXaml_1_0_7
 
 
         /// <summary>
-        /// Builds a new road from reversed copies of each segment, added in the same order as the
-        /// originals.
+        /// Builds a new road from reversed copies of each segment, added last to first, so each
+        /// reversed segment ends where the next one starts.
         /// </summary>
         public Road CloneReverse()
         {
             var r = new Road();
-            foreach (var seg in Segments)
+            foreach (var seg in Segments.Reverse())
                 r.Segments.Add(seg.CloneReverse());
             return r;
         }
