@@ -258,5 +258,46 @@ namespace Tests
             for (int i = 0; i < reversed.Segments.Count - 1; i++)
                 Assert.True(Vector2.Distance(reversed.Segments[i].Coord2, reversed.Segments[i + 1].Coord1) < 0.01f);
         }
+
+        /// <summary>
+        /// Dragging a transition handle at either end of a segment whose neighbour has other lanes
+        /// puts an intersection between them; undo puts the fan back on both, redo the
+        /// intersection.
+        /// </summary>
+        [Fact]
+        public void TransitionHandleDrag_UndoRestoresTheFan()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var mode = new EditMode(city);
+            mode.Activate(null);
+            var road = city.Roads.First();
+            RoadSeg upstream = road.Segments[1], downstream = road.Segments[2];
+            Assert.NotSame(upstream.Attributes, downstream.Attributes);
+
+            // The start handle of the downstream segment lies 5 to the left of the join, the end
+            // handle of the upstream one 5 to the right.
+            foreach (var drag in new[] { Tuple.Create(downstream, new Vector2(-100, 5)), Tuple.Create(upstream, new Vector2(-100, -5)) })
+            {
+                drag.Item1.IsSelected = true;
+                Game1.WorldMousePos = drag.Item2;
+                Assert.True(mode.StartDrag(drag.Item2, new Keys[0]));
+                mode.Drag(drag.Item2, drag.Item2 + new Vector2(-2, 0), new Keys[0]);
+                mode.EndDrag(drag.Item2 + new Vector2(-2, 0), new Keys[0]);
+                drag.Item1.IsSelected = false;
+                var transition = Assert.IsType<Intersection>(downstream.EndpointA);
+                Assert.Same(transition, upstream.EndpointB);
+
+                new UndoCmd(1).Process(city);
+                Assert.False(city.Intersections.Contains(transition));
+                Assert.Same(upstream, Assert.IsType<SegFan>(downstream.EndpointA).Single());
+                Assert.Same(downstream, Assert.IsType<SegFan>(upstream.EndpointB).Single());
+
+                new RedoCmd(1).Process(city);
+                Assert.Same(transition, downstream.EndpointA);
+                Assert.Same(transition, upstream.EndpointB);
+                new UndoCmd(1).Process(city);
+            }
+        }
     }
 }

@@ -1782,10 +1782,12 @@ namespace WindowsGame1.CityXaml_1_0_7
         }
 
         SegFan fanForHistoryActionCreation = null;
+        Dictionary<RoadSeg, IRoadEndpoint> fanEndsForHistoryActionCreation = null;
 
         private void creatingTransitionAtStart_moveStarted()
         {
             fanForHistoryActionCreation = this.EndpointA as SegFan;
+            fanEndsForHistoryActionCreation = fanForHistoryActionCreation.ToDictionary(stub => stub, stub => stub.EndpointB);
 
             // Dragging a transition handle replaces the fan with a new intersection. Each fan
             // neighbour becomes a crossing source into this segment, mapped by width change.
@@ -1812,6 +1814,7 @@ namespace WindowsGame1.CityXaml_1_0_7
         {
             // only need this for creating the history action
             fanForHistoryActionCreation = this.EndpointB as SegFan;
+            fanEndsForHistoryActionCreation = fanForHistoryActionCreation.ToDictionary(seg => seg, seg => seg.EndpointA);
 
             Intersection trans = new Intersection(this.City);
             foreach (RoadSeg seg in (this.EndpointB as SegFan))
@@ -1850,6 +1853,8 @@ namespace WindowsGame1.CityXaml_1_0_7
             CircularArc tempFinalGeom = this.editingGeom.Clone();
             RoadSeg tempRoadSeg = this;
             Intersection tempIntersection = (this.EndpointA as Intersection);
+            SegFan tempFan = fanForHistoryActionCreation;
+            Dictionary<RoadSeg, IRoadEndpoint> tempFanEnds = fanEndsForHistoryActionCreation;
 
             action.Redo = () =>
             {
@@ -1859,14 +1864,18 @@ namespace WindowsGame1.CityXaml_1_0_7
                 tempRoadSeg.UpdateCurvature(null, new EditPointEventArgs(tempFinalGeom.CurvatureCtrlPt));
                 tempRoadSeg.MoveEnded(null, new EditPointEndMoveEventArgs(false));
                 tempRoadSeg.EndpointA = tempIntersection;
+                foreach (RoadSeg stub in tempFan)
+                    stub.EndpointB = tempIntersection;
                 tempRoadSeg.City.Intersections.Add(tempIntersection);
             };
             action.Undo = () =>
             {
-                // Undo detaches the intersection before restoring the geometry. The neighbours'
-                // endpoints still point at the intersection.
+                // Undo detaches the intersection and puts the fan back on this segment and the
+                // neighbours' own ends before restoring the geometry.
                 tempRoadSeg.City.Intersections.Remove(tempIntersection);
-                tempRoadSeg.EndpointA = null;
+                tempRoadSeg.EndpointA = tempFan;
+                foreach (KeyValuePair<RoadSeg, IRoadEndpoint> stubEnd in tempFanEnds)
+                    stubEnd.Key.EndpointB = stubEnd.Value;
                 tempRoadSeg.MoveStarted();
                 tempRoadSeg.UpdateCoord1(null, new EditPointEventArgs(tempInitGeom.Coord1));
                 tempRoadSeg.UpdateCoord2(null, new EditPointEventArgs(tempInitGeom.Coord2));
@@ -1890,6 +1899,8 @@ namespace WindowsGame1.CityXaml_1_0_7
             CircularArc tempFinalGeom = this.editingGeom.Clone();
             RoadSeg tempRoadSeg = this;
             Intersection tempIntersection = (this.EndpointB as Intersection);
+            SegFan tempFan = fanForHistoryActionCreation;
+            Dictionary<RoadSeg, IRoadEndpoint> tempFanEnds = fanEndsForHistoryActionCreation;
 
             action.Redo = () =>
             {
@@ -1899,12 +1910,16 @@ namespace WindowsGame1.CityXaml_1_0_7
                 tempRoadSeg.UpdateCurvature(null, new EditPointEventArgs(tempFinalGeom.CurvatureCtrlPt));
                 tempRoadSeg.MoveEnded(null, new EditPointEndMoveEventArgs(false));
                 tempRoadSeg.EndpointB = tempIntersection;
+                foreach (RoadSeg seg in tempFan)
+                    seg.EndpointA = tempIntersection;
                 tempRoadSeg.City.Intersections.Add(tempIntersection);
             };
             action.Undo = () =>
             {
                 tempRoadSeg.City.Intersections.Remove(tempIntersection);
-                tempRoadSeg.EndpointB = null;
+                tempRoadSeg.EndpointB = tempFan;
+                foreach (KeyValuePair<RoadSeg, IRoadEndpoint> segEnd in tempFanEnds)
+                    segEnd.Key.EndpointA = segEnd.Value;
                 tempRoadSeg.MoveStarted();
                 tempRoadSeg.UpdateCoord1(null, new EditPointEventArgs(tempInitGeom.Coord1));
                 tempRoadSeg.UpdateCoord2(null, new EditPointEventArgs(tempInitGeom.Coord2));
