@@ -299,5 +299,33 @@ namespace Tests
                 new UndoCmd(1).Process(city);
             }
         }
+
+        /// <summary>
+        /// A road started on the side of another road splits it at once; leaving the mode before
+        /// the first segment is done puts the other road back, and the next road starts free.
+        /// </summary>
+        [Fact]
+        public void RoadsCreateMode_EndBeforeTheFirstSegment_ReversesTheSideSplit()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var segs = city.GetAllSegsInRoads().ToList();
+            int intersections = city.Intersections.Count, roads = city.Roads.Count;
+            var mode = new RoadsCreateMode(city);
+            mode.Activate(null);
+
+            mode.SingleClick(new Vector2(-350, -7), new Keys[0]);
+            Assert.NotEqual(intersections, city.Intersections.Count);
+            mode.End();
+            Assert.Equal(intersections, city.Intersections.Count);
+            Assert.Equal(roads, city.Roads.Count);
+            Assert.Equal(segs.OrderBy(rs => rs.ID), city.GetAllSegsInRoads().OrderBy(rs => rs.ID));
+
+            mode.Activate(null);
+            mode.SingleClick(new Vector2(200, 200), new Keys[0]);
+            mode.Hover(new Vector2(200, 300), new Keys[0]);
+            mode.Hover(new Vector2(200, 300), new Keys[0]);
+            Assert.Null(city.Roads.Last().Segments.Single().EndpointA);
+        }
     }
 }

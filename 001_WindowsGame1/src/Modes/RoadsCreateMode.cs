@@ -88,15 +88,22 @@ namespace WindowsGame1.Modes
 
       public override void End()
       {
-         // Any uncommitted seg is dropped, and a road left with no segs is removed from the city.
+         // Any uncommitted seg is dropped, and a road left with no segs is removed from the city
+         // along with the split of the road it started on, as RightClick does.
          if (segCurrentlyCreating != null) roadCurrentlyCreating.Segments.Remove(segCurrentlyCreating);
 
          if (roadCurrentlyCreating != null && roadCurrentlyCreating.Segments.Count == 0)
+         {
             City.Roads.Remove(roadCurrentlyCreating);
+            startOrEndSplit?.ReverseChanges();
+         }
 
 
          segCurrentlyCreating = null;
          roadCurrentlyCreating = null;
+         startOrEndSplit = null;
+         pendingSrcIntersection = null;
+         pendingSrcSegment = null;
          drawSnapLocationExistingEndpoint = null;
       }
 
