@@ -327,5 +327,54 @@ namespace Tests
             mode.Hover(new Vector2(200, 300), new Keys[0]);
             Assert.Null(city.Roads.Last().Segments.Single().EndpointA);
         }
+
+        /// <summary>
+        /// A road drawn across another one close to the join of two of its segments, near the
+        /// portal that feeds it; undo links the crossed road to its portal and to its next
+        /// segment again.
+        /// </summary>
+        [Fact]
+        public void RoadsCreateMode_CrossingNearAJoin_UndoRelinksTheCrossedRoad()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var road = city.Roads.First();
+            RoadSeg first = road.Segments[0], second = road.Segments[1];
+            var portal = city.Portals.First();
+            int intersections = city.Intersections.Count;
+            var mode = new RoadsCreateMode(city);
+            mode.Activate(null);
+
+            mode.SingleClick(new Vector2(-203.5f, 60), new Keys[0]);
+            mode.SingleClick(new Vector2(-203.5f, -60), new Keys[0]);
+            mode.SingleClick(new Vector2(-203.25f, 0), new Keys[0]);
+            Assert.False(road.Segments.Contains(first));
+            Assert.NotEqual(intersections, city.Intersections.Count);
+
+            new UndoCmd(1).Process(city);
+            Assert.Equal(intersections, city.Intersections.Count);
+            Assert.True(road.Segments.Contains(first));
+            Assert.Same(first, portal.GeneratorOutput);
+            Assert.Same(portal, first.EndpointA);
+            Assert.Same(second, Assert.IsType<SegFan>(first.EndpointB).Single());
+            Assert.Same(first, Assert.IsType<SegFan>(second.EndpointA).Single());
+        }
+
+        /// <summary>
+        /// A road that ends at an angle inside another road's pavement conflicts with it: the end
+        /// caps are tested against that road's own edges.
+        /// </summary>
+        [Fact]
+        public void RoadSplit_RoadEndingAtAnAngleInsideAnotherRoad_Conflicts()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var crossed = city.Roads.First().Segments[0];
+            var end = new Vector2(-350, -10);
+            var seg = RoadSeg.CreateStraight(city, end + new Vector2(-1, 1) * 80 / (float)Math.Sqrt(2), end, crossed.Attributes);
+            var lists = RoadSplit.GetCombinedClearPeriods(seg, null, null);
+            Assert.Contains(lists.Existing[crossed], period => period.Conflicting.Contains(seg));
+            Assert.Contains(lists.New, period => period.Conflicting.Contains(crossed));
+        }
     }
 }

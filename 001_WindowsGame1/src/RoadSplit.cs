@@ -45,10 +45,11 @@ namespace WindowsGame1
 				otherRoad.Segments.Add(otherRs);
 
 				// Undo restores the segment lists and notifications but leaves the endpoints on
-				// the split pieces unchanged.
+				// the split pieces unchanged. The pieces are asked for the junctions, as a portal
+				// unlinked the original when it took a piece.
 				otherRs.City.Intersections.Remove(NewI);
-				otherRs.EndpointA?.NotifyOfReplacement(otherRs_split1, otherRs);
-				otherRs.EndpointB?.NotifyOfReplacement(otherRs_split2, otherRs);
+				otherRs_split1.EndpointA?.NotifyOfReplacement(otherRs_split1, otherRs);
+				otherRs_split2.EndpointB?.NotifyOfReplacement(otherRs_split2, otherRs);
 			}
 		}
 
@@ -139,10 +140,19 @@ namespace WindowsGame1
 					RoadSeg firstReplacement = list[0].Value;
 					RoadSeg lastReplacement = list[list.Count - 1].Value;
 
+					// The replacements are asked for the junctions, as a portal unlinked the original
+					// when it took the replacement. A neighbouring fan that was told the replacement
+					// is null dropped the original, so the original is linked into it again.
 					if (firstReplacement != null)
-						entry.OriginalSeg.EndpointA?.NotifyOfReplacement(firstReplacement, entry.OriginalSeg);
+						firstReplacement.EndpointA?.NotifyOfReplacement(firstReplacement, entry.OriginalSeg);
+					else if (entry.OriginalSeg.EndpointA is SegFan)
+						foreach (RoadSeg before in (entry.OriginalSeg.EndpointA as SegFan).ToList())
+							RoadSeg.LinkRoadSegsWithFanIfAppropriate(before, entry.OriginalSeg);
 					if (lastReplacement != null)
-						entry.OriginalSeg.EndpointB?.NotifyOfReplacement(lastReplacement, entry.OriginalSeg);
+						lastReplacement.EndpointB?.NotifyOfReplacement(lastReplacement, entry.OriginalSeg);
+					else if (entry.OriginalSeg.EndpointB is SegFan)
+						foreach (RoadSeg after in (entry.OriginalSeg.EndpointB as SegFan).ToList())
+							RoadSeg.LinkRoadSegsWithFanIfAppropriate(entry.OriginalSeg, after);
 				}
 			}
 		}
@@ -651,11 +661,11 @@ namespace WindowsGame1
 
 			// Here the caps cross the new segment's ends and are tested against the circles around
 			// the existing segment's centre, so the creating edge is 2.
-			List<Vector2> intersStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(rawRadiusNew), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
-			List<Vector2> intersEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(rawRadiusNew), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
+			List<Vector2> intersStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(rawRadiusExisting), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
+			List<Vector2> intersEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(rawRadiusExisting), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
 
-			List<Vector2> intersRawStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusNew), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
-			List<Vector2> intersRawEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusNew), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
+			List<Vector2> intersRawStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
+			List<Vector2> intersRawEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
 
 			helper(rsNew, rsExisting, intersStartPoints_flipped, results, 0, 2);
 			helper(rsNew, rsExisting, intersEndPoints_flipped, results, 0, 2);
@@ -742,8 +752,9 @@ namespace WindowsGame1
 				}
 				if(hsToRemove.Count == 0)
 				{
-					// no existing combos, so add the new one. This is the simple case.
-					AllCombos.Add(newCombo);
+					// no existing combos, so add a copy of the new one, which later sets may extend
+					// without touching the caller's set. This is the simple case.
+					AllCombos.Add(new HashSet<RoadSeg>(newCombo));
 					return;
 				}
 				if(hsToRemove.Count == 1)
