@@ -376,5 +376,59 @@ namespace Tests
             Assert.Contains(lists.Existing[crossed], period => period.Conflicting.Contains(seg));
             Assert.Contains(lists.New, period => period.Conflicting.Contains(crossed));
         }
+
+        /// <summary>
+        /// A crossing from a segment at one intersection into a segment at another merges the two;
+        /// undo gives the losing segment its own intersection back.
+        /// </summary>
+        [Fact]
+        public void NewCrossingMode_MergingTwoIntersections_UndoRestoresTheEnds()
+        {
+            MyUIManager.Instance = new MyWinFormsPlatformUIManager();
+            var city = new TIntersection().GetSample();
+            RoadSeg from = city.Roads.First().Segments[2];
+            var other = new Intersection(city);
+            city.Intersections.Add(other);
+            var road = new Road(city);
+            city.Roads.Add(road);
+            var to = RoadSeg.CreateStraight(city, new Vector2(-60, 60), new Vector2(-60, 160), from.Attributes);
+            road.Segments.Add(to);
+            to.EndpointA = other;
+            Intersection kept = (Intersection)from.EndpointB;
+
+            using (var surface = new Panel())
+            using (var game = new Game1(surface.Handle, null))
+            {
+                var fromLs = from.LaneSegments[0];
+                var steps = new List<Tuple<FrameDebugInfo, Action>>
+                {
+                    Tuple.Create<FrameDebugInfo, Action>(frame(null, 16, new LoadGameCmd(city)), () => { }),
+                    Tuple.Create<FrameDebugInfo, Action>(frame(null, 16, new ModeCmd(game.ModeList.First(m => m is NewCrossingMode))), () => { }),
+                    Tuple.Create<FrameDebugInfo, Action>(frame(fromLs.GetLocation(fromLs.CurveCompensatedLength - 3), 16, new ClickCmd()), () => { }),
+                    Tuple.Create<FrameDebugInfo, Action>(frame(to.LaneSegments[0].GetLocation(3), 16, new ClickCmd()), () =>
+                    {
+                        Assert.Same(kept, to.EndpointA);
+                        Assert.Contains(kept.Crossings, cr => cr.Src == from && cr.Dest == to);
+                    }),
+                    Tuple.Create<FrameDebugInfo, Action>(frame(null, 16, new UndoCmd(1)), () =>
+                    {
+                        Assert.Same(other, to.EndpointA);
+                        Assert.Same(kept, from.EndpointB);
+                        Assert.DoesNotContain(kept.Crossings, cr => cr.Dest == to);
+                    }),
+                };
+                int index = 0;
+                game.IsMouseInWindow = () => false;
+                game.GetMockFrame = () => steps[index].Item1;
+                game.AfterMockFrameProcessed = () =>
+                {
+                    steps[index].Item2();
+                    if (++index == steps.Count)
+                        game.Exit();
+                };
+                game.Run();
+                Assert.Equal(steps.Count, index);
+            }
+        }
     }
 }

@@ -273,6 +273,8 @@ namespace WindowsGame1.Modes
             // endpoints Redo set.
             bool mustSetFromEndpoint = (tempFrom.EndpointB != tempIntersection);
             bool mustSetToEndpoint = (tempTo.EndpointA != tempIntersection);
+            IRoadEndpoint oldFromEndpoint = tempFrom.EndpointB;
+            IRoadEndpoint oldToEndpoint = tempTo.EndpointA;
 
             CrossingInfo newCrossing = new CrossingInfo(City);
             // Built before Redo runs because it reads the current endpoints, which Redo then
@@ -305,9 +307,9 @@ namespace WindowsGame1.Modes
                 }
                 tempIntersection.AssociateRoads(newCrossing);
             };
-            // Undo runs the steps in reverse order. Endpoints set by Redo go back to null, which
-            // is not the merged-away intersection they held before, while its crossings are
-            // returned to it.
+            // Undo runs the steps in reverse order. Endpoints set by Redo go back to what they
+            // held before, the merged-away intersection included, and its crossings are returned
+            // to it.
             addCrossingAction.Undo = () =>
             {
                 tempIntersection.Crossings.Remove(newCrossing);
@@ -317,11 +319,11 @@ namespace WindowsGame1.Modes
                 }
                 if (mustSetFromEndpoint)
                 {
-                    tempFrom.EndpointB = null;
+                    tempFrom.EndpointB = oldFromEndpoint;
                 }
                 if (mustSetToEndpoint)
                 {
-                    tempTo.EndpointA = null;
+                    tempTo.EndpointA = oldToEndpoint;
                 }
                 if (crossingTransferResult != null)
                 {
