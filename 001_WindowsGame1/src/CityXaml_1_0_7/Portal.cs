@@ -352,10 +352,10 @@ namespace WindowsGame1.CityXaml_1_0_7
                     }
                 }
 
-                if (bestOutSeg != null)
+                if (bestOutSeg != null && GeneratorOutput == null)
                     GeneratorOutput = bestOutSeg;
 
-                if (bestInSeg != null)
+                if (bestInSeg != null && FinalizerInput2 == null)
                     FinalizerInput2 = bestInSeg;
             }
 
