@@ -302,7 +302,8 @@ namespace Tests
 
         /// <summary>
         /// A road started on the side of another road splits it at once; leaving the mode before
-        /// the first segment is done puts the other road back, and the next road starts free.
+        /// the first segment is done puts the other road back, linked to its portal, and the next
+        /// road starts free.
         /// </summary>
         [Fact]
         public void RoadsCreateMode_EndBeforeTheFirstSegment_ReversesTheSideSplit()
@@ -320,6 +321,13 @@ namespace Tests
             Assert.Equal(intersections, city.Intersections.Count);
             Assert.Equal(roads, city.Roads.Count);
             Assert.Equal(segs.OrderBy(rs => rs.ID), city.GetAllSegsInRoads().OrderBy(rs => rs.ID));
+            Assert.All(city.Portals, portal =>
+            {
+                Assert.Contains(portal.GeneratorOutput, segs);
+                Assert.Same(portal, portal.GeneratorOutput.EndpointA);
+                Assert.Contains(portal.FinalizerInput2, segs);
+                Assert.Same(portal, portal.FinalizerInput2.EndpointB);
+            });
 
             mode.Activate(null);
             mode.SingleClick(new Vector2(200, 200), new Keys[0]);
