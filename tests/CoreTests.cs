@@ -242,5 +242,201 @@ namespace Tests
                 Assert.IsType<WindowsGame1.CityXaml_1_0_7.TrafficControllers.TimedTrafficLight>(isec.Controller);
             }
         }
+
+        /// <summary>
+        /// A reversed road runs its segments last to first, each one ending where the next
+        /// begins.
+        /// </summary>
+        [Fact]
+        public void Road_CloneReverse_ChainsTheReversedSegments()
+        {
+            MyUIManager.Instance = null;
+            var road = new TIntersection().GetSample().Roads.First();
+            var reversed = road.CloneReverse();
+            Assert.Equal(3, reversed.Segments.Count);
+            Assert.True(Vector2.Distance(road.Segments.Last().Coord2, reversed.Segments.First().Coord1) < 0.01f);
+            for (int i = 0; i < reversed.Segments.Count - 1; i++)
+                Assert.True(Vector2.Distance(reversed.Segments[i].Coord2, reversed.Segments[i + 1].Coord1) < 0.01f);
+        }
+
+        /// <summary>
+        /// Dragging a transition handle at either end of a segment whose neighbour has other lanes
+        /// puts an intersection between them; undo puts the fan back on both, redo the
+        /// intersection.
+        /// </summary>
+        [Fact]
+        public void TransitionHandleDrag_UndoRestoresTheFan()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var mode = new EditMode(city);
+            mode.Activate(null);
+            var road = city.Roads.First();
+            RoadSeg upstream = road.Segments[1], downstream = road.Segments[2];
+            Assert.NotSame(upstream.Attributes, downstream.Attributes);
+
+            // The start handle of the downstream segment lies 5 to the left of the join, the end
+            // handle of the upstream one 5 to the right.
+            foreach (var drag in new[] { Tuple.Create(downstream, new Vector2(-100, 5)), Tuple.Create(upstream, new Vector2(-100, -5)) })
+            {
+                drag.Item1.IsSelected = true;
+                Game1.WorldMousePos = drag.Item2;
+                Assert.True(mode.StartDrag(drag.Item2, new Keys[0]));
+                mode.Drag(drag.Item2, drag.Item2 + new Vector2(-2, 0), new Keys[0]);
+                mode.EndDrag(drag.Item2 + new Vector2(-2, 0), new Keys[0]);
+                drag.Item1.IsSelected = false;
+                var transition = Assert.IsType<Intersection>(downstream.EndpointA);
+                Assert.Same(transition, upstream.EndpointB);
+
+                new UndoCmd(1).Process(city);
+                Assert.False(city.Intersections.Contains(transition));
+                Assert.Same(upstream, Assert.IsType<SegFan>(downstream.EndpointA).Single());
+                Assert.Same(downstream, Assert.IsType<SegFan>(upstream.EndpointB).Single());
+
+                new RedoCmd(1).Process(city);
+                Assert.Same(transition, downstream.EndpointA);
+                Assert.Same(transition, upstream.EndpointB);
+                new UndoCmd(1).Process(city);
+            }
+        }
+
+        /// <summary>
+        /// A road started on the side of another road splits it at once; leaving the mode before
+        /// the first segment is done puts the other road back, linked to its portal, and the next
+        /// road starts free.
+        /// </summary>
+        [Fact]
+        public void RoadsCreateMode_EndBeforeTheFirstSegment_ReversesTheSideSplit()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var segs = city.GetAllSegsInRoads().ToList();
+            int intersections = city.Intersections.Count, roads = city.Roads.Count;
+            var mode = new RoadsCreateMode(city);
+            mode.Activate(null);
+
+            mode.SingleClick(new Vector2(-350, -7), new Keys[0]);
+            Assert.NotEqual(intersections, city.Intersections.Count);
+            mode.End();
+            Assert.Equal(intersections, city.Intersections.Count);
+            Assert.Equal(roads, city.Roads.Count);
+            Assert.Equal(segs.OrderBy(rs => rs.ID), city.GetAllSegsInRoads().OrderBy(rs => rs.ID));
+            Assert.All(city.Portals, portal =>
+            {
+                Assert.Contains(portal.GeneratorOutput, segs);
+                Assert.Same(portal, portal.GeneratorOutput.EndpointA);
+                Assert.Contains(portal.FinalizerInput2, segs);
+                Assert.Same(portal, portal.FinalizerInput2.EndpointB);
+            });
+
+            mode.Activate(null);
+            mode.SingleClick(new Vector2(200, 200), new Keys[0]);
+            mode.Hover(new Vector2(200, 300), new Keys[0]);
+            mode.Hover(new Vector2(200, 300), new Keys[0]);
+            Assert.Null(city.Roads.Last().Segments.Single().EndpointA);
+        }
+
+        /// <summary>
+        /// A road drawn across another one close to the join of two of its segments, near the
+        /// portal that feeds it; undo links the crossed road to its portal and to its next
+        /// segment again.
+        /// </summary>
+        [Fact]
+        public void RoadsCreateMode_CrossingNearAJoin_UndoRelinksTheCrossedRoad()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var road = city.Roads.First();
+            RoadSeg first = road.Segments[0], second = road.Segments[1];
+            var portal = city.Portals.First();
+            int intersections = city.Intersections.Count;
+            var mode = new RoadsCreateMode(city);
+            mode.Activate(null);
+
+            mode.SingleClick(new Vector2(-203.5f, 60), new Keys[0]);
+            mode.SingleClick(new Vector2(-203.5f, -60), new Keys[0]);
+            mode.SingleClick(new Vector2(-203.25f, 0), new Keys[0]);
+            Assert.False(road.Segments.Contains(first));
+            Assert.NotEqual(intersections, city.Intersections.Count);
+
+            new UndoCmd(1).Process(city);
+            Assert.Equal(intersections, city.Intersections.Count);
+            Assert.True(road.Segments.Contains(first));
+            Assert.Same(first, portal.GeneratorOutput);
+            Assert.Same(portal, first.EndpointA);
+            Assert.Same(second, Assert.IsType<SegFan>(first.EndpointB).Single());
+            Assert.Same(first, Assert.IsType<SegFan>(second.EndpointA).Single());
+        }
+
+        /// <summary>
+        /// A road that ends at an angle inside another road's pavement conflicts with it: the end
+        /// caps are tested against that road's own edges.
+        /// </summary>
+        [Fact]
+        public void RoadSplit_RoadEndingAtAnAngleInsideAnotherRoad_Conflicts()
+        {
+            MyUIManager.Instance = null;
+            var city = new TIntersection().GetSample();
+            var crossed = city.Roads.First().Segments[0];
+            var end = new Vector2(-350, -10);
+            var seg = RoadSeg.CreateStraight(city, end + new Vector2(-1, 1) * 80 / (float)Math.Sqrt(2), end, crossed.Attributes);
+            var lists = RoadSplit.GetCombinedClearPeriods(seg, null, null);
+            Assert.Contains(lists.Existing[crossed], period => period.Conflicting.Contains(seg));
+            Assert.Contains(lists.New, period => period.Conflicting.Contains(crossed));
+        }
+
+        /// <summary>
+        /// A crossing from a segment at one intersection into a segment at another merges the two;
+        /// undo gives the losing segment its own intersection back.
+        /// </summary>
+        [Fact]
+        public void NewCrossingMode_MergingTwoIntersections_UndoRestoresTheEnds()
+        {
+            MyUIManager.Instance = new MyWinFormsPlatformUIManager();
+            var city = new TIntersection().GetSample();
+            RoadSeg from = city.Roads.First().Segments[2];
+            var other = new Intersection(city);
+            city.Intersections.Add(other);
+            var road = new Road(city);
+            city.Roads.Add(road);
+            var to = RoadSeg.CreateStraight(city, new Vector2(-60, 60), new Vector2(-60, 160), from.Attributes);
+            road.Segments.Add(to);
+            to.EndpointA = other;
+            Intersection kept = (Intersection)from.EndpointB;
+
+            using (var surface = new Panel())
+            using (var game = new Game1(surface.Handle, null))
+            {
+                var fromLs = from.LaneSegments[0];
+                var steps = new List<Tuple<FrameDebugInfo, Action>>
+                {
+                    Tuple.Create<FrameDebugInfo, Action>(frame(null, 16, new LoadGameCmd(city)), () => { }),
+                    Tuple.Create<FrameDebugInfo, Action>(frame(null, 16, new ModeCmd(game.ModeList.First(m => m is NewCrossingMode))), () => { }),
+                    Tuple.Create<FrameDebugInfo, Action>(frame(fromLs.GetLocation(fromLs.CurveCompensatedLength - 3), 16, new ClickCmd()), () => { }),
+                    Tuple.Create<FrameDebugInfo, Action>(frame(to.LaneSegments[0].GetLocation(3), 16, new ClickCmd()), () =>
+                    {
+                        Assert.Same(kept, to.EndpointA);
+                        Assert.Contains(kept.Crossings, cr => cr.Src == from && cr.Dest == to);
+                    }),
+                    Tuple.Create<FrameDebugInfo, Action>(frame(null, 16, new UndoCmd(1)), () =>
+                    {
+                        Assert.Same(other, to.EndpointA);
+                        Assert.Same(kept, from.EndpointB);
+                        Assert.DoesNotContain(kept.Crossings, cr => cr.Dest == to);
+                    }),
+                };
+                int index = 0;
+                game.IsMouseInWindow = () => false;
+                game.GetMockFrame = () => steps[index].Item1;
+                game.AfterMockFrameProcessed = () =>
+                {
+                    steps[index].Item2();
+                    if (++index == steps.Count)
+                        game.Exit();
+                };
+                game.Run();
+                Assert.Equal(steps.Count, index);
+            }
+        }
     }
 }
