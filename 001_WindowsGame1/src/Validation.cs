@@ -149,13 +149,13 @@ namespace WindowsGame1
                         Intersection it = rs.EndpointA as Intersection;
                         // The reverse direction: a segment starting at an intersection should be
                         // some crossing's Dest there.
-                        CrossingInfo foro = (it.Crossings.Where(c => c.Dest == rs)).FirstOrDefault();
+                        CrossingInfo crossing = (it.Crossings.Where(c => c.Dest == rs)).FirstOrDefault();
 
                     }
                     if (rs.EndpointB is Intersection)
                     {
                         Intersection it = rs.EndpointB as Intersection;
-                        CrossingInfo foro = (it.Crossings.Where(c => c.Src == rs)).FirstOrDefault();
+                        CrossingInfo crossing = (it.Crossings.Where(c => c.Src == rs)).FirstOrDefault();
                     }
                 }
             }
