@@ -44,7 +44,7 @@ namespace WindowsGame1
             }
         }
 
-        private static void checkAllCrossinPairs(City city)
+        private static void checkAllCrossingPairs(City city)
         {
             foreach (Intersection it in city.Intersections)
             {
