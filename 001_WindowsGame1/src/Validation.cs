@@ -64,7 +64,7 @@ namespace WindowsGame1
         }
     
 
-        internal static void CheckNexIDsAreAboveAllExistingIDs(City city)
+        internal static void CheckNextIDsAreAboveAllExistingIDs(City city)
         {
             // FirstOrDefault on the sequence checks for emptiness without walking all the
             // segments.

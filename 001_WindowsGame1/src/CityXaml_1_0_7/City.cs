@@ -68,7 +68,7 @@ namespace WindowsGame1.CityXaml_1_0_7
             Validation.CheckAllLaneSegsHaveParent(this);
             Validation.CheckAllLaneSegsHaveNext(this);
             Validation.CheckAllVehiclesControllingLsExist(this);
-            Validation.CheckNexIDsAreAboveAllExistingIDs(this);
+            Validation.CheckNextIDsAreAboveAllExistingIDs(this);
             // Loading counts as unchanged even though the fixup above set many properties.
             this.UnsavedChanges = false;
         }
