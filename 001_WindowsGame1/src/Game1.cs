@@ -815,10 +815,10 @@ namespace WindowsGame1
             }
 
             //ACCELERATION INDICATORS
-            var preventCarOverlaps = eventInput.FirstOrDefault(evt => evt is ShowAccelerationCmd);
-            if (preventCarOverlaps != null)
+            var showAccelerationCmd = eventInput.FirstOrDefault(evt => evt is ShowAccelerationCmd);
+            if (showAccelerationCmd != null)
             {
-                drawAccelMarker = (preventCarOverlaps as ShowAccelerationCmd).Value;
+                drawAccelMarker = (showAccelerationCmd as ShowAccelerationCmd).Value;
             }
 
             //LOAD GAME
