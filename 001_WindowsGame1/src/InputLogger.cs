@@ -62,7 +62,7 @@ namespace WindowsGame1
         /// <exception cref="System.Exception"></exception>
         void frameLogFileThread()
         {
-            var slept = false;
+            var dequeued = false;
             FrameDebugInfo frame = null;
 
             // FileName is read again on each pass so that setting it to null stops the loop.
@@ -70,15 +70,15 @@ namespace WindowsGame1
             {
                 // Sleeps only after a pass that found nothing. While frames are queued the loop
                 // drains them back to back.
-                if (!slept)
+                if (!dequeued)
                     Thread.Sleep(500);
 
                 // Copied once so that this pass writes to a single file even if FileName changes
                 // on another thread.
                 var fileNameCache = FileName;
 
-                slept = q.TryDequeue(out frame);
-                if (slept && fileNameCache != null)
+                dequeued = q.TryDequeue(out frame);
+                if (dequeued && fileNameCache != null)
                 {
                     try
                     {
