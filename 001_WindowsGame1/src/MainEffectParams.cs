@@ -40,8 +40,8 @@ namespace WindowsGame1
 
             // shadowMap is found first by a search over Name, and the indexer is used only if that
             // search finds it. When it is missing, ShadowMapParam stays null.
-            var dumb = mainEffect.Parameters.FirstOrDefault((p) => p.Name == "shadowMap");
-            if (dumb != null)
+            var shadowMapParam = mainEffect.Parameters.FirstOrDefault((p) => p.Name == "shadowMap");
+            if (shadowMapParam != null)
                 ShadowMapParam = mainEffect.Parameters["shadowMap"];
 
             LightDirParam = mainEffect.Parameters["lightDir"];
