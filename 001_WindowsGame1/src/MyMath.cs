@@ -306,15 +306,15 @@ namespace WindowsGame1
         private static double CrossProduct(double[] pointA, double[] pointB, double[] pointC)
         {
             double[] ab = new double[2];
-            double[] bc = new double[2];
+            double[] ac = new double[2];
 
             ab[0] = pointB[0] - pointA[0];
             ab[1] = pointB[1] - pointA[1];
 
-            bc[0] = pointC[0] - pointA[0];
-            bc[1] = pointC[1] - pointA[1];
+            ac[0] = pointC[0] - pointA[0];
+            ac[1] = pointC[1] - pointA[1];
 
-            double cross = (ab[0] * bc[1] - ab[1] * bc[0]);
+            double cross = (ab[0] * ac[1] - ab[1] * ac[0]);
             return cross;
         }
 
