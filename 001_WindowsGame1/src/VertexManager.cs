@@ -179,7 +179,7 @@ namespace WindowsGame1
             }
             // Sorts by type name, then by ID, one line per key with its vertex total separated by
             // a tab.
-            foreach (KeyValuePair<Editable, int> p in d.OrderBy(p => p.Key.GetType().Name).ThenBy(p=>(int?)p.Key.ID)) 
+            foreach (KeyValuePair<Editable, int> p in d.OrderBy(p => p.Key.GetType().Name).ThenBy(p=>p.Key.ID)) 
             {
                 string str = string.Format("{0}\t{1}", p.Key, p.Value);
                 res.Add(str);
