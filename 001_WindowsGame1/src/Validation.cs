@@ -44,7 +44,7 @@ namespace WindowsGame1
             }
         }
 
-        private static void checkAllCrossinPairs(City city)
+        private static void checkAllCrossingPairs(City city)
         {
             foreach (Intersection it in city.Intersections)
             {
@@ -64,7 +64,7 @@ namespace WindowsGame1
         }
     
 
-        internal static void CheckNexIDsAreAboveAllExistingIDs(City city)
+        internal static void CheckNextIDsAreAboveAllExistingIDs(City city)
         {
             // FirstOrDefault on the sequence checks for emptiness without walking all the
             // segments.
@@ -149,13 +149,13 @@ namespace WindowsGame1
                         Intersection it = rs.EndpointA as Intersection;
                         // The reverse direction: a segment starting at an intersection should be
                         // some crossing's Dest there.
-                        CrossingInfo foro = (it.Crossings.Where(c => c.Dest == rs)).FirstOrDefault();
+                        CrossingInfo crossing = (it.Crossings.Where(c => c.Dest == rs)).FirstOrDefault();
 
                     }
                     if (rs.EndpointB is Intersection)
                     {
                         Intersection it = rs.EndpointB as Intersection;
-                        CrossingInfo foro = (it.Crossings.Where(c => c.Src == rs)).FirstOrDefault();
+                        CrossingInfo crossing = (it.Crossings.Where(c => c.Src == rs)).FirstOrDefault();
                     }
                 }
             }
