@@ -149,7 +149,7 @@ namespace WinFormsGameUi
             // than rejected.
             zoomTrackBar.Minimum = -24;
             zoomTrackBar.Maximum = 49;
-            zoomTrackBar.Scroll += zoomTrackBar_ValueChanged;
+            zoomTrackBar.Scroll += zoomTrackBar_Scroll;
             var host = new ToolStripControlHost(zoomTrackBar);
             host.Alignment = ToolStripItemAlignment.Right;
             statusStrip1.Items.Add(host);
@@ -207,7 +207,7 @@ namespace WinFormsGameUi
             }
         }
 
-        private void zoomTrackBar_ValueChanged(object sender, EventArgs e)
+        private void zoomTrackBar_Scroll(object sender, EventArgs e)
         {
             // Only Scroll is hooked, not ValueChanged. Setting Value from game_Cam_ZoomChanged
             // therefore does not send a zoom command back to the game.
