@@ -257,8 +257,7 @@ namespace WinFormsGameUi
                 : game.City.EndOfTime;
             runButtonDropDown.SetWorldDateTime(game.City.WorldTime);
 
-            HistoryChangedEventArgs e1 = new HistoryChangedEventArgs(game.City.History);
-            game_History_CountUpdated(null, e1);
+            game_History_CountUpdated(null, new HistoryChangedEventArgs(game.City.History));
 
             toolStripButtonAerial_Click(null, null);
             updateTitleBar();
