@@ -224,7 +224,7 @@ namespace WinFormsGameUi.Panels
             this.numericUpDownTimeGreen.Name = "numericUpDownTimeGreen";
             this.numericUpDownTimeGreen.Size = new Size(120, 23);
             this.numericUpDownTimeGreen.TabIndex = 10;
-            this.numericUpDownTimeGreen.Minimum = -1;
+            this.numericUpDownTimeGreen.Minimum = NumericUpDownWithAuto.AutoValue;
             this.numericUpDownTimeGreen.Maximum = 300;
             this.numericUpDownTimeGreen.Value = 1;
             this.numericUpDownTimeGreen.ValueChanged += new EventHandler(this.numericUpDownTimeGreen_ValueChanged);
