@@ -26,9 +26,9 @@ namespace WindowsGame1.Modes
             // crossings are compared against the hovered one.
             var intsx = c.CrossingPairs[0].Item1.ParentRouter as Intersection;
             var conflicts = Intersection.GetConflictingCrossings(intsx.Crossings, c);
-            foreach (var osegpairs in conflicts)
-                foreach (var rsg in osegpairs.CrossingPairs)
-                    foreach (var seg in rsg.Segments)
+            foreach (var crossing in conflicts)
+                foreach (var pair in crossing.CrossingPairs)
+                    foreach (var seg in pair.Segments)
                         toDraw.Add(new Tuple<RoadSeg, Color>(seg, Color.PaleVioletRed));
         }
         public override void ModeSpecificDraw(VertexManager vertices, Keys[] keys)

@@ -47,9 +47,9 @@ namespace WindowsGame1.Modes
                     // full conflict list on every loop pass, so the same segments may be added
                     // more than once.
                     var lsconflicts = Intersection.GetConflictingCrossings(conflicts);
-                    foreach (var osegpairs in lsconflicts)
-                        foreach (var rsg in osegpairs.CrossingPairs)
-                            foreach (var seg in rsg.Segments)
+                    foreach (var crossing in lsconflicts)
+                        foreach (var pair in crossing.CrossingPairs)
+                            foreach (var seg in pair.Segments)
                                 toDraw.Add(new Tuple<RoadSeg, Color>(seg, Color.PaleVioletRed));
                 }
 
