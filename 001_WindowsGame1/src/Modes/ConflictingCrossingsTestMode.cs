@@ -33,8 +33,8 @@ namespace WindowsGame1.Modes
         }
         public override void ModeSpecificDraw(VertexManager vertices, Keys[] keys)
         {
-            foreach (var twt in toDraw)
-                twt.Item1.DrawHoveredOrSelected(vertices, twt.Item2);
+            foreach (var entry in toDraw)
+                entry.Item1.DrawHoveredOrSelected(vertices, entry.Item2);
         }
     }
 }
