@@ -115,8 +115,8 @@ namespace WindowsGame1.Modes
                 game.EventInput.Add(new SetClothoidReflectionCmd(value));
             };
 
-            MyUI.ShowDialogRequest myreq = new MyUI.ShowDialogRequest() { Form = frm };
-            MyUI.MyUIManager.Instance?.ShowDialog(myreq);
+            MyUI.ShowDialogRequest request = new MyUI.ShowDialogRequest() { Form = frm };
+            MyUI.MyUIManager.Instance?.ShowDialog(request);
         }
 
         public override void ModeSpecificDraw(VertexManager vertices, Keys[] keys)
