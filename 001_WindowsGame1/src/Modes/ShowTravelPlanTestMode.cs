@@ -102,14 +102,14 @@ namespace WindowsGame1.Modes
             RoadSeg rs = ls.RoadSeg;
             // The arc is half a unit narrower than the lane so neighbouring lanes stay visibly
             // apart; with a lane width of 3 it is 2.5 wide.
-            float heartbeatAmp = rs.Attributes.LaneWidth - 0.5f;
+            float width = rs.Attributes.LaneWidth - 0.5f;
             // Offset by the lane centre along the segment direction, then by half the thickness,
             // so the stroke is centred relative to the lane; radius 50, centre 2, direction 1,
             // thickness 2.5 gives 49.25.
-            double r = rs.Radius - rs.Direction * p + heartbeatAmp / 2;
+            double r = rs.Radius - rs.Direction * p + width / 2;
 
             vertices.Add(ShapeHelper.Arc(rs.Center, r, rs.StartAngle, rs.EndAngle,
-                color, heartbeatAmp, 0.4f));
+                color, width, 0.4f));
         }
     }
 }
