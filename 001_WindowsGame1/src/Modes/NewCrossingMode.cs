@@ -151,23 +151,23 @@ namespace WindowsGame1.Modes
         /// </summary>
         private static SurvivingResult getSurvivingIntersection(RoadSeg fromClicked, RoadSeg toClicked)
         {
-            Intersection fromSeg = fromClicked.EndpointB as Intersection;
-            Intersection toSeg = toClicked.EndpointA as Intersection;
+            Intersection fromIntersection = fromClicked.EndpointB as Intersection;
+            Intersection toIntersection = toClicked.EndpointA as Intersection;
 
-            if (fromSeg.Controller != null && toSeg.Controller == null)
+            if (fromIntersection.Controller != null && toIntersection.Controller == null)
                 return SurvivingResult.From;
-            if (fromSeg.Controller == null && toSeg.Controller != null)
+            if (fromIntersection.Controller == null && toIntersection.Controller != null)
                 return SurvivingResult.To;
-            if (fromSeg.Controller != null && toSeg.Controller != null)
+            if (fromIntersection.Controller != null && toIntersection.Controller != null)
             {
-                if (fromSeg.Controller.Stages.Count > toSeg.Controller.Stages.Count)
+                if (fromIntersection.Controller.Stages.Count > toIntersection.Controller.Stages.Count)
                     return SurvivingResult.From;
-                if (fromSeg.Controller.Stages.Count < toSeg.Controller.Stages.Count)
+                if (fromIntersection.Controller.Stages.Count < toIntersection.Controller.Stages.Count)
                     return SurvivingResult.To;
             }
-            if (fromSeg.Crossings.Count > toSeg.Crossings.Count)
+            if (fromIntersection.Crossings.Count > toIntersection.Crossings.Count)
                 return SurvivingResult.From;
-            if (fromSeg.Crossings.Count < toSeg.Crossings.Count)
+            if (fromIntersection.Crossings.Count < toIntersection.Crossings.Count)
                 return SurvivingResult.To;
             return SurvivingResult.From;
         }
