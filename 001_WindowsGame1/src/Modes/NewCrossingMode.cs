@@ -478,13 +478,13 @@ namespace WindowsGame1.Modes
                 tan = seg.Tan(dist),
                 norm = seg.Normal(dist);
 
-            float thickness = 1, wtstroke = 0.5f, diam = 2;
+            float thickness = 1, elevation = 0.5f, diam = 2;
             Vector2 afterI = oneI + tan * diam,
                    afterI2 = twoI + tan * diam,
                    beforeI = oneI - tan * diam,
                    beforeI2 = twoI - tan * diam;
-            vertices.Add(ShapeHelper.LineCentered(afterI, afterI2, Color.LightGreen, thickness, wtstroke));
-            vertices.Add(ShapeHelper.LineCentered(beforeI, beforeI2, Color.LightGreen, thickness, wtstroke));
+            vertices.Add(ShapeHelper.LineCentered(afterI, afterI2, Color.LightGreen, thickness, elevation));
+            vertices.Add(ShapeHelper.LineCentered(beforeI, beforeI2, Color.LightGreen, thickness, elevation));
 
             int numberOfVerticesPerHalfCircle = 21;
             Vector2[] front = new Vector2[numberOfVerticesPerHalfCircle],
@@ -499,8 +499,8 @@ namespace WindowsGame1.Modes
             }
             for (int i = 0; i < numberOfVerticesPerHalfCircle - 1; i++)
             {
-                vertices.Add(ShapeHelper.LineCentered(front[i + 1], front[i], Color.LightGreen, thickness, wtstroke));
-                vertices.Add(ShapeHelper.LineCentered(back[i + 1], back[i], Color.LightGreen, thickness, wtstroke));
+                vertices.Add(ShapeHelper.LineCentered(front[i + 1], front[i], Color.LightGreen, thickness, elevation));
+                vertices.Add(ShapeHelper.LineCentered(back[i + 1], back[i], Color.LightGreen, thickness, elevation));
             }
         }
 
