@@ -71,7 +71,7 @@ namespace WindowsGame1.Modes
 
                         case RoadSeg roadSeg when roadSeg.ParentRouter is Road:
                             var tupleList = new List<Tuple<Road, RoadSeg>>();
-                            tupleList.Add(new Tuple<Road, RoadSeg>((roadSeg as RoadSeg).ParentRouter as Road, sel as RoadSeg));
+                            tupleList.Add(new Tuple<Road, RoadSeg>(roadSeg.ParentRouter as Road, sel as RoadSeg));
                             takeAction_DeleteRoadSegs(tupleList);
                             break;
                     }
