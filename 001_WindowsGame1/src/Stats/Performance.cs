@@ -263,7 +263,7 @@ namespace WindowsGame1.Stats
 								startTicks: start,
 								endTicks: stop,
 								color: getColor(timedFunc) ?? Color.Gray,
-								category: (int)intTimedFunc,
+								category: intTimedFunc,
 								thread: startEvt.Thread.GetValueOrDefault());
 							tmp.Add(span);
 						}
