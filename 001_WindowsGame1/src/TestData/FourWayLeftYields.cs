@@ -201,9 +201,9 @@ namespace WindowsGame1.TestData
 
             for (int i = 0; i < 4; i += 2)
             {
-                foreach (var stage in it.Controller.Stages[(i + 3) % 4].Where(pair =>
+                foreach (var entry in it.Controller.Stages[(i + 3) % 4].Where(pair =>
                      pair.Crossing.SrcFilter.GetType() == typeof(AllRightFilter)))
-                    it.Controller.Stages[i].Add(stage.Crossing, Priority.RightOfWay);
+                    it.Controller.Stages[i].Add(entry.Crossing, Priority.RightOfWay);
             }
 
             return city;
