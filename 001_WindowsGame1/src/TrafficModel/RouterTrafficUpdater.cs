@@ -604,22 +604,22 @@ namespace WindowsGame1.TrafficModel
 
             PlanPreferences result = new PlanPreferences();
             var rankings = vehicle.State.Plan?.Rankings;
-            float LBORowncost = 0;
-            float RBORowncost = 0;
-            float CBORowncost = 0;
+            float leftPlanBias = 0;
+            float rightPlanBias = 0;
+            float currentPlanBias = 0;
             if (vehicle.State.Plan != null && rankings != null)
             {
-                if (Left != null && rankings.ContainsKey(Left)) LBORowncost += rankings[Left].Reachability;
-                if (Right != null && rankings.ContainsKey(Right)) RBORowncost += rankings[Right].Reachability;
-                if (rankings.ContainsKey(vehicle.State.ControllingLs)) CBORowncost += rankings[vehicle.State.ControllingLs].Reachability;
+                if (Left != null && rankings.ContainsKey(Left)) leftPlanBias += rankings[Left].Reachability;
+                if (Right != null && rankings.ContainsKey(Right)) rightPlanBias += rankings[Right].Reachability;
+                if (rankings.ContainsKey(vehicle.State.ControllingLs)) currentPlanBias += rankings[vehicle.State.ControllingLs].Reachability;
             }
 
             if (Left != null)
-                result.Left = new Tuple<LaneSeg, float>(Left, LBORowncost);
+                result.Left = new Tuple<LaneSeg, float>(Left, leftPlanBias);
             if (Right != null)
-                result.Right = new Tuple<LaneSeg, float>(Right, RBORowncost);
+                result.Right = new Tuple<LaneSeg, float>(Right, rightPlanBias);
 
-            result.Current = new Tuple<LaneSeg, float>(vehicle.State.ControllingLs, CBORowncost);
+            result.Current = new Tuple<LaneSeg, float>(vehicle.State.ControllingLs, currentPlanBias);
             return result;
         }
 
