@@ -348,8 +348,7 @@ namespace WindowsGame1.TrafficModel
             //1/2at^2 = dist - vt
             //a * t^2 = 2(dist-vt)
             //a = (dist-vt) *2 / (t^2)
-            var result = 2 * (dist - v * time) / (time * time);
-            return result;
+            return 2 * (dist - v * time) / (time * time);
         }
 
         private IEnumerable<Vehicle> concatLinkedLists(params LaneSeg[] lsArray)
@@ -824,8 +823,7 @@ namespace WindowsGame1.TrafficModel
 
             if (other.NextList.All(n => n.Queue.Count == 0))
             {
-                var result1 = new BasicOnLsAtDist(other, shouldSimulate ? Double.MaxValue : other.CurveCompensatedLength);
-                return result1;
+                return new BasicOnLsAtDist(other, shouldSimulate ? Double.MaxValue : other.CurveCompensatedLength);
             }
             Vehicle predecessor = null;
             foreach (var n in other.NextList)
@@ -840,8 +838,7 @@ namespace WindowsGame1.TrafficModel
             }
             if (predecessor == null)
             {
-                var result2 = new BasicOnLsAtDist(other, Double.MaxValue);
-                return result2;
+                return new BasicOnLsAtDist(other, Double.MaxValue);
             }
             return predecessor.State;
         }
