@@ -411,14 +411,14 @@ namespace WindowsGame1.TrafficModel
             }
             else if (strategy == Strategy.StartMerge)
             {
-                var isDeadlock = (vehicle.State.MyNext.RoadSeg.ParentRouter as Intersection).FirstBlockage(vehicle);
+                var blockage = (vehicle.State.MyNext.RoadSeg.ParentRouter as Intersection).FirstBlockage(vehicle);
                 result.PredecessorSpeed = 0;
                 double? myDeadlockDist = null;
                 double? confDeadlockDist = null;
-                if (isDeadlock != null)
+                if (blockage != null)
                 {
-                    myDeadlockDist = vehicle.State.MyNext.RoadSeg.GetLaneAndDist(isDeadlock.Value)?.DistOnSeg;
-                    confDeadlockDist = vehicle.State.MyNext.NextList.First().RoadSeg.GetLaneAndDist(isDeadlock.Value)?.DistOnSeg;
+                    myDeadlockDist = vehicle.State.MyNext.RoadSeg.GetLaneAndDist(blockage.Value)?.DistOnSeg;
+                    confDeadlockDist = vehicle.State.MyNext.NextList.First().RoadSeg.GetLaneAndDist(blockage.Value)?.DistOnSeg;
                 }
                 if (myDeadlockDist > vehicle.State.MyNext.RoadSeg.Length) myDeadlockDist = null;
                 if (confDeadlockDist > vehicle.State.MyNext.NextList.First().RoadSeg.Length) confDeadlockDist = null;
@@ -510,10 +510,10 @@ namespace WindowsGame1.TrafficModel
             if (isHeadOfQ && greenAtNext)
             {
                 var nt = (vehicle.State.MyNext.RoadSeg.ParentRouter as Intersection);
-                var isDeadlock = nt.FirstBlockage(vehicle);
-                var mergeInfo = isDeadlock == null ? null : nt.IsMerge(vehicle);
+                var blockage = nt.FirstBlockage(vehicle);
+                var mergeInfo = blockage == null ? null : nt.IsMerge(vehicle);
 
-                if (isDeadlock == null)
+                if (blockage == null)
                 {
                     if (predecessor == null)
                     {
