@@ -491,11 +491,11 @@ namespace WindowsGame1.Modes
                if (startOrEndResult != null)
                {
                   //try to get back CCP (it might not be possible because we've shrunk the road too much)
-                  Vector2 tanEnd = segCurrentlyCreating.TanStart;
+                  Vector2 tanStart = segCurrentlyCreating.TanStart;
                   segCurrentlyCreating.MoveStarted();
                   segCurrentlyCreating.UpdateCoord2(null, new EditPointEventArgs(location));
                   segCurrentlyCreating.MoveEnded(null, new EditPointEndMoveEventArgs(false));
-                  Vector2? ccp = RoadSeg.GetCcpFromCoordsAndTanStart(segCurrentlyCreating.Coord1, tanEnd, location);
+                  Vector2? ccp = RoadSeg.GetCcpFromCoordsAndTanStart(segCurrentlyCreating.Coord1, tanStart, location);
                   if (ccp != null)
                   {
                      segCurrentlyCreating.MoveStarted();
