@@ -107,48 +107,48 @@ namespace WindowsGame1.TestData
 			// Each crossing pairs an inbound lane subset (SrcFilter) with an outbound segment;
 			// MappingMethod decides which destination lanes the source lanes line up with when the
 			// counts differ.
-			var westForwardWestExitingCrossing = new CrossingInfo(city);
-			westForwardWestExitingCrossing.Src = topBlueSegNearHalf;
-			westForwardWestExitingCrossing.SrcFilter = new AllStraightFilter();
-			westForwardWestExitingCrossing.Dest = magentaRoads[2].Segments.First();
-			westForwardWestExitingCrossing.MappingMethod = new ClampLeftMethod();
+			var northStraightCrossing = new CrossingInfo(city);
+			northStraightCrossing.Src = topBlueSegNearHalf;
+			northStraightCrossing.SrcFilter = new AllStraightFilter();
+			northStraightCrossing.Dest = magentaRoads[2].Segments.First();
+			northStraightCrossing.MappingMethod = new ClampLeftMethod();
 			// Every crossing must be associated before it is referenced in a stage below.
-			intersection.AssociateRoads(westForwardWestExitingCrossing);
+			intersection.AssociateRoads(northStraightCrossing);
 
-			var westForwardNorthExitingCrossing = new CrossingInfo(city);
-			westForwardNorthExitingCrossing.Src = topBlueSegNearHalf;
-			westForwardNorthExitingCrossing.SrcFilter = new RightMostFilter();
-			westForwardNorthExitingCrossing.Dest = magentaRoads[0].Segments.First();
-			westForwardNorthExitingCrossing.MappingMethod = new ClampRightMethod();
-			intersection.AssociateRoads(westForwardNorthExitingCrossing);
+			var northRightCrossing = new CrossingInfo(city);
+			northRightCrossing.Src = topBlueSegNearHalf;
+			northRightCrossing.SrcFilter = new RightMostFilter();
+			northRightCrossing.Dest = magentaRoads[0].Segments.First();
+			northRightCrossing.MappingMethod = new ClampRightMethod();
+			intersection.AssociateRoads(northRightCrossing);
 
-			var westLeftSouthExitingCrossing = new CrossingInfo(city);
-			westLeftSouthExitingCrossing.Src = rightBlueSegNearHalf;
-			westLeftSouthExitingCrossing.SrcFilter = new AllStraightFilter();
-			westLeftSouthExitingCrossing.Dest = magentaRoads[1].Segments.First();
-			westLeftSouthExitingCrossing.MappingMethod = new ClampRightMethod();
-			intersection.AssociateRoads(westLeftSouthExitingCrossing);
+			var southStraightCrossing = new CrossingInfo(city);
+			southStraightCrossing.Src = rightBlueSegNearHalf;
+			southStraightCrossing.SrcFilter = new AllStraightFilter();
+			southStraightCrossing.Dest = magentaRoads[1].Segments.First();
+			southStraightCrossing.MappingMethod = new ClampRightMethod();
+			intersection.AssociateRoads(southStraightCrossing);
 
-			var westLeftWestExitingCrossing = new CrossingInfo(city);
-			westLeftWestExitingCrossing.Src = rightBlueSegNearHalf;
-			westLeftWestExitingCrossing.SrcFilter = new AllLeftFilter();
-			westLeftWestExitingCrossing.Dest = magentaRoads[0].Segments.First();
-			westLeftWestExitingCrossing.MappingMethod = new ClampLeftMethod();
-			intersection.AssociateRoads(westLeftWestExitingCrossing);
+			var southLeftCrossing = new CrossingInfo(city);
+			southLeftCrossing.Src = rightBlueSegNearHalf;
+			southLeftCrossing.SrcFilter = new AllLeftFilter();
+			southLeftCrossing.Dest = magentaRoads[0].Segments.First();
+			southLeftCrossing.MappingMethod = new ClampLeftMethod();
+			intersection.AssociateRoads(southLeftCrossing);
 
-			var eastLeftEastExitingCrossing = new CrossingInfo(city);
-			eastLeftEastExitingCrossing.Src = leftBlueSegNearHalf;
-			eastLeftEastExitingCrossing.SrcFilter = new AllLeftFilter();
-			eastLeftEastExitingCrossing.Dest = magentaRoads[1].Segments.First();
-			eastLeftEastExitingCrossing.MappingMethod = new ClampLeftMethod();
-			intersection.AssociateRoads(eastLeftEastExitingCrossing);
+			var westLeftCrossing = new CrossingInfo(city);
+			westLeftCrossing.Src = leftBlueSegNearHalf;
+			westLeftCrossing.SrcFilter = new AllLeftFilter();
+			westLeftCrossing.Dest = magentaRoads[1].Segments.First();
+			westLeftCrossing.MappingMethod = new ClampLeftMethod();
+			intersection.AssociateRoads(westLeftCrossing);
 
-			var eastRightEastExitingCrossing = new CrossingInfo(city);
-			eastRightEastExitingCrossing.Src = leftBlueSegNearHalf;
-			eastRightEastExitingCrossing.SrcFilter = new AllRightFilter();
-			eastRightEastExitingCrossing.Dest = magentaRoads[2].Segments.First();
-			eastRightEastExitingCrossing.MappingMethod = new ClampRightMethod();
-			intersection.AssociateRoads(eastRightEastExitingCrossing);
+			var westRightCrossing = new CrossingInfo(city);
+			westRightCrossing.Src = leftBlueSegNearHalf;
+			westRightCrossing.SrcFilter = new AllRightFilter();
+			westRightCrossing.Dest = magentaRoads[2].Segments.First();
+			westRightCrossing.MappingMethod = new ClampRightMethod();
+			intersection.AssociateRoads(westRightCrossing);
 
 			// End intersection
 
@@ -184,26 +184,26 @@ namespace WindowsGame1.TestData
 
 			// Stage definitions
 			var stage1 = new Stage();
-			stage1.Add(westLeftSouthExitingCrossing, Priority.RightOfWay);
-			stage1.Add(westLeftWestExitingCrossing, Priority.RightOfWay);
-			stage1.Add(eastRightEastExitingCrossing, Priority.RightOfWay);
+			stage1.Add(southStraightCrossing, Priority.RightOfWay);
+			stage1.Add(southLeftCrossing, Priority.RightOfWay);
+			stage1.Add(westRightCrossing, Priority.RightOfWay);
 			// Movements marked Yield may proceed in this stage but must give way to the RightOfWay
 			// movements that conflict with them.
-			stage1.Add(westForwardNorthExitingCrossing, Priority.Yield);
+			stage1.Add(northRightCrossing, Priority.Yield);
 
 			var stage2 = new Stage();
-			stage2.Add(westLeftSouthExitingCrossing, Priority.RightOfWay);
-			stage2.Add(westLeftWestExitingCrossing, Priority.Yield);
+			stage2.Add(southStraightCrossing, Priority.RightOfWay);
+			stage2.Add(southLeftCrossing, Priority.Yield);
 			// The north-to-south straight movement appears only in stage 2.
-			stage2.Add(westForwardWestExitingCrossing, Priority.RightOfWay);
-			stage2.Add(westForwardNorthExitingCrossing, Priority.RightOfWay);
-			stage2.Add(eastRightEastExitingCrossing, Priority.Yield);
+			stage2.Add(northStraightCrossing, Priority.RightOfWay);
+			stage2.Add(northRightCrossing, Priority.RightOfWay);
+			stage2.Add(westRightCrossing, Priority.Yield);
 
 			var stage3 = new Stage();
-			stage3.Add(eastRightEastExitingCrossing, Priority.RightOfWay);
+			stage3.Add(westRightCrossing, Priority.RightOfWay);
 			// The west-approach left turn appears only in stage 3, where it has right of way.
-			stage3.Add(eastLeftEastExitingCrossing, Priority.RightOfWay);
-			stage3.Add(westForwardNorthExitingCrossing, Priority.RightOfWay);
+			stage3.Add(westLeftCrossing, Priority.RightOfWay);
+			stage3.Add(northRightCrossing, Priority.RightOfWay);
 
 			intersection.Controller.Stages.Add(stage1);
 			intersection.Controller.Stages.Add(stage2);
