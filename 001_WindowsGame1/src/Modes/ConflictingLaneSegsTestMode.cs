@@ -47,9 +47,9 @@ namespace WindowsGame1.Modes
                     // full conflict list on every loop pass, so the same segments may be added
                     // more than once.
                     var lsconflicts = Intersection.GetConflictingCrossings(conflicts);
-                    foreach (var osegpairs in lsconflicts)
-                        foreach (var rsg in osegpairs.CrossingPairs)
-                            foreach (var seg in rsg.Segments)
+                    foreach (var crossing in lsconflicts)
+                        foreach (var pair in crossing.CrossingPairs)
+                            foreach (var seg in pair.Segments)
                                 toDraw.Add(new Tuple<RoadSeg, Color>(seg, Color.PaleVioletRed));
                 }
 
@@ -59,8 +59,8 @@ namespace WindowsGame1.Modes
 
         public override void ModeSpecificDraw(VertexManager vertices, Keys[] keys)
         {
-            foreach(var twt in toDraw)
-                twt.Item1.DrawHoveredOrSelected(vertices, twt.Item2);
+            foreach(var entry in toDraw)
+                entry.Item1.DrawHoveredOrSelected(vertices, entry.Item2);
         }
     }
 }

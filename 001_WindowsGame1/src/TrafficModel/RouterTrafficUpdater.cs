@@ -348,8 +348,7 @@ namespace WindowsGame1.TrafficModel
             //1/2at^2 = dist - vt
             //a * t^2 = 2(dist-vt)
             //a = (dist-vt) *2 / (t^2)
-            var result = 2 * (dist - v * time) / (time * time);
-            return result;
+            return 2 * (dist - v * time) / (time * time);
         }
 
         private IEnumerable<Vehicle> concatLinkedLists(params LaneSeg[] lsArray)
@@ -412,14 +411,14 @@ namespace WindowsGame1.TrafficModel
             }
             else if (strategy == Strategy.StartMerge)
             {
-                var isDeadlock = (vehicle.State.MyNext.RoadSeg.ParentRouter as Intersection).FirstBlockage(vehicle);
+                var blockage = (vehicle.State.MyNext.RoadSeg.ParentRouter as Intersection).FirstBlockage(vehicle);
                 result.PredecessorSpeed = 0;
                 double? myDeadlockDist = null;
                 double? confDeadlockDist = null;
-                if (isDeadlock != null)
+                if (blockage != null)
                 {
-                    myDeadlockDist = vehicle.State.MyNext.RoadSeg.GetLaneAndDist(isDeadlock.Value)?.DistOnSeg;
-                    confDeadlockDist = vehicle.State.MyNext.NextList.First().RoadSeg.GetLaneAndDist(isDeadlock.Value)?.DistOnSeg;
+                    myDeadlockDist = vehicle.State.MyNext.RoadSeg.GetLaneAndDist(blockage.Value)?.DistOnSeg;
+                    confDeadlockDist = vehicle.State.MyNext.NextList.First().RoadSeg.GetLaneAndDist(blockage.Value)?.DistOnSeg;
                 }
                 if (myDeadlockDist > vehicle.State.MyNext.RoadSeg.Length) myDeadlockDist = null;
                 if (confDeadlockDist > vehicle.State.MyNext.NextList.First().RoadSeg.Length) confDeadlockDist = null;
@@ -511,10 +510,10 @@ namespace WindowsGame1.TrafficModel
             if (isHeadOfQ && greenAtNext)
             {
                 var nt = (vehicle.State.MyNext.RoadSeg.ParentRouter as Intersection);
-                var isDeadlock = nt.FirstBlockage(vehicle);
-                var mergeInfo = isDeadlock == null ? null : nt.IsMerge(vehicle);
+                var blockage = nt.FirstBlockage(vehicle);
+                var mergeInfo = blockage == null ? null : nt.IsMerge(vehicle);
 
-                if (isDeadlock == null)
+                if (blockage == null)
                 {
                     if (predecessor == null)
                     {
@@ -604,22 +603,22 @@ namespace WindowsGame1.TrafficModel
 
             PlanPreferences result = new PlanPreferences();
             var rankings = vehicle.State.Plan?.Rankings;
-            float LBORowncost = 0;
-            float RBORowncost = 0;
-            float CBORowncost = 0;
+            float leftPlanBias = 0;
+            float rightPlanBias = 0;
+            float currentPlanBias = 0;
             if (vehicle.State.Plan != null && rankings != null)
             {
-                if (Left != null && rankings.ContainsKey(Left)) LBORowncost += rankings[Left].Reachability;
-                if (Right != null && rankings.ContainsKey(Right)) RBORowncost += rankings[Right].Reachability;
-                if (rankings.ContainsKey(vehicle.State.ControllingLs)) CBORowncost += rankings[vehicle.State.ControllingLs].Reachability;
+                if (Left != null && rankings.ContainsKey(Left)) leftPlanBias += rankings[Left].Reachability;
+                if (Right != null && rankings.ContainsKey(Right)) rightPlanBias += rankings[Right].Reachability;
+                if (rankings.ContainsKey(vehicle.State.ControllingLs)) currentPlanBias += rankings[vehicle.State.ControllingLs].Reachability;
             }
 
             if (Left != null)
-                result.Left = new Tuple<LaneSeg, float>(Left, LBORowncost);
+                result.Left = new Tuple<LaneSeg, float>(Left, leftPlanBias);
             if (Right != null)
-                result.Right = new Tuple<LaneSeg, float>(Right, RBORowncost);
+                result.Right = new Tuple<LaneSeg, float>(Right, rightPlanBias);
 
-            result.Current = new Tuple<LaneSeg, float>(vehicle.State.ControllingLs, CBORowncost);
+            result.Current = new Tuple<LaneSeg, float>(vehicle.State.ControllingLs, currentPlanBias);
             return result;
         }
 
@@ -824,8 +823,7 @@ namespace WindowsGame1.TrafficModel
 
             if (other.NextList.All(n => n.Queue.Count == 0))
             {
-                var result1 = new BasicOnLsAtDist(other, shouldSimulate ? Double.MaxValue : other.CurveCompensatedLength);
-                return result1;
+                return new BasicOnLsAtDist(other, shouldSimulate ? Double.MaxValue : other.CurveCompensatedLength);
             }
             Vehicle predecessor = null;
             foreach (var n in other.NextList)
@@ -840,8 +838,7 @@ namespace WindowsGame1.TrafficModel
             }
             if (predecessor == null)
             {
-                var result2 = new BasicOnLsAtDist(other, Double.MaxValue);
-                return result2;
+                return new BasicOnLsAtDist(other, Double.MaxValue);
             }
             return predecessor.State;
         }
