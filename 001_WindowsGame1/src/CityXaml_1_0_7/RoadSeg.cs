@@ -62,7 +62,7 @@ namespace WindowsGame1.CityXaml_1_0_7
             }
         }
 
-        protected float elevation_PavemetSelectionIndicator 
+        protected float elevation_PavementSelectionIndicator 
         {
             get
             {
@@ -1339,7 +1339,7 @@ namespace WindowsGame1.CityXaml_1_0_7
         public void DrawHoveredOrSelected(VertexManager userVertices, Color indicatorColor)
         {
             bool includeShoulders = this.ParentRouter is Road;
-            drawPavementShape(userVertices, elevation_PavemetSelectionIndicator, indicatorColor, includeShoulders);
+            drawPavementShape(userVertices, elevation_PavementSelectionIndicator, indicatorColor, includeShoulders);
             drawNextArrows(userVertices);
         }
 
