@@ -238,7 +238,7 @@ namespace WindowsGame1.CityXaml_1_0_7
         {
             // A straight run of 1000 leaving the input's end along its end tangent, with the
             // curvature control point at the midpoint (500) so the arc has no bend.
-            var geom = new CircularArc()
+            return new CircularArc()
             {
                 Coord1 = finalizerInput.Coord2,
 
@@ -246,7 +246,6 @@ namespace WindowsGame1.CityXaml_1_0_7
 
                 CurvatureCtrlPt = finalizerInput.Coord2 + finalizerInput.TanEnd * 500
             };
-            return geom;
         }
 
         #endregion
