@@ -721,20 +721,20 @@ namespace WindowsGame1.CityXaml_1_0_7
         }
 
 
-        private static Vector2? getLsIntersectWithMinDistOnMy(List<Vector2> lsIntersectionsCheck_A, LaneSeg myLs1)
+        private static Vector2? getLsIntersectWithMinDistOnMy(List<Vector2> lsIntersections, LaneSeg myLs)
         {
             double minDist = double.MaxValue;
             // The zero vector is never returned. The MaxValue check below returns null when no
             // intersection maps onto the lane.
             Vector2 mergeCoord = new Vector2(0, 0);
 
-            foreach (Vector2 coord2 in lsIntersectionsCheck_A)
+            foreach (Vector2 coord in lsIntersections)
             {
-                RoadSeg.LaneAndDistResult res = myLs1.RoadSeg.GetLaneAndDist(coord2);
+                RoadSeg.LaneAndDistResult res = myLs.RoadSeg.GetLaneAndDist(coord);
                 if (res != null && res.DistOnSeg < minDist)
                 {
                     minDist = res.DistOnSeg;
-                    mergeCoord = coord2;
+                    mergeCoord = coord;
                 }
             }
 
