@@ -761,8 +761,8 @@ namespace WindowsGame1.CityXaml_1_0_7
                 }
                 foreach (LaneSeg curLs in cr.Src.LaneSegments)
                 {
-                    // The names are as they stand: curLs is a lane of the source road, prevLs is
-                    // its successor, and conflictLs is the lane after that.
+                    // curLs is a lane of the source road, prevLs is its successor, and conflictLs
+                    // is the lane after that.
                     foreach (LaneSeg prevLs in curLs.NextList)
                     {
                         if (prevLs.RoadSeg == myLs1.RoadSeg)
