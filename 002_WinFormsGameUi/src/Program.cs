@@ -43,7 +43,7 @@ namespace WinFormsGameUi
                 _sparkle.RelaunchAfterUpdate = true;
                 _sparkle.PreparingToExit += _sparkle_PreparingToExit;
 
-                var currentIcon = (Icon)Icon.ExtractAssociatedIcon(Assembly.GetExecutingAssembly().Location);
+                var currentIcon = Icon.ExtractAssociatedIcon(Assembly.GetExecutingAssembly().Location);
                 _sparkle.UIFactory = new NetSparkleUpdater.UI.WinForms.UIFactory(currentIcon);
             }
 
