@@ -55,7 +55,7 @@ namespace WindowsGame1.CityXaml_1_0_7
 
 		public override string ToString()
 		{
-			return $"{"CrossingInfo"} {ID}";
+			return $"{nameof(CrossingInfo)} {ID}";
 		}
 
 		public override void DrawHovered(VertexManager userVertices)
