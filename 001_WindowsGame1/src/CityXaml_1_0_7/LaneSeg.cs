@@ -267,7 +267,7 @@ namespace WindowsGame1.CityXaml_1_0_7
 
             var sign = this.RoadSeg.EndAngle < this.RoadSeg.StartAngle ? -1 : 1;
 
-            Vector2 result = new Vector2((float)sign * -(location.Y - (float)this.RoadSeg.Center.Y), (float)sign * (location.X - (float)this.RoadSeg.Center.X));
+            Vector2 result = new Vector2(sign * -(location.Y - this.RoadSeg.Center.Y), sign * (location.X - this.RoadSeg.Center.X));
             result.Normalize();
 
             return result;
