@@ -320,13 +320,11 @@ namespace WindowsGame1.CityXaml_1_0_7
             {
                 return null;
             }
-            var aMinusB = distanceHelper(inBack.State, inFront.State);
-            return aMinusB;
+            return distanceHelper(inBack.State, inFront.State);
         }
         public static double? DistanceForwardOnly(IOnLsAtDist inBack, IOnLsAtDist inFront)
         {
-            var aMinusB = distanceHelper(inBack, inFront);
-            return aMinusB;
+            return distanceHelper(inBack, inFront);
         }
         /// <summary>
         /// Distance along the road network from inBack forward to inFront. It returns null if
