@@ -16,7 +16,7 @@ namespace WindowsGame1.CityXaml_1_0_7.TrafficControllers
         {
             state = LightState.Clear;
         }
-        override protected bool updatePhase(TimeSpan phaseLength, DateTime milliseconds, int? userRequestedStageIndex, bool running)
+        override protected bool updatePhase(TimeSpan phaseLength, DateTime now, int? userRequestedStageIndex, bool running)
         {
             // While stopped, a user request takes effect immediately and makes that stage active.
             if(!running & userRequestedStageIndex.HasValue)

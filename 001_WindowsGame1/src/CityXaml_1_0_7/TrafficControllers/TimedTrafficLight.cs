@@ -22,7 +22,7 @@ namespace WindowsGame1.CityXaml_1_0_7.TrafficControllers
         {
             state = LightState.Clear;
         }
-        override protected bool updatePhase(TimeSpan phaseLength, DateTime milliseconds, int? userRequestedStageIndex, bool running)
+        override protected bool updatePhase(TimeSpan phaseLength, DateTime now, int? userRequestedStageIndex, bool running)
         {
             bool cancelCurrentRequest = false;
             // A request is only treated as new when it differs from the stage already queued as
