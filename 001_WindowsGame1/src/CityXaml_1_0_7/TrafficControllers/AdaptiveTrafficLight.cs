@@ -62,10 +62,10 @@ namespace WindowsGame1.CityXaml_1_0_7.TrafficControllers
                         int currTotal = 0;
                         foreach (var x in Stages[i])
                         {
-                            var b = x.Crossing;
-                            var n = b.Src;
-                            var filter = b.SrcFilter;
-                            var laneSegs = filter.ApplyFilter(n.LaneSegments);
+                            var cr = x.Crossing;
+                            var seg = cr.Src;
+                            var filter = cr.SrcFilter;
+                            var laneSegs = filter.ApplyFilter(seg.LaneSegments);
                             foreach(var ls in laneSegs)
                             {
                                 currTotal += ls.Queue.Count;
