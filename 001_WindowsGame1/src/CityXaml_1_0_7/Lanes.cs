@@ -226,18 +226,16 @@ namespace WindowsGame1.CityXaml_1_0_7
         /// </summary>
         private MapPartition getMainPartitionForMergeSplit(List<Tuple<LaneSeg, LaneSeg, float>> closest)
         {
-            int minIndInTo = Int32.MinValue, minIndInFrom = Int32.MinValue;
+            int minIndInFrom = Int32.MinValue, minIndInTo = Int32.MinValue;
 
             MapPartition candidatePart = new MapPartition();
             candidatePart.IsMain = true;
 
             for (int i = 0; i < closest.Count; i++)
             {
-                // minIndInTo tracks the From index in Item1 and minIndInFrom tracks the To index
-                // in Item2, despite their names.
-                if (closest[i].Item1.Index > minIndInTo && closest[i].Item2.Index > minIndInFrom)
+                if (closest[i].Item1.Index > minIndInFrom && closest[i].Item2.Index > minIndInTo)
                 {
-                    if (minIndInTo != Int32.MinValue && minIndInFrom != Int32.MinValue)
+                    if (minIndInFrom != Int32.MinValue && minIndInTo != Int32.MinValue)
                     {
                         if (candidatePart.From.Count == 0)
                         {
@@ -251,8 +249,8 @@ namespace WindowsGame1.CityXaml_1_0_7
                         candidatePart.To.Add(closest[i].Item2);
                     }
 
-                    minIndInTo = closest[i].Item1.Index;
-                    minIndInFrom = closest[i].Item2.Index;
+                    minIndInFrom = closest[i].Item1.Index;
+                    minIndInTo = closest[i].Item2.Index;
                 }
             }
 
