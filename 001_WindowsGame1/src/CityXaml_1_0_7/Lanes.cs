@@ -51,7 +51,7 @@ namespace WindowsGame1.CityXaml_1_0_7
         {
             // Multiplying Number by 8 keeps Direction values 0 to 7 from colliding with a
             // neighbouring Number.
-            return (int)Direction + (Number * 2 * 2 * 2);
+            return (int)Direction + (Number * 8);
         }
     }
 
