@@ -121,34 +121,32 @@ namespace WindowsGame1
 
             var segmentSize = diff / numSegments;
             double? prevAngle = null;
-            Tuple<double, double> prevSegmentCenter = new Tuple<double, double>(0, 0);
-            Tuple<double, double> prevSegmentOuterPoint = new Tuple<double, double>(0, 0);
+            Tuple<double, double> segmentCenter = new Tuple<double, double>(0, 0);
+            Tuple<double, double> segmentOuterPoint = new Tuple<double, double>(0, 0);
             var currAngle = 0d;
             // The loop runs numSegments + 1 times so both endpoints are sampled. The first pass
             // only records points, so exactly numSegments quads are emitted.
             for (var i = 0; i <= numSegments; i++)
             {
                 currAngle = startAngle + i * segmentSize;
-                // Despite their names, the prev* variables hold the current sample once
-                // reassigned, and segmentCenter and segmentOuterPoint hold the previous one.
-                var segmentCenter = prevSegmentCenter;
-                prevSegmentCenter = new Tuple<double, double>(
+                var prevSegmentCenter = segmentCenter;
+                segmentCenter = new Tuple<double, double>(
                     radius * System.Math.Cos(currAngle) + center.X,
                     radius * System.Math.Sin(currAngle) + center.Y);
-                var segmentOuterPoint = prevSegmentOuterPoint;
+                var prevSegmentOuterPoint = segmentOuterPoint;
                 
                 // The band runs inward from the radius to radius - width. A width larger than the
                 // radius crosses the center.
-                prevSegmentOuterPoint = new Tuple<double, double>(
+                segmentOuterPoint = new Tuple<double, double>(
                     (radius - width) * System.Math.Cos(currAngle) + center.X,
                     (radius - width) * System.Math.Sin(currAngle) + center.Y);
 
                 if (null != prevAngle)
                 {
-                    var point1 = new Vector2((float)prevSegmentCenter.Item1, (float)prevSegmentCenter.Item2);
-                    var point2 = new Vector2((float)prevSegmentOuterPoint.Item1, (float)prevSegmentOuterPoint.Item2);
-                    var point3 = new Vector2((float)segmentOuterPoint.Item1, (float)segmentOuterPoint.Item2);
-                    var point4 = new Vector2((float)segmentCenter.Item1, (float)segmentCenter.Item2);
+                    var point1 = new Vector2((float)segmentCenter.Item1, (float)segmentCenter.Item2);
+                    var point2 = new Vector2((float)segmentOuterPoint.Item1, (float)segmentOuterPoint.Item2);
+                    var point3 = new Vector2((float)prevSegmentOuterPoint.Item1, (float)prevSegmentOuterPoint.Item2);
+                    var point4 = new Vector2((float)prevSegmentCenter.Item1, (float)prevSegmentCenter.Item2);
 
                     foreach (var v in ShapeHelper.Quad(point1, point2, point3, point4, color, elevation))
                     {
