@@ -154,7 +154,7 @@ namespace WindowsGame1
                     }
                 }
 
-                prevAngle = new Nullable<double>(currAngle);
+                prevAngle = currAngle;
 
             }
         }
