@@ -220,8 +220,7 @@ namespace WindowsGame1
         {
             get
             {
-                Matrix translation = Matrix.Identity;
-                return translation;
+                return Matrix.Identity;
             }
         }
         /// <summary>
