@@ -650,13 +650,13 @@ namespace WindowsGame1
 			List<Vector2> intersStartPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)rawRadiusNew, rsExisting.Coord1, rsExisting.Coord1 + rsExisting.Normal(0) * rsExisting.Attributes.PavementWidth);
 			List<Vector2> intersEndPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)rawRadiusNew, rsExisting.Coord2, rsExisting.Coord2 + rsExisting.Normal(rsExisting.Length) * rsExisting.Attributes.PavementWidth);
 
-			List<Vector2> intersRawStartPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)(adjustedRadiusNew), rsExisting.Coord1, rsExisting.Coord1 + rsExisting.Normal(0) * rsExisting.Attributes.PavementWidth);
-			List<Vector2> intersRawEndPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)(adjustedRadiusNew), rsExisting.Coord2, rsExisting.Coord2 + rsExisting.Normal(rsExisting.Length) * rsExisting.Attributes.PavementWidth);
+			List<Vector2> intersAdjStartPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)(adjustedRadiusNew), rsExisting.Coord1, rsExisting.Coord1 + rsExisting.Normal(0) * rsExisting.Attributes.PavementWidth);
+			List<Vector2> intersAdjEndPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)(adjustedRadiusNew), rsExisting.Coord2, rsExisting.Coord2 + rsExisting.Normal(rsExisting.Length) * rsExisting.Attributes.PavementWidth);
 
 			helper(rsNew, rsExisting, intersStartPoints, results, 2, 0);
 			helper(rsNew, rsExisting, intersEndPoints, results, 2, 0);
-			helper(rsNew, rsExisting, intersRawStartPoints, results, 2, 1);
-			helper(rsNew, rsExisting, intersRawEndPoints, results, 2, 1);
+			helper(rsNew, rsExisting, intersAdjStartPoints, results, 2, 1);
+			helper(rsNew, rsExisting, intersAdjEndPoints, results, 2, 1);
 
 
 			// Here the caps cross the new segment's ends and are tested against the circles around
@@ -664,13 +664,13 @@ namespace WindowsGame1
 			List<Vector2> intersStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(rawRadiusExisting), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
 			List<Vector2> intersEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(rawRadiusExisting), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
 
-			List<Vector2> intersRawStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
-			List<Vector2> intersRawEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
+			List<Vector2> intersAdjStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
+			List<Vector2> intersAdjEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
 
 			helper(rsNew, rsExisting, intersStartPoints_flipped, results, 0, 2);
 			helper(rsNew, rsExisting, intersEndPoints_flipped, results, 0, 2);
-			helper(rsNew, rsExisting, intersRawStartPoints_flipped, results, 1, 2);
-			helper(rsNew, rsExisting, intersRawEndPoints_flipped, results, 1, 2);
+			helper(rsNew, rsExisting, intersAdjStartPoints_flipped, results, 1, 2);
+			helper(rsNew, rsExisting, intersAdjEndPoints_flipped, results, 1, 2);
 
 			return results;
 		}
