@@ -367,7 +367,7 @@ namespace WindowsGame1
 			PeriodLists result = new PeriodLists();
 
 			List<PavementIntersectionResult> results = new List<PavementIntersectionResult>();
-			List<RoadSeg> createdSegs = new List<RoadSeg>();
+			List<RoadSeg> overlappingSegs = new List<RoadSeg>();
 			IEnumerable<RoadSeg> allRoadSegs = segCurrentlyCreating.City.GetAllSegsInRoads();
 			foreach (RoadSeg rsExisting in allRoadSegs)
 			{
@@ -379,7 +379,7 @@ namespace WindowsGame1
 				if (newResults.Count != 0)
 				{
 					results.AddRange(newResults);
-					createdSegs.Add(rsExisting);
+					overlappingSegs.Add(rsExisting);
 					if (vertices != null)
 						displayPavementIntersections(newResults, vertices);
 				}
@@ -395,7 +395,7 @@ namespace WindowsGame1
 			}
 			// Periods are computed only for existing segments that produced at least one overlap
 			// point.
-			foreach (RoadSeg rsExisting in createdSegs)
+			foreach (RoadSeg rsExisting in overlappingSegs)
 			{
 				List<Period> periodsForRsExisting = getClearPeriods(results, rsExisting);
 				addMargin(periodsForRsExisting, 5);
