@@ -247,15 +247,15 @@ namespace WindowsGame1
 						foreach (RoadSeg otherRs in pair.Key.Conflicting)
 						{
 							// shouldn't take way too long to iterate since this should only happen at intersections
-							var otherList = allEntries.FirstOrDefault(o => o.OriginalSeg == otherRs);
-							if (otherList != null)
+							var otherEntry = allEntries.FirstOrDefault(o => o.OriginalSeg == otherRs);
+							if (otherEntry != null)
 							{
-								var otherReplacement = otherList.ReplacementSegs.FirstOrDefault(o => o.Key.Conflicting.Contains(entry.OriginalSeg) && o.Value == null);
+								var otherReplacement = otherEntry.ReplacementSegs.FirstOrDefault(o => o.Key.Conflicting.Contains(entry.OriginalSeg) && o.Value == null);
 								if (otherReplacement.Key != null)
 								{
 									// The 0.5 tolerance covers a clear period that starts slightly
 									// before the gap's End because of floating-point drift.
-									var afterConflictRepl = otherList.ReplacementSegs.FirstOrDefault(o => o.Key.IsClear && o.Key.Start >= otherReplacement.Key.End - .5);
+									var afterConflictRepl = otherEntry.ReplacementSegs.FirstOrDefault(o => o.Key.IsClear && o.Key.Start >= otherReplacement.Key.End - .5);
 									if (afterConflictRepl.Key != null && afterConflictRepl.Value != null)
 									{
 										sortedReplacements[i - 1].Value.EndpointB = I;
