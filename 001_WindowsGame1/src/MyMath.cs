@@ -403,12 +403,12 @@ namespace WindowsGame1
         {
             Vector3 p = ray.Position - sphere.Center;
 
-            // pDotD is |D|², the quadratic's A term, so the direction does not need to be
+            // a is |D|², the quadratic's A term, so the direction does not need to be
             // normalized.
-            float pDotD = Vector3.Dot(ray.Direction, ray.Direction);
+            float a = Vector3.Dot(ray.Direction, ray.Direction);
             float b = 2 * Vector3.Dot(p, ray.Direction);
             float c = Vector3.Dot(p, p) - sphere.Radius * sphere.Radius;
-            float b24ac = b * b - 4 * pDotD * c;
+            float b24ac = b * b - 4 * a * c;
 
             // From outside the sphere (c > 0) both roots share the sign of -b, so a ray pointing
             // away from it (b >= 0) meets it only behind its origin.
