@@ -448,10 +448,10 @@ namespace WindowsGame1
 
                 // The rectangle under the lower value plus the triangle up to the higher value
                 // equals the trapezoid (val1 + val2)/2 * width.
-                var rectangleTopLeft = y1 * sliceWidth;
-                var triangleLeg = 0.5 * sliceWidth * (y2 - y1);
+                var rectangleArea = y1 * sliceWidth;
+                var triangleArea = 0.5 * sliceWidth * (y2 - y1);
 
-                double sliceArea = rectangleTopLeft + triangleLeg;
+                double sliceArea = rectangleArea + triangleArea;
                 area += sliceArea;
             }
             return area;
