@@ -240,17 +240,17 @@ namespace WindowsGame1
 
             Vector2 sol2 = new Vector2((float)xi_prime, (float)yi_prime);
 
-            List<Vector2> x2 = new List<Vector2>();
+            List<Vector2> intersections = new List<Vector2>();
             // Only exact external tangency returns one point. Internal tangency, where dist equals
             // |r0 - r1|, gives h=0 and the same point twice.
             if (dist == radius0 + radius1)
             {
-                x2.Add(sol1);
-                return x2;
+                intersections.Add(sol1);
+                return intersections;
             }
-            x2.Add(sol1);
-            x2.Add(sol2);
-            return x2;
+            intersections.Add(sol1);
+            intersections.Add(sol2);
+            return intersections;
         }
 
         /// <summary>
