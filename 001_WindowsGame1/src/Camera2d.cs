@@ -243,13 +243,13 @@ namespace WindowsGame1
                 camPosition.X = Pos.X;
                 camPosition.Y = Pos.Y;
                 camPosition.Z = CamHeight;
-                var camRot = new Vector3();
+                var camUp = new Vector3();
                 // The up vector follows the heading so that the screen's top points along
                 // Rotation.
-                camRot.X = (float)Math.Sin(Rotation);
-                camRot.Y = (float)Math.Cos(Rotation);
-                camRot.Z = 0;
-                var cam = Matrix.CreateLookAt(camPosition, camTargetPos, camRot);
+                camUp.X = (float)Math.Sin(Rotation);
+                camUp.Y = (float)Math.Cos(Rotation);
+                camUp.Z = 0;
+                var cam = Matrix.CreateLookAt(camPosition, camTargetPos, camUp);
                 return cam;
             }
         }
