@@ -174,11 +174,11 @@ namespace WindowsGame1
             var cornerO = GetLocationOnHorizPlane(
                 GetMouseRay(new Vector2(0, 0)),
                 0);
-            var deltaMax = GetLocationOnHorizPlane(
+            var cornerMax = GetLocationOnHorizPlane(
                 GetMouseRay(new Vector2(widthPixels, heightPixels)),
                 0);
-            var deltaX = deltaMax.X - cornerO.X;
-            var deltaY = -(deltaMax.Y - cornerO.Y);
+            var deltaX = cornerMax.X - cornerO.X;
+            var deltaY = -(cornerMax.Y - cornerO.Y);
 
             return new Tuple<double, double>(deltaX, deltaY);
         }
