@@ -56,9 +56,9 @@ namespace WindowsGame1
 
         private void recenter(float zoomAmt, Vector2 worldMousePos, Camera2d cam)
         {
-            Vector2 worldMousePosOnZRelativeToCenter = worldMousePos;
-            Vector2 worldMousePosOnZ = Camera2d.GetLocationOnHorizPlane(cam.GetMouseRay(new Vector2(graphics.GraphicsDevice.Viewport.Width / 2, graphics.GraphicsDevice.Viewport.Height / 2)), 0);
-            Vector2 diff = worldMousePosOnZRelativeToCenter - worldMousePosOnZ;
+            Vector2 worldMousePosOnZ = worldMousePos;
+            Vector2 worldCenterPosOnZ = Camera2d.GetLocationOnHorizPlane(cam.GetMouseRay(new Vector2(graphics.GraphicsDevice.Viewport.Width / 2, graphics.GraphicsDevice.Viewport.Height / 2)), 0);
+            Vector2 diff = worldMousePosOnZ - worldCenterPosOnZ;
             // Moves the camera part of the way toward the point under the mouse, so zooming in
             // drifts toward the cursor.
             cam.Pos += zoomAmt * diff / recenterSensitivity;
