@@ -122,7 +122,7 @@ namespace WindowsGame1
             var segmentSize = diff / numSegments;
             double? prevAngle = null;
             Tuple<double, double> segmentCenter = new Tuple<double, double>(0, 0);
-            Tuple<double, double> segmentOuterPoint = new Tuple<double, double>(0, 0);
+            Tuple<double, double> segmentInnerPoint = new Tuple<double, double>(0, 0);
             var currAngle = 0d;
             // The loop runs numSegments + 1 times so both endpoints are sampled. The first pass
             // only records points, so exactly numSegments quads are emitted.
@@ -133,19 +133,19 @@ namespace WindowsGame1
                 segmentCenter = new Tuple<double, double>(
                     radius * System.Math.Cos(currAngle) + center.X,
                     radius * System.Math.Sin(currAngle) + center.Y);
-                var prevSegmentOuterPoint = segmentOuterPoint;
+                var prevSegmentInnerPoint = segmentInnerPoint;
                 
                 // The band runs inward from the radius to radius - width. A width larger than the
                 // radius crosses the center.
-                segmentOuterPoint = new Tuple<double, double>(
+                segmentInnerPoint = new Tuple<double, double>(
                     (radius - width) * System.Math.Cos(currAngle) + center.X,
                     (radius - width) * System.Math.Sin(currAngle) + center.Y);
 
                 if (null != prevAngle)
                 {
                     var point1 = new Vector2((float)segmentCenter.Item1, (float)segmentCenter.Item2);
-                    var point2 = new Vector2((float)segmentOuterPoint.Item1, (float)segmentOuterPoint.Item2);
-                    var point3 = new Vector2((float)prevSegmentOuterPoint.Item1, (float)prevSegmentOuterPoint.Item2);
+                    var point2 = new Vector2((float)segmentInnerPoint.Item1, (float)segmentInnerPoint.Item2);
+                    var point3 = new Vector2((float)prevSegmentInnerPoint.Item1, (float)prevSegmentInnerPoint.Item2);
                     var point4 = new Vector2((float)prevSegmentCenter.Item1, (float)prevSegmentCenter.Item2);
 
                     foreach (var v in ShapeHelper.Quad(point1, point2, point3, point4, color, elevation))
