@@ -206,10 +206,10 @@ namespace WindowsGame1
 
             var arrowDiff = ptTo - ptFrom;
 
-            // This is the unit direction along the arrow, not a perpendicular. The copy is
+            // This is the unit direction along the arrow. The copy is
             // normalized before arrowDiff is rescaled below.
-            var perp = arrowDiff;
-            perp.Normalize();
+            var arrowDir = arrowDiff;
+            arrowDir.Normalize();
 
             var crossPerp = new Vector2(arrowDiff.Y, -arrowDiff.X);
             // The unit copy keeps the widthAdjust offsets independent of how crossPerp is scaled
@@ -244,8 +244,8 @@ namespace WindowsGame1
             // thick ends overlap at the point.
             float widthAdjust = (float)(width / 2f / System.Math.Sqrt(2d));
 
-            var pt3 = ptTo + (perp * widthAdjust) - (crossPerpUnit * widthAdjust);
-            var pt4 = ptTo + (perp * widthAdjust) + (crossPerpUnit * widthAdjust);
+            var pt3 = ptTo + (arrowDir * widthAdjust) - (crossPerpUnit * widthAdjust);
+            var pt4 = ptTo + (arrowDir * widthAdjust) + (crossPerpUnit * widthAdjust);
 
 
             foreach (var v in ShapeHelper.LineCentered(pt3, pt1, color, width, elevation))
