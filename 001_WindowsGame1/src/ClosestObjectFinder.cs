@@ -76,21 +76,21 @@ namespace WindowsGame1
 
             Editable closestThisThread = null;
             float minDist = float.MaxValue;
-            foreach (var theRoad in part)
+            foreach (var editable in part)
             {
-                var dist = theRoad.HitTest(ray);
+                var dist = editable.HitTest(ray);
                 if (dist != null)
                 {
                     if (dist.Distance < minDist)
                     {
                         minDist = dist.Distance;
-                        closestThisThread = theRoad;
+                        closestThisThread = editable;
                     }
                     // Cars are only tested on roads the ray already hits, which keeps the car
                     // search small.
-                    if (theRoad is RoadSeg)
+                    if (editable is RoadSeg)
                     {
-                        var asRoadSeg = theRoad as RoadSeg;
+                        var asRoadSeg = editable as RoadSeg;
                         foreach (var lane in asRoadSeg.LaneSegments)
                         {
                             foreach (var vehicle in lane.Queue)
