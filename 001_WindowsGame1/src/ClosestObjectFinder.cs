@@ -78,12 +78,12 @@ namespace WindowsGame1
             float minDist = float.MaxValue;
             foreach (var editable in part)
             {
-                var dist = editable.HitTest(ray);
-                if (dist != null)
+                var hit = editable.HitTest(ray);
+                if (hit != null)
                 {
-                    if (dist.Distance < minDist)
+                    if (hit.Distance < minDist)
                     {
-                        minDist = dist.Distance;
+                        minDist = hit.Distance;
                         closestThisThread = editable;
                     }
                     // Cars are only tested on roads the ray already hits, which keeps the car
@@ -115,12 +115,12 @@ namespace WindowsGame1
 
         private void vehicleHoverHelper(Vehicle v, Ray ray, ref float minDist, ref Editable closestThisThread)
         {
-            var dist = v.HitTest(ray);
-            if (dist == null) return;
+            var hit = v.HitTest(ray);
+            if (hit == null) return;
 
-            if (dist.Distance < minDist)
+            if (hit.Distance < minDist)
             {
-                minDist = dist.Distance;
+                minDist = hit.Distance;
                 closestThisThread = v;
             }
         }
