@@ -68,14 +68,13 @@ namespace WindowsGame1
             }
 
             /// <summary>
-            /// Note the naming: "above" holds the nearest stop whose key is below the value, and
-            /// "below" the nearest stop above it. Values past either end clamp to the end stop's
-            /// colour. With no stops at all, minColor/maxColor throw on the empty nullable.
+            /// Values past either end clamp to the end stop's colour. With no stops at all,
+            /// minColor/maxColor throw on the empty nullable.
             /// </summary>
             public Microsoft.Xna.Framework.Color GetColor(double value)
             {
-                KeyValuePair<double, Microsoft.Xna.Framework.Color>? above = null;
                 KeyValuePair<double, Microsoft.Xna.Framework.Color>? below = null;
+                KeyValuePair<double, Microsoft.Xna.Framework.Color>? above = null;
                 KeyValuePair<double, Microsoft.Xna.Framework.Color>? exactMatch = null;
 
                 foreach (var kvp in _gradientStops)
@@ -87,16 +86,16 @@ namespace WindowsGame1
                     }
                     else if (value > kvp.Key)
                     {
-                        if (above == null || kvp.Key > above.Value.Key)
+                        if (below == null || kvp.Key > below.Value.Key)
                         {
-                            above = kvp;
+                            below = kvp;
                         }
                     }
                     else if (value < kvp.Key)
                     {
-                        if (below == null || kvp.Key < below.Value.Key)
+                        if (above == null || kvp.Key < above.Value.Key)
                         {
-                            below = kvp;
+                            above = kvp;
                         }
                     }
                 }
@@ -106,21 +105,21 @@ namespace WindowsGame1
                     return exactMatch.Value.Value;
                 }
 
-                if (below == null)
+                if (above == null)
                 {
                     return maxColor();
                 }
 
-                if (above == null)
+                if (below == null)
                 {
                     return minColor();
                 }
 
                 // Stops 0 and 10 with value 2.5 give diff 10 and amount 0.25, a quarter of the way
                 // from the lower stop's colour.
-                double diff = below.Value.Key - above.Value.Key;
-                float amount = (float)((value - above.Value.Key) / diff);
-                return Microsoft.Xna.Framework.Color.Lerp(above.Value.Value, below.Value.Value, amount);
+                double diff = above.Value.Key - below.Value.Key;
+                float amount = (float)((value - below.Value.Key) / diff);
+                return Microsoft.Xna.Framework.Color.Lerp(below.Value.Value, above.Value.Value, amount);
             }
 
             private Microsoft.Xna.Framework.Color minColor()
