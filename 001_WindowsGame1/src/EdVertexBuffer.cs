@@ -11,7 +11,7 @@ namespace WindowsGame1
     {
         private VertexBuffer buffer;
         private int count;
-        private const int maxPrimitives = 0x3fff;
+        private const int maxVertices = 0x3fff;
         private GraphicsDevice graphicsDevice;
         private VertexPositionNormalColor[] vertexArray;
         private bool dirty;
@@ -28,9 +28,9 @@ namespace WindowsGame1
 
         public EdVertexBuffer(GraphicsDevice graphicsDevice, DrawMode mode, Editable key = null)
         {
-            buffer = new VertexBuffer(graphicsDevice, typeof(VertexPositionNormalColor), maxPrimitives, BufferUsage.None);
+            buffer = new VertexBuffer(graphicsDevice, typeof(VertexPositionNormalColor), maxVertices, BufferUsage.None);
             this.graphicsDevice = graphicsDevice;
-            this.vertexArray = new VertexPositionNormalColor[maxPrimitives];
+            this.vertexArray = new VertexPositionNormalColor[maxVertices];
             this.count = 0;
             this.dirty = false;
             this.mode = mode;
@@ -39,7 +39,7 @@ namespace WindowsGame1
 
         public Editable Key { get; set; }
 
-        public bool IsFull { get { return count == maxPrimitives; } }
+        public bool IsFull { get { return count == maxVertices; } }
         public int UsedVertices { get { return count; } }
 
         internal void Run()
