@@ -70,9 +70,9 @@ namespace WindowsGame1 {
 				// measures from that default rather than from the span's midpoint. The center is
 				// then moved each call.
 				if (_sphere.Radius == 0) {
-					Vector2 topRightRoadSegCoord = new Vector2(coord2.X, coord2.Y + width / 2);
-					Vector3 topRightRoadSegCoord3 = new Vector3(topRightRoadSegCoord.X, topRightRoadSegCoord.Y, 0);
-					_sphere.Radius = Vector3.Distance(_sphere.Center, topRightRoadSegCoord3);
+					Vector2 topRightCoord = new Vector2(coord2.X, coord2.Y + width / 2);
+					Vector3 topRightCoord3 = new Vector3(topRightCoord.X, topRightCoord.Y, 0);
+					_sphere.Radius = Vector3.Distance(_sphere.Center, topRightCoord3);
 				}
 				_sphere.Center.X = center.X;
 				_sphere.Center.Y = center.Y;
