@@ -72,7 +72,7 @@ namespace WindowsGame1
             {
                 // The dictionary lookup is reached only when a road segment exists; with segments
                 // present but no RoadSeg entry in HighestIDs it throws KeyNotFoundException.
-                int nextRoadSegID = city.HighestIDs[typeof(RoadSeg)];
+                int highestRoadSegID = city.HighestIDs[typeof(RoadSeg)];
                 foreach (RoadSeg rs in city.GetAllRoadSegs())
                 {
                 }
