@@ -325,16 +325,16 @@ namespace WinFormsGameUi
             }
 
             // With no hovered item the flag starts true, so no item gets the highlight colour.
-            bool isPrior = hoveredItem == null;
+            bool reachedHovered = hoveredItem == null;
 
             foreach (ToolStripMenuItem item in btn.DropDownItems)
             {
                 if (item == hoveredItem)
                 {
-                    isPrior = true;
+                    reachedHovered = true;
                 }
 
-                item.BackColor = isPrior ? originalColor.Value : Color.LightBlue;
+                item.BackColor = reachedHovered ? originalColor.Value : Color.LightBlue;
             }
         }
 
