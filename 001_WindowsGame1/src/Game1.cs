@@ -615,11 +615,11 @@ namespace WindowsGame1
                         ActiveDisplay.HandleScrollWheel((scrollEvt as ScrollDeltaCmd).Delta, cam, worldMousePos);
                 }
 
-                var clickEvt = frame.EventInput?.FirstOrDefault(evt => evt is MouseDownCmd);
+                var mouseDownEvt = frame.EventInput?.FirstOrDefault(evt => evt is MouseDownCmd);
                 // A mouse-down starts a drag only when no drag is active and the pointer is inside
                 // the back buffer; the active mode gets the first chance, then the world-drag
                 // mode.
-                if (clickEvt != null && !dragState && inFrame(frame.MouseState))
+                if (mouseDownEvt != null && !dragState && inFrame(frame.MouseState))
                 {
                     bool handled = false;
                     if (ActiveMode != null)
