@@ -76,21 +76,21 @@ namespace WindowsGame1
 
             Editable closestThisThread = null;
             float minDist = float.MaxValue;
-            foreach (var theRoad in part)
+            foreach (var editable in part)
             {
-                var dist = theRoad.HitTest(ray);
-                if (dist != null)
+                var hit = editable.HitTest(ray);
+                if (hit != null)
                 {
-                    if (dist.Distance < minDist)
+                    if (hit.Distance < minDist)
                     {
-                        minDist = dist.Distance;
-                        closestThisThread = theRoad;
+                        minDist = hit.Distance;
+                        closestThisThread = editable;
                     }
                     // Cars are only tested on roads the ray already hits, which keeps the car
                     // search small.
-                    if (theRoad is RoadSeg)
+                    if (editable is RoadSeg)
                     {
-                        var asRoadSeg = theRoad as RoadSeg;
+                        var asRoadSeg = editable as RoadSeg;
                         foreach (var lane in asRoadSeg.LaneSegments)
                         {
                             foreach (var vehicle in lane.Queue)
@@ -115,12 +115,12 @@ namespace WindowsGame1
 
         private void vehicleHoverHelper(Vehicle v, Ray ray, ref float minDist, ref Editable closestThisThread)
         {
-            var dist = v.HitTest(ray);
-            if (dist == null) return;
+            var hit = v.HitTest(ray);
+            if (hit == null) return;
 
-            if (dist.Distance < minDist)
+            if (hit.Distance < minDist)
             {
-                minDist = dist.Distance;
+                minDist = hit.Distance;
                 closestThisThread = v;
             }
         }

@@ -240,17 +240,17 @@ namespace WindowsGame1
 
             Vector2 sol2 = new Vector2((float)xi_prime, (float)yi_prime);
 
-            List<Vector2> x2 = new List<Vector2>();
+            List<Vector2> intersections = new List<Vector2>();
             // Only exact external tangency returns one point. Internal tangency, where dist equals
             // |r0 - r1|, gives h=0 and the same point twice.
             if (dist == radius0 + radius1)
             {
-                x2.Add(sol1);
-                return x2;
+                intersections.Add(sol1);
+                return intersections;
             }
-            x2.Add(sol1);
-            x2.Add(sol2);
-            return x2;
+            intersections.Add(sol1);
+            intersections.Add(sol2);
+            return intersections;
         }
 
         /// <summary>
@@ -403,12 +403,12 @@ namespace WindowsGame1
         {
             Vector3 p = ray.Position - sphere.Center;
 
-            // pDotD is |D|², the quadratic's A term, so the direction does not need to be
+            // a is |D|², the quadratic's A term, so the direction does not need to be
             // normalized.
-            float pDotD = Vector3.Dot(ray.Direction, ray.Direction);
+            float a = Vector3.Dot(ray.Direction, ray.Direction);
             float b = 2 * Vector3.Dot(p, ray.Direction);
             float c = Vector3.Dot(p, p) - sphere.Radius * sphere.Radius;
-            float b24ac = b * b - 4 * pDotD * c;
+            float b24ac = b * b - 4 * a * c;
 
             // From outside the sphere (c > 0) both roots share the sign of -b, so a ray pointing
             // away from it (b >= 0) meets it only behind its origin.
@@ -448,10 +448,10 @@ namespace WindowsGame1
 
                 // The rectangle under the lower value plus the triangle up to the higher value
                 // equals the trapezoid (val1 + val2)/2 * width.
-                var rectangleTopLeft = y1 * sliceWidth;
-                var triangleLeg = 0.5 * sliceWidth * (y2 - y1);
+                var rectangleArea = y1 * sliceWidth;
+                var triangleArea = 0.5 * sliceWidth * (y2 - y1);
 
-                double sliceArea = rectangleTopLeft + triangleLeg;
+                double sliceArea = rectangleArea + triangleArea;
                 area += sliceArea;
             }
             return area;

@@ -247,15 +247,15 @@ namespace WindowsGame1
 						foreach (RoadSeg otherRs in pair.Key.Conflicting)
 						{
 							// shouldn't take way too long to iterate since this should only happen at intersections
-							var otherList = allEntries.FirstOrDefault(o => o.OriginalSeg == otherRs);
-							if (otherList != null)
+							var otherEntry = allEntries.FirstOrDefault(o => o.OriginalSeg == otherRs);
+							if (otherEntry != null)
 							{
-								var otherReplacement = otherList.ReplacementSegs.FirstOrDefault(o => o.Key.Conflicting.Contains(entry.OriginalSeg) && o.Value == null);
+								var otherReplacement = otherEntry.ReplacementSegs.FirstOrDefault(o => o.Key.Conflicting.Contains(entry.OriginalSeg) && o.Value == null);
 								if (otherReplacement.Key != null)
 								{
 									// The 0.5 tolerance covers a clear period that starts slightly
 									// before the gap's End because of floating-point drift.
-									var afterConflictRepl = otherList.ReplacementSegs.FirstOrDefault(o => o.Key.IsClear && o.Key.Start >= otherReplacement.Key.End - .5);
+									var afterConflictRepl = otherEntry.ReplacementSegs.FirstOrDefault(o => o.Key.IsClear && o.Key.Start >= otherReplacement.Key.End - .5);
 									if (afterConflictRepl.Key != null && afterConflictRepl.Value != null)
 									{
 										sortedReplacements[i - 1].Value.EndpointB = I;
@@ -367,7 +367,7 @@ namespace WindowsGame1
 			PeriodLists result = new PeriodLists();
 
 			List<PavementIntersectionResult> results = new List<PavementIntersectionResult>();
-			List<RoadSeg> createdSegs = new List<RoadSeg>();
+			List<RoadSeg> overlappingSegs = new List<RoadSeg>();
 			IEnumerable<RoadSeg> allRoadSegs = segCurrentlyCreating.City.GetAllSegsInRoads();
 			foreach (RoadSeg rsExisting in allRoadSegs)
 			{
@@ -379,7 +379,7 @@ namespace WindowsGame1
 				if (newResults.Count != 0)
 				{
 					results.AddRange(newResults);
-					createdSegs.Add(rsExisting);
+					overlappingSegs.Add(rsExisting);
 					if (vertices != null)
 						displayPavementIntersections(newResults, vertices);
 				}
@@ -395,7 +395,7 @@ namespace WindowsGame1
 			}
 			// Periods are computed only for existing segments that produced at least one overlap
 			// point.
-			foreach (RoadSeg rsExisting in createdSegs)
+			foreach (RoadSeg rsExisting in overlappingSegs)
 			{
 				List<Period> periodsForRsExisting = getClearPeriods(results, rsExisting);
 				addMargin(periodsForRsExisting, 5);
@@ -650,13 +650,13 @@ namespace WindowsGame1
 			List<Vector2> intersStartPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)rawRadiusNew, rsExisting.Coord1, rsExisting.Coord1 + rsExisting.Normal(0) * rsExisting.Attributes.PavementWidth);
 			List<Vector2> intersEndPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)rawRadiusNew, rsExisting.Coord2, rsExisting.Coord2 + rsExisting.Normal(rsExisting.Length) * rsExisting.Attributes.PavementWidth);
 
-			List<Vector2> intersRawStartPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)(adjustedRadiusNew), rsExisting.Coord1, rsExisting.Coord1 + rsExisting.Normal(0) * rsExisting.Attributes.PavementWidth);
-			List<Vector2> intersRawEndPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)(adjustedRadiusNew), rsExisting.Coord2, rsExisting.Coord2 + rsExisting.Normal(rsExisting.Length) * rsExisting.Attributes.PavementWidth);
+			List<Vector2> intersAdjStartPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)(adjustedRadiusNew), rsExisting.Coord1, rsExisting.Coord1 + rsExisting.Normal(0) * rsExisting.Attributes.PavementWidth);
+			List<Vector2> intersAdjEndPoints = MyMath.FindLineSegCircleIntersections(rsNew.Center, (float)(adjustedRadiusNew), rsExisting.Coord2, rsExisting.Coord2 + rsExisting.Normal(rsExisting.Length) * rsExisting.Attributes.PavementWidth);
 
 			helper(rsNew, rsExisting, intersStartPoints, results, 2, 0);
 			helper(rsNew, rsExisting, intersEndPoints, results, 2, 0);
-			helper(rsNew, rsExisting, intersRawStartPoints, results, 2, 1);
-			helper(rsNew, rsExisting, intersRawEndPoints, results, 2, 1);
+			helper(rsNew, rsExisting, intersAdjStartPoints, results, 2, 1);
+			helper(rsNew, rsExisting, intersAdjEndPoints, results, 2, 1);
 
 
 			// Here the caps cross the new segment's ends and are tested against the circles around
@@ -664,13 +664,13 @@ namespace WindowsGame1
 			List<Vector2> intersStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(rawRadiusExisting), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
 			List<Vector2> intersEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(rawRadiusExisting), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
 
-			List<Vector2> intersRawStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
-			List<Vector2> intersRawEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
+			List<Vector2> intersAdjStartPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord1, rsNew.Coord1 + rsNew.Normal(0) * rsNew.Attributes.PavementWidth);
+			List<Vector2> intersAdjEndPoints_flipped = MyMath.FindLineSegCircleIntersections(rsExisting.Center, (float)(adjustedRadiusExisting), rsNew.Coord2, rsNew.Coord2 + rsNew.Normal(rsNew.Length) * rsNew.Attributes.PavementWidth);
 
 			helper(rsNew, rsExisting, intersStartPoints_flipped, results, 0, 2);
 			helper(rsNew, rsExisting, intersEndPoints_flipped, results, 0, 2);
-			helper(rsNew, rsExisting, intersRawStartPoints_flipped, results, 1, 2);
-			helper(rsNew, rsExisting, intersRawEndPoints_flipped, results, 1, 2);
+			helper(rsNew, rsExisting, intersAdjStartPoints_flipped, results, 1, 2);
+			helper(rsNew, rsExisting, intersAdjEndPoints_flipped, results, 1, 2);
 
 			return results;
 		}

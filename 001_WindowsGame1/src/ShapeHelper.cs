@@ -122,7 +122,7 @@ namespace WindowsGame1
             var segmentSize = diff / numSegments;
             double? prevAngle = null;
             Tuple<double, double> segmentCenter = new Tuple<double, double>(0, 0);
-            Tuple<double, double> segmentOuterPoint = new Tuple<double, double>(0, 0);
+            Tuple<double, double> segmentInnerPoint = new Tuple<double, double>(0, 0);
             var currAngle = 0d;
             // The loop runs numSegments + 1 times so both endpoints are sampled. The first pass
             // only records points, so exactly numSegments quads are emitted.
@@ -133,19 +133,19 @@ namespace WindowsGame1
                 segmentCenter = new Tuple<double, double>(
                     radius * System.Math.Cos(currAngle) + center.X,
                     radius * System.Math.Sin(currAngle) + center.Y);
-                var prevSegmentOuterPoint = segmentOuterPoint;
+                var prevSegmentInnerPoint = segmentInnerPoint;
                 
                 // The band runs inward from the radius to radius - width. A width larger than the
                 // radius crosses the center.
-                segmentOuterPoint = new Tuple<double, double>(
+                segmentInnerPoint = new Tuple<double, double>(
                     (radius - width) * System.Math.Cos(currAngle) + center.X,
                     (radius - width) * System.Math.Sin(currAngle) + center.Y);
 
                 if (null != prevAngle)
                 {
                     var point1 = new Vector2((float)segmentCenter.Item1, (float)segmentCenter.Item2);
-                    var point2 = new Vector2((float)segmentOuterPoint.Item1, (float)segmentOuterPoint.Item2);
-                    var point3 = new Vector2((float)prevSegmentOuterPoint.Item1, (float)prevSegmentOuterPoint.Item2);
+                    var point2 = new Vector2((float)segmentInnerPoint.Item1, (float)segmentInnerPoint.Item2);
+                    var point3 = new Vector2((float)prevSegmentInnerPoint.Item1, (float)prevSegmentInnerPoint.Item2);
                     var point4 = new Vector2((float)prevSegmentCenter.Item1, (float)prevSegmentCenter.Item2);
 
                     foreach (var v in ShapeHelper.Quad(point1, point2, point3, point4, color, elevation))
@@ -206,10 +206,10 @@ namespace WindowsGame1
 
             var arrowDiff = ptTo - ptFrom;
 
-            // This is the unit direction along the arrow, not a perpendicular. The copy is
+            // This is the unit direction along the arrow. The copy is
             // normalized before arrowDiff is rescaled below.
-            var perp = arrowDiff;
-            perp.Normalize();
+            var arrowDir = arrowDiff;
+            arrowDir.Normalize();
 
             var crossPerp = new Vector2(arrowDiff.Y, -arrowDiff.X);
             // The unit copy keeps the widthAdjust offsets independent of how crossPerp is scaled
@@ -244,8 +244,8 @@ namespace WindowsGame1
             // thick ends overlap at the point.
             float widthAdjust = (float)(width / 2f / System.Math.Sqrt(2d));
 
-            var pt3 = ptTo + (perp * widthAdjust) - (crossPerpUnit * widthAdjust);
-            var pt4 = ptTo + (perp * widthAdjust) + (crossPerpUnit * widthAdjust);
+            var pt3 = ptTo + (arrowDir * widthAdjust) - (crossPerpUnit * widthAdjust);
+            var pt4 = ptTo + (arrowDir * widthAdjust) + (crossPerpUnit * widthAdjust);
 
 
             foreach (var v in ShapeHelper.LineCentered(pt3, pt1, color, width, elevation))
