@@ -582,9 +582,9 @@ namespace WindowsGame1.Modes
                segCurrentlyCreating.UpdateCurvature(null, new EditPointEventArgs(location));
                segCurrentlyCreating.MoveEnded(null, new EditPointEndMoveEventArgs(false));
 
-               // The next seg starts at this seg's coord2, with tangent and curvature points taken
+               // The next seg starts at this seg's coord2, with its end and curvature points taken
                // from its end tangent, so the road continues smoothly.
-               Vector2 tanEnd2 = (segCurrentlyCreating.Coord2 + segCurrentlyCreating.TanEnd * .5f);
+               Vector2 nextCoord2 = (segCurrentlyCreating.Coord2 + segCurrentlyCreating.TanEnd * .5f);
                Vector2 ccp2 = segCurrentlyCreating.Coord2 + segCurrentlyCreating.TanEnd * .25f;
 
 
@@ -631,7 +631,7 @@ namespace WindowsGame1.Modes
 
                City.History.UserTookAction(addAction2);
 
-               segCurrentlyCreating = new RoadSeg(City, segCurrentlyCreating.Coord2, tanEnd2, ccp2, AttrDefault);
+               segCurrentlyCreating = new RoadSeg(City, segCurrentlyCreating.Coord2, nextCoord2, ccp2, AttrDefault);
                roadCurrentlyCreating.Segments.Add(segCurrentlyCreating);
 
                // A start split belongs only to the first seg. Later segs start from the previous
