@@ -185,17 +185,17 @@ namespace WindowsGame1.Modes
 
             var s = i.Controller.CurrentStage;
 
-            var conflictPair = s.FirstOrDefault(pair => pair.Crossing == seg.Crossing);
+            var entry = s.FirstOrDefault(pair => pair.Crossing == seg.Crossing);
 
             var nextPriority = keyToPriority(k);
 
             // Blocked removes the crossing from the stage, and any other priority adds it only
             // when it is missing; an existing entry is never changed to a different priority.
-            if(nextPriority == Priority.Blocked && conflictPair != null)
+            if(nextPriority == Priority.Blocked && entry != null)
             {
-                s.Remove(conflictPair);
+                s.Remove(entry);
             }
-            else if(nextPriority != Priority.Blocked && conflictPair == null)
+            else if(nextPriority != Priority.Blocked && entry == null)
             {
                 s.Add(seg.Crossing, nextPriority);
             }
