@@ -382,8 +382,8 @@ namespace WindowsGame1.Modes
                             // DistOnSeg is measured along the curve-compensated lane length;
                             // scaling by RoadSeg.Length over that length turns it into a distance
                             // on the basic segment.
-                            var tDistance = laneAndDist.LaneSegment.RoadSeg.Length / laneAndDist.LaneSegment.CurveCompensatedLength;
-                            basicDist = laneAndDist.DistOnSeg * tDistance;
+                            var lengthRatio = laneAndDist.LaneSegment.RoadSeg.Length / laneAndDist.LaneSegment.CurveCompensatedLength;
+                            basicDist = laneAndDist.DistOnSeg * lengthRatio;
 
                             if (basicDist >= 15f)
                             {
