@@ -502,12 +502,12 @@ namespace WindowsGame1.TrafficModel
             bool isHeadOfQ = ControllingLs.Queue.First.Value == vehicle;
 
             bool hasNoNext = vehicle.State.MyNext == null || (vehicle.State.MyNext.RoadSeg.Phase == SignalPhase.Red && vehicle.State.ControllingLs.RoadSeg.ParentRouter is Road);
-            bool greenAtNext = vehicle.State.MyNext != null && vehicle.State.MyNext.RoadSeg.Phase == SignalPhase.Blue && vehicle.State.ControllingLs.RoadSeg.ParentRouter is Road;
+            bool blueAtNext = vehicle.State.MyNext != null && vehicle.State.MyNext.RoadSeg.Phase == SignalPhase.Blue && vehicle.State.ControllingLs.RoadSeg.ParentRouter is Road;
             bool yellowAtNext = vehicle.State.MyNext != null && vehicle.State.MyNext.RoadSeg.Phase == SignalPhase.Yellow && vehicle.State.ControllingLs.RoadSeg.ParentRouter is Road;
 
             if (isHeadOfQ && hasNoNext) return Strategy.StopAtEndOfSeg;
 
-            if (isHeadOfQ && greenAtNext)
+            if (isHeadOfQ && blueAtNext)
             {
                 var nt = (vehicle.State.MyNext.RoadSeg.ParentRouter as Intersection);
                 var blockage = nt.FirstBlockage(vehicle);
