@@ -764,21 +764,21 @@ namespace WindowsGame1.TrafficModel
             }
             IOnLsAtDist predecessor = before?.Value?.State ?? getActualOrSimulatedPredecessor(otherLsAndPlanBias.Item1);
 
-            Vehicle followerOnMyLs = null;
+            Vehicle followerOnOtherLs = null;
             if (after == null)
             {
                 foreach (var prev in otherLsAndPlanBias.Item1.PrevList)
                 {
                     if (prev.Queue.First != null)
                     {
-                        if (followerOnMyLs == null || prev.Queue.First.Value.State.DistOnControllingLs > followerOnMyLs.State.DistOnControllingLs)
-                            followerOnMyLs = prev.Queue.First.Value;
+                        if (followerOnOtherLs == null || prev.Queue.First.Value.State.DistOnControllingLs > followerOnOtherLs.State.DistOnControllingLs)
+                            followerOnOtherLs = prev.Queue.First.Value;
                     }
                 }
             }
             else
             {
-                followerOnMyLs = after.Value;
+                followerOnOtherLs = after.Value;
             }
             var speedLimit = otherLsAndPlanBias.Item1.RoadSeg.Attributes.SpeedLimit;
             var predIsSinglePt = predecessor.DistOnControllingLs == Double.MaxValue;
@@ -795,12 +795,12 @@ namespace WindowsGame1.TrafficModel
                 return null;
             }
 
-            var netDistFollower = VehicleState.DistanceForwardOnly(followerOnMyLs, vehicle) - vehicle.Length;
+            var netDistFollower = VehicleState.DistanceForwardOnly(followerOnOtherLs, vehicle) - vehicle.Length;
 
-            if (netDistFollower == null && followerOnMyLs != null) return null;
+            if (netDistFollower == null && followerOnOtherLs != null) return null;
 
             //strictly greater, because we can have people parked, which would give an acceleration of 0
-            var result = (n1 + otherLsAndPlanBias.Item2 * 100 - (currentAccel + currentLsAndPLanBias.Item2 * 100)) > da_threshold && (followerOnMyLs == null || IdmAcceleration(followerOnMyLs, speedLimit, vehicle.State.Speed, netDistFollower.Value) > -followerOnMyLs.ComfDeceleration);
+            var result = (n1 + otherLsAndPlanBias.Item2 * 100 - (currentAccel + currentLsAndPLanBias.Item2 * 100)) > da_threshold && (followerOnOtherLs == null || IdmAcceleration(followerOnOtherLs, speedLimit, vehicle.State.Speed, netDistFollower.Value) > -followerOnOtherLs.ComfDeceleration);
             if (result)
             {
                 LinkedListNode<Vehicle> wrtPivot = null;
