@@ -627,12 +627,12 @@ namespace WindowsGame1.TrafficModel
             if (vehicle.State.Transfer != null || vehicle.State.LaneChange != null) return null; //in the middle of transfer or lane change already
 
             #region segment wraparound
-            var distToFront = Math.Abs(vehicle.State.DistOnControllingLs);
-            var distToBack = Math.Abs(vehicle.State.DistOnControllingLs - vehicle.State.ControllingLs.CurveCompensatedLength);
+            var distToBack = Math.Abs(vehicle.State.DistOnControllingLs);
+            var distToFront = Math.Abs(vehicle.State.DistOnControllingLs - vehicle.State.ControllingLs.CurveCompensatedLength);
 
             var MinDistFromSegEnds = 2;
             if (!(laneSeg.RoadSeg.ParentRouter is Road)) return null; //not going into lane swap at intersections.
-            if (distToBack < MinDistFromSegEnds || distToFront < MinDistFromSegEnds) return null;
+            if (distToFront < MinDistFromSegEnds || distToBack < MinDistFromSegEnds) return null;
             #endregion
 
             LaneChange resultLeft = null;
