@@ -30,7 +30,7 @@ namespace WindowsGame1.TrafficModel
             TrafficVehicleInfo[] pending = new TrafficVehicleInfo[seg.LaneSegments.Count];
             TrafficVehicleInfo[] predecessor = new TrafficVehicleInfo[seg.LaneSegments.Count];
             LinkedListNode<Vehicle>[] startingPoint = new LinkedListNode<Vehicle>[seg.LaneSegments.Count];
-            bool[] merged = new bool[seg.LaneSegments.Count];
+            bool[] laneChangeFound = new bool[seg.LaneSegments.Count];
 
             for (int i = 0; i < seg.LaneSegments.Count; i++)
             {
@@ -61,7 +61,7 @@ namespace WindowsGame1.TrafficModel
 
                 if (vehicle.State.ControllingLs == seg.LaneSegments[isFromQ])
                 {
-                    processVehicle(afterActions, seg.LaneSegments[isFromQ], ref merged[isFromQ], predecessor[isFromQ], vehicle, startingPoint);
+                    processVehicle(afterActions, seg.LaneSegments[isFromQ], ref laneChangeFound[isFromQ], predecessor[isFromQ], vehicle, startingPoint);
                 }
                 predecessor[isFromQ] = nextVehicle;
                 if (nextVehicle.Wrt == null)
