@@ -46,8 +46,8 @@ namespace WindowsGame1.Modes
                     // Converts the lane conflicts to whole crossings. It is recomputed from the
                     // full conflict list on every loop pass, so the same segments may be added
                     // more than once.
-                    var lsconflicts = Intersection.GetConflictingCrossings(conflicts);
-                    foreach (var crossing in lsconflicts)
+                    var conflictingCrossings = Intersection.GetConflictingCrossings(conflicts);
+                    foreach (var crossing in conflictingCrossings)
                         foreach (var pair in crossing.CrossingPairs)
                             foreach (var seg in pair.Segments)
                                 toDraw.Add(new Tuple<RoadSeg, Color>(seg, Color.PaleVioletRed));
