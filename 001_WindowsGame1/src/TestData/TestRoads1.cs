@@ -120,14 +120,14 @@ namespace WindowsGame1.TestData
 			var roadAttsClone2 = roadAttsClone.Clone();
 			roadAttsClone2.NumLeft = 2;
 			roadAttsClone2.NumRight = 1;
-			Vector2 left = new Vector2(1375.0f, 604);
-			Vector2 right = intA+new Vector2(50.0f,4.0f);
+			Vector2 right = new Vector2(1375.0f, 604);
+			Vector2 left = intA+new Vector2(50.0f,4.0f);
 			
 			// Third point sits 0.5 units off the chord midpoint, giving an almost straight arc
 			// between the two intersections.
 			var arrow = new RoadSeg(city,
-				left, right, 
-				(left+right)/2.0f + new Vector2(0.0f, 0.5f),
+				right, left, 
+				(right+left)/2.0f + new Vector2(0.0f, 0.5f),
 				roadAttsClone2
 			);
 
