@@ -36,9 +36,9 @@ namespace WindowsGame1.TestData
 
 			// The south approach keeps the base 3 straight lanes only in name; this clone gives 1
 			// left plus 2 straight near the junction.
-			RoadAttributes rightAttribs = attribs.Clone();
-			rightAttribs.NumLeft = 1;
-			rightAttribs.NumStraight = 2;
+			RoadAttributes bottomAttribs = attribs.Clone();
+			bottomAttribs.NumLeft = 1;
+			bottomAttribs.NumStraight = 2;
 
 			// Intersection
 
@@ -81,12 +81,12 @@ namespace WindowsGame1.TestData
 			RoadSeg topBlueSegNearHalf = RoadSeg.CreateStraight(city, new Vector2(0, 100), new Vector2(0, 25), attribs);
 			blueRoads[1].Segments.Add(topBlueSegNearHalf);
 
-			RoadSeg rightBlueSegFarHalf = RoadSeg.CreateStraight(city, new Vector2(0, -300), new Vector2(0, -200), attribs);
-			blueRoads[2].Segments.Add(rightBlueSegFarHalf);
+			RoadSeg bottomBlueSegFarHalf = RoadSeg.CreateStraight(city, new Vector2(0, -300), new Vector2(0, -200), attribs);
+			blueRoads[2].Segments.Add(bottomBlueSegFarHalf);
 			blueRoads[2].Segments.Add(RoadSeg.CreateStraight(city, new Vector2(0, -200), new Vector2(0, -100), attribs));
 
-			RoadSeg rightBlueSegNearHalf = RoadSeg.CreateStraight(city, new Vector2(0, -100), new Vector2(0, -25), rightAttribs);
-			blueRoads[2].Segments.Add(rightBlueSegNearHalf);
+			RoadSeg bottomBlueSegNearHalf = RoadSeg.CreateStraight(city, new Vector2(0, -100), new Vector2(0, -25), bottomAttribs);
+			blueRoads[2].Segments.Add(bottomBlueSegNearHalf);
 
 			// Outbound roads start 25 units from the centre, where the inbound near halves end, so
 			// both meet the intersection at the same ring.
@@ -102,7 +102,7 @@ namespace WindowsGame1.TestData
 
 			leftBlueSegNearHalf.EndpointB = intersection;
 			topBlueSegNearHalf.EndpointB = intersection;
-			rightBlueSegNearHalf.EndpointB = intersection;
+			bottomBlueSegNearHalf.EndpointB = intersection;
 
 			// Each crossing pairs an inbound lane subset (SrcFilter) with an outbound segment;
 			// MappingMethod decides which destination lanes the source lanes line up with when the
@@ -123,14 +123,14 @@ namespace WindowsGame1.TestData
 			intersection.AssociateRoads(northRightCrossing);
 
 			var southStraightCrossing = new CrossingInfo(city);
-			southStraightCrossing.Src = rightBlueSegNearHalf;
+			southStraightCrossing.Src = bottomBlueSegNearHalf;
 			southStraightCrossing.SrcFilter = new AllStraightFilter();
 			southStraightCrossing.Dest = magentaRoads[1].Segments.First();
 			southStraightCrossing.MappingMethod = new ClampRightMethod();
 			intersection.AssociateRoads(southStraightCrossing);
 
 			var southLeftCrossing = new CrossingInfo(city);
-			southLeftCrossing.Src = rightBlueSegNearHalf;
+			southLeftCrossing.Src = bottomBlueSegNearHalf;
 			southLeftCrossing.SrcFilter = new AllLeftFilter();
 			southLeftCrossing.Dest = magentaRoads[0].Segments.First();
 			southLeftCrossing.MappingMethod = new ClampLeftMethod();
@@ -177,9 +177,9 @@ namespace WindowsGame1.TestData
 			var southPortal = new Portal(city, new Vector2(0, -300 - 25));
 			southPortal.Attributes.VehiclesPerSecond = .7;
 			city.Portals.Add(southPortal);
-			southPortal.GeneratorOutput = rightBlueSegFarHalf;
+			southPortal.GeneratorOutput = bottomBlueSegFarHalf;
 			southPortal.FinalizerInput2 = magentaRoads[2].Segments.First();
-			rightBlueSegFarHalf.EndpointA = southPortal;
+			bottomBlueSegFarHalf.EndpointA = southPortal;
 			magentaRoads[2].Segments.Last().EndpointB = southPortal;
 
 			// Stage definitions
