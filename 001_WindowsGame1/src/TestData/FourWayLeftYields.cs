@@ -26,78 +26,78 @@ namespace WindowsGame1.TestData
             attrs2.NumRight = 1;
             Intersection it = new Intersection(city) { Controller = new TimedTrafficLight() };
             city.Intersections.Add(it);
-            Road[] outwardsRoad = new Road[4].Select(r => new Road(city)).ToArray();
-            foreach (var re in outwardsRoad) city.Roads.Add(re);
             Road[] inwardsRoad = new Road[4].Select(r => new Road(city)).ToArray();
             foreach (var re in inwardsRoad) city.Roads.Add(re);
+            Road[] outwardsRoad = new Road[4].Select(r => new Road(city)).ToArray();
+            foreach (var re in outwardsRoad) city.Roads.Add(re);
             RoadSeg[] longLengths = new RoadSeg[4];
             RoadSeg[] shortLengths = new RoadSeg[4];
 
             // Index i is an approach direction: 0 from +x, 1 from +y, 2 from -x, 3 from -y. Each
-            // outward road is a long segment then a short one, and the gap between them is bridged
+            // inward road is a long segment then a short one, and the gap between them is bridged
             // by a per-approach intersection.
             longLengths[0] = RoadSeg.CreateStraight(
                 city,
                 new Vector2(300, 2.5f),
                 new Vector2(200, 2.5f), attrs);
-            outwardsRoad[0].Segments.Add(longLengths[0]);
+            inwardsRoad[0].Segments.Add(longLengths[0]);
             shortLengths[0] = RoadSeg.CreateStraight(
                 city,
                 new Vector2(100, -2.5f),
                 new Vector2(25, -2.5f), attrs2);
-            outwardsRoad[0].Segments.Add(shortLengths[0]);
+            inwardsRoad[0].Segments.Add(shortLengths[0]);
             longLengths[1] = RoadSeg.CreateStraight(
                 city,
                 new Vector2(-2.5f, 300),
                 new Vector2(-2.5f, 200), attrs);
-            outwardsRoad[1].Segments.Add(longLengths[1]);
+            inwardsRoad[1].Segments.Add(longLengths[1]);
             shortLengths[1] = RoadSeg.CreateStraight(
                 city,
                 new Vector2(2.5f, 100),
                 new Vector2(2.5f, 25), attrs2);
-            outwardsRoad[1].Segments.Add(shortLengths[1]);
+            inwardsRoad[1].Segments.Add(shortLengths[1]);
             longLengths[2] = RoadSeg.CreateStraight(
                 city,
                 new Vector2(-300, -2.5f),
                 new Vector2(-200, -2.5f), attrs);
-            outwardsRoad[2].Segments.Add(longLengths[2]);
+            inwardsRoad[2].Segments.Add(longLengths[2]);
             shortLengths[2] = RoadSeg.CreateStraight(
                 city,
                 new Vector2(-100, 2.5f),
                 new Vector2(-25, 2.5f), attrs2);
-            outwardsRoad[2].Segments.Add(shortLengths[2]);
+            inwardsRoad[2].Segments.Add(shortLengths[2]);
             longLengths[3] = RoadSeg.CreateStraight(
                 city,
                 new Vector2(2.5f, -300),
                 new Vector2(2.5f, -200), attrs);
-            outwardsRoad[3].Segments.Add(longLengths[3]);
+            inwardsRoad[3].Segments.Add(longLengths[3]);
             shortLengths[3] = RoadSeg.CreateStraight(
                 city,
                 new Vector2(-2.5f, -100),
                 new Vector2(-2.5f, -25), attrs2);
-            outwardsRoad[3].Segments.Add(shortLengths[3]);
-            // Inward road i leaves the junction toward the side opposite approach i, so it runs
+            inwardsRoad[3].Segments.Add(shortLengths[3]);
+            // Outward road i leaves the junction toward the side opposite approach i, so it runs
             // the same way as traffic on approach i going straight.
-            inwardsRoad[0].Segments.Add(RoadSeg.CreateStraight(
+            outwardsRoad[0].Segments.Add(RoadSeg.CreateStraight(
                 city,
                 new Vector2(-25, 2.5f),
                 new Vector2(-300, 2.5f), attrs));
-            inwardsRoad[1].Segments.Add(RoadSeg.CreateStraight(
+            outwardsRoad[1].Segments.Add(RoadSeg.CreateStraight(
                 city,
                 new Vector2(-2.5f, -25),
                 new Vector2(-2.5f, -300), attrs));
-            inwardsRoad[2].Segments.Add(RoadSeg.CreateStraight(
+            outwardsRoad[2].Segments.Add(RoadSeg.CreateStraight(
                 city,
                 new Vector2(25, -2.5f),
                 new Vector2(300, -2.5f), attrs));
-            inwardsRoad[3].Segments.Add(RoadSeg.CreateStraight(
+            outwardsRoad[3].Segments.Add(RoadSeg.CreateStraight(
                 city,
                 new Vector2(2.5f, 25),
                 new Vector2(2.5f, 300), attrs));
-            inwardsRoad[0].Segments.First().EndpointA = it;
-            inwardsRoad[1].Segments.First().EndpointA = it;
-            inwardsRoad[2].Segments.First().EndpointA = it;
-            inwardsRoad[3].Segments.First().EndpointA = it;
+            outwardsRoad[0].Segments.First().EndpointA = it;
+            outwardsRoad[1].Segments.First().EndpointA = it;
+            outwardsRoad[2].Segments.First().EndpointA = it;
+            outwardsRoad[3].Segments.First().EndpointA = it;
             for (int i = 0; i < longLengths.Length; i++)
             {
                 // The portal sits 10% beyond the long segment's start, e.g. (330, 2.75) for
@@ -109,8 +109,8 @@ namespace WindowsGame1.TestData
                 // Traffic leaving on the road opposite this approach finishes at this portal, so
                 // each portal both spawns and absorbs vehicles on one side.
                 int opposite = (i + 2) % 4;
-                p.FinalizerInput2 = inwardsRoad[opposite].Segments.Last();
-                inwardsRoad[opposite].Segments.Last().EndpointB = p;
+                p.FinalizerInput2 = outwardsRoad[opposite].Segments.Last();
+                outwardsRoad[opposite].Segments.Last().EndpointB = p;
                 city.Portals.Add(p);
 
                 Intersection i2 = new Intersection(city);
@@ -120,21 +120,21 @@ namespace WindowsGame1.TestData
                 cA.SrcFilter = new AllFilter();
                 // Picks the three-lane short segment of this road; the long segment's single lane
                 // is mapped onto its left, straight and right lanes.
-                cA.Dest = outwardsRoad[i].Segments.First(rs => rs.LaneSegments.Count == 3);
+                cA.Dest = inwardsRoad[i].Segments.First(rs => rs.LaneSegments.Count == 3);
                 cA.DestFilter = new AllLeftFilter();
                 cA.MappingMethod = new ClampLeftMethod();
 
                 var cB = new CrossingInfo(city);
                 cB.Src = longLengths[i];
                 cB.SrcFilter = new AllFilter();
-                cB.Dest = outwardsRoad[i].Segments.First(rs => rs.LaneSegments.Count == 3);
+                cB.Dest = inwardsRoad[i].Segments.First(rs => rs.LaneSegments.Count == 3);
                 cB.DestFilter = new AllStraightFilter();
                 cB.MappingMethod = new ClampLeftMethod();
 
                 var cC = new CrossingInfo(city);
                 cC.Src = longLengths[i];
                 cC.SrcFilter = new AllFilter();
-                cC.Dest = outwardsRoad[i].Segments.First(rs => rs.LaneSegments.Count == 3);
+                cC.Dest = inwardsRoad[i].Segments.First(rs => rs.LaneSegments.Count == 3);
                 cC.DestFilter = new AllRightFilter();
                 cC.MappingMethod = new ClampLeftMethod();
 
@@ -164,12 +164,12 @@ namespace WindowsGame1.TestData
                 var cE = new CrossingInfo(city) { Src = shortLengths[i], SrcFilter = new AllRightFilter(), MappingMethod = new ClampRightMethod() };
                 var cF = new CrossingInfo(city) { Src = shortLengths[i+2], SrcFilter = new AllRightFilter(), MappingMethod = new ClampRightMethod() };
 
-                cA.Dest = inwardsRoad[i+0].Segments.First();
-                cB.Dest = inwardsRoad[i+2].Segments.First();
-                cC.Dest = inwardsRoad[j].Segments.First();
-                cD.Dest = inwardsRoad[k].Segments.First();
-                cE.Dest = inwardsRoad[k].Segments.First();
-                cF.Dest = inwardsRoad[j].Segments.First();
+                cA.Dest = outwardsRoad[i+0].Segments.First();
+                cB.Dest = outwardsRoad[i+2].Segments.First();
+                cC.Dest = outwardsRoad[j].Segments.First();
+                cD.Dest = outwardsRoad[k].Segments.First();
+                cE.Dest = outwardsRoad[k].Segments.First();
+                cF.Dest = outwardsRoad[j].Segments.First();
 
                 it.AssociateRoads(cA);
                 it.AssociateRoads(cC);
