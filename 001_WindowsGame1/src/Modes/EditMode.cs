@@ -185,17 +185,17 @@ namespace WindowsGame1.Modes
 
             var s = i.Controller.CurrentStage;
 
-            var conflictPair = s.FirstOrDefault(pair => pair.Crossing == seg.Crossing);
+            var entry = s.FirstOrDefault(pair => pair.Crossing == seg.Crossing);
 
             var nextPriority = keyToPriority(k);
 
             // Blocked removes the crossing from the stage, and any other priority adds it only
             // when it is missing; an existing entry is never changed to a different priority.
-            if(nextPriority == Priority.Blocked && conflictPair != null)
+            if(nextPriority == Priority.Blocked && entry != null)
             {
-                s.Remove(conflictPair);
+                s.Remove(entry);
             }
-            else if(nextPriority != Priority.Blocked && conflictPair == null)
+            else if(nextPriority != Priority.Blocked && entry == null)
             {
                 s.Add(seg.Crossing, nextPriority);
             }
@@ -382,8 +382,8 @@ namespace WindowsGame1.Modes
                             // DistOnSeg is measured along the curve-compensated lane length;
                             // scaling by RoadSeg.Length over that length turns it into a distance
                             // on the basic segment.
-                            var tDistance = laneAndDist.LaneSegment.RoadSeg.Length / laneAndDist.LaneSegment.CurveCompensatedLength;
-                            basicDist = laneAndDist.DistOnSeg * tDistance;
+                            var lengthRatio = laneAndDist.LaneSegment.RoadSeg.Length / laneAndDist.LaneSegment.CurveCompensatedLength;
+                            basicDist = laneAndDist.DistOnSeg * lengthRatio;
 
                             if (basicDist >= 15f)
                             {

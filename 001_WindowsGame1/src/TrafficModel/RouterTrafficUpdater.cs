@@ -30,7 +30,7 @@ namespace WindowsGame1.TrafficModel
             TrafficVehicleInfo[] pending = new TrafficVehicleInfo[seg.LaneSegments.Count];
             TrafficVehicleInfo[] predecessor = new TrafficVehicleInfo[seg.LaneSegments.Count];
             LinkedListNode<Vehicle>[] startingPoint = new LinkedListNode<Vehicle>[seg.LaneSegments.Count];
-            bool[] merged = new bool[seg.LaneSegments.Count];
+            bool[] laneChangeFound = new bool[seg.LaneSegments.Count];
 
             for (int i = 0; i < seg.LaneSegments.Count; i++)
             {
@@ -61,7 +61,7 @@ namespace WindowsGame1.TrafficModel
 
                 if (vehicle.State.ControllingLs == seg.LaneSegments[isFromQ])
                 {
-                    processVehicle(afterActions, seg.LaneSegments[isFromQ], ref merged[isFromQ], predecessor[isFromQ], vehicle, startingPoint);
+                    processVehicle(afterActions, seg.LaneSegments[isFromQ], ref laneChangeFound[isFromQ], predecessor[isFromQ], vehicle, startingPoint);
                 }
                 predecessor[isFromQ] = nextVehicle;
                 if (nextVehicle.Wrt == null)
@@ -502,12 +502,12 @@ namespace WindowsGame1.TrafficModel
             bool isHeadOfQ = ControllingLs.Queue.First.Value == vehicle;
 
             bool hasNoNext = vehicle.State.MyNext == null || (vehicle.State.MyNext.RoadSeg.Phase == SignalPhase.Red && vehicle.State.ControllingLs.RoadSeg.ParentRouter is Road);
-            bool greenAtNext = vehicle.State.MyNext != null && vehicle.State.MyNext.RoadSeg.Phase == SignalPhase.Blue && vehicle.State.ControllingLs.RoadSeg.ParentRouter is Road;
+            bool blueAtNext = vehicle.State.MyNext != null && vehicle.State.MyNext.RoadSeg.Phase == SignalPhase.Blue && vehicle.State.ControllingLs.RoadSeg.ParentRouter is Road;
             bool yellowAtNext = vehicle.State.MyNext != null && vehicle.State.MyNext.RoadSeg.Phase == SignalPhase.Yellow && vehicle.State.ControllingLs.RoadSeg.ParentRouter is Road;
 
             if (isHeadOfQ && hasNoNext) return Strategy.StopAtEndOfSeg;
 
-            if (isHeadOfQ && greenAtNext)
+            if (isHeadOfQ && blueAtNext)
             {
                 var nt = (vehicle.State.MyNext.RoadSeg.ParentRouter as Intersection);
                 var blockage = nt.FirstBlockage(vehicle);
@@ -627,12 +627,12 @@ namespace WindowsGame1.TrafficModel
             if (vehicle.State.Transfer != null || vehicle.State.LaneChange != null) return null; //in the middle of transfer or lane change already
 
             #region segment wraparound
-            var distToFront = Math.Abs(vehicle.State.DistOnControllingLs);
-            var distToBack = Math.Abs(vehicle.State.DistOnControllingLs - vehicle.State.ControllingLs.CurveCompensatedLength);
+            var distToBack = Math.Abs(vehicle.State.DistOnControllingLs);
+            var distToFront = Math.Abs(vehicle.State.DistOnControllingLs - vehicle.State.ControllingLs.CurveCompensatedLength);
 
             var MinDistFromSegEnds = 2;
             if (!(laneSeg.RoadSeg.ParentRouter is Road)) return null; //not going into lane swap at intersections.
-            if (distToBack < MinDistFromSegEnds || distToFront < MinDistFromSegEnds) return null;
+            if (distToFront < MinDistFromSegEnds || distToBack < MinDistFromSegEnds) return null;
             #endregion
 
             LaneChange resultLeft = null;
@@ -764,21 +764,21 @@ namespace WindowsGame1.TrafficModel
             }
             IOnLsAtDist predecessor = before?.Value?.State ?? getActualOrSimulatedPredecessor(otherLsAndPlanBias.Item1);
 
-            Vehicle followerOnMyLs = null;
+            Vehicle followerOnOtherLs = null;
             if (after == null)
             {
                 foreach (var prev in otherLsAndPlanBias.Item1.PrevList)
                 {
                     if (prev.Queue.First != null)
                     {
-                        if (followerOnMyLs == null || prev.Queue.First.Value.State.DistOnControllingLs > followerOnMyLs.State.DistOnControllingLs)
-                            followerOnMyLs = prev.Queue.First.Value;
+                        if (followerOnOtherLs == null || prev.Queue.First.Value.State.DistOnControllingLs > followerOnOtherLs.State.DistOnControllingLs)
+                            followerOnOtherLs = prev.Queue.First.Value;
                     }
                 }
             }
             else
             {
-                followerOnMyLs = after.Value;
+                followerOnOtherLs = after.Value;
             }
             var speedLimit = otherLsAndPlanBias.Item1.RoadSeg.Attributes.SpeedLimit;
             var predIsSinglePt = predecessor.DistOnControllingLs == Double.MaxValue;
@@ -795,12 +795,12 @@ namespace WindowsGame1.TrafficModel
                 return null;
             }
 
-            var netDistFollower = VehicleState.DistanceForwardOnly(followerOnMyLs, vehicle) - vehicle.Length;
+            var netDistFollower = VehicleState.DistanceForwardOnly(followerOnOtherLs, vehicle) - vehicle.Length;
 
-            if (netDistFollower == null && followerOnMyLs != null) return null;
+            if (netDistFollower == null && followerOnOtherLs != null) return null;
 
             //strictly greater, because we can have people parked, which would give an acceleration of 0
-            var result = (n1 + otherLsAndPlanBias.Item2 * 100 - (currentAccel + currentLsAndPLanBias.Item2 * 100)) > da_threshold && (followerOnMyLs == null || IdmAcceleration(followerOnMyLs, speedLimit, vehicle.State.Speed, netDistFollower.Value) > -followerOnMyLs.ComfDeceleration);
+            var result = (n1 + otherLsAndPlanBias.Item2 * 100 - (currentAccel + currentLsAndPLanBias.Item2 * 100)) > da_threshold && (followerOnOtherLs == null || IdmAcceleration(followerOnOtherLs, speedLimit, vehicle.State.Speed, netDistFollower.Value) > -followerOnOtherLs.ComfDeceleration);
             if (result)
             {
                 LinkedListNode<Vehicle> wrtPivot = null;
