@@ -146,12 +146,12 @@ namespace WindowsGame1.CityXaml_1_0_7
             // directions rotated by +90 degrees, which match increasing angle.
             Vector2 coord1 = new Vector2((float)(center.X + radius * Math.Cos(startAngle)), (float)(center.Y + radius * Math.Sin(startAngle)));
             Vector2 coord2 = new Vector2((float)(center.X + radius * Math.Cos(endAngle)), (float)(center.Y + radius * Math.Sin(endAngle)));
-            Vector2 tan1 = coord1 - center;
-            Vector2 tan2 = coord2 - center;
-            tan1.Normalize();
-            tan2.Normalize();
-            Vector2 tanStart = new Vector2(-tan1.Y, tan1.X);
-            Vector2 tanEnd = new Vector2(-tan2.Y, tan2.X);
+            Vector2 radial1 = coord1 - center;
+            Vector2 radial2 = coord2 - center;
+            radial1.Normalize();
+            radial2.Normalize();
+            Vector2 tanStart = new Vector2(-radial1.Y, radial1.X);
+            Vector2 tanEnd = new Vector2(-radial2.Y, radial2.X);
             Vector2 ccp = GetSnappedCurvatureCtrlPointFromCoordsAndTangents(coord1, tanStart, coord2, tanEnd);
             editingGeom = new CircularArc();
             editingGeom.Coord1 = coord1;
