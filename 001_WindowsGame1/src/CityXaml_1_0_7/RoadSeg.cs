@@ -608,9 +608,9 @@ namespace WindowsGame1.CityXaml_1_0_7
             Vector2 midpt1 = (pt1 + joinPoint)/2;
             Vector2 dirPt1JoinPt = joinPoint - pt1;
             Vector2 dirPt1JoinPtPerpendicular = new Vector2(dirPt1JoinPt.Y, -dirPt1JoinPt.X);
-            // Each arc's control point is where the normal at its end point meets the bisector of
-            // the chord to the join point, which is the centre of a circle through both points.
-            Vector2? arc1_CCP = MyMath.GetIntersectionOfPoints(pt1, 
+            // Each arc's centre is where the normal at its end point meets the bisector of the
+            // chord to the join point, so a circle about it passes through both points.
+            Vector2? arc1Center = MyMath.GetIntersectionOfPoints(pt1, 
                 pt1 + new Vector2(tan1_adj.Y, -tan1_adj.X), 
                 midpt1, 
                 midpt1 + dirPt1JoinPtPerpendicular);
@@ -618,20 +618,20 @@ namespace WindowsGame1.CityXaml_1_0_7
             Vector2 midpt2 = (pt2 + joinPoint) / 2;
             Vector2 dirPt2JoinPt = joinPoint - pt2;
             Vector2 dirPt2JoinPtPerpendicular = new Vector2(dirPt2JoinPt.Y, -dirPt2JoinPt.X);
-            Vector2? arc2_CCP = MyMath.GetIntersectionOfPoints(pt2,
+            Vector2? arc2Center = MyMath.GetIntersectionOfPoints(pt2,
                 pt2 + new Vector2(tan2_adj.Y, -tan2_adj.X),
                 midpt2,
                 midpt2 + dirPt2JoinPtPerpendicular);
 
             // Null signals a degenerate case with parallel lines, and the caller then tries the
             // next tangent rotation.
-            if (arc1_CCP == null || arc2_CCP == null)
+            if (arc1Center == null || arc2Center == null)
             {
                 return null;
             }
 
-            Vector2 dummyTanOfJoint1 = joinPoint - arc1_CCP.Value;
-            Vector2 dummyTanOfJoint2 = joinPoint - arc2_CCP.Value;
+            Vector2 dummyTanOfJoint1 = joinPoint - arc1Center.Value;
+            Vector2 dummyTanOfJoint2 = joinPoint - arc2Center.Value;
 
             dummyTanOfJoint1.Normalize();
             dummyTanOfJoint2.Normalize();
