@@ -630,26 +630,26 @@ namespace WindowsGame1.CityXaml_1_0_7
                 return null;
             }
 
-            Vector2 dummyTanOfJoint1 = joinPoint - arc1Center.Value;
-            Vector2 dummyTanOfJoint2 = joinPoint - arc2Center.Value;
+            Vector2 normalAtJoin1 = joinPoint - arc1Center.Value;
+            Vector2 normalAtJoin2 = joinPoint - arc2Center.Value;
 
-            dummyTanOfJoint1.Normalize();
-            dummyTanOfJoint2.Normalize();
+            normalAtJoin1.Normalize();
+            normalAtJoin2.Normalize();
 
-            // idea: flip dummyTanOfJoint2
-            if (Vector2.Distance(dummyTanOfJoint1, -dummyTanOfJoint2) < Vector2.Distance(dummyTanOfJoint1, dummyTanOfJoint2))
+            // idea: flip normalAtJoin2
+            if (Vector2.Distance(normalAtJoin1, -normalAtJoin2) < Vector2.Distance(normalAtJoin1, normalAtJoin2))
             {
-                dummyTanOfJoint2 = -dummyTanOfJoint2;
+                normalAtJoin2 = -normalAtJoin2;
             }
 
-            Vector2 tanAvgPreNormalize = (dummyTanOfJoint1 + dummyTanOfJoint2)/2;
-            tanAvgPreNormalize.Normalize();
+            Vector2 normalAvg = (normalAtJoin1 + normalAtJoin2)/2;
+            normalAvg.Normalize();
 
             // The averaged radial direction is rotated 90 degrees to give one shared tangent at
             // the join, which keeps the two arcs tangent-continuous.
             Vector2 tanAvg = new Vector2(
-                tanAvgPreNormalize.Y,
-                -tanAvgPreNormalize.X);
+                normalAvg.Y,
+                -normalAvg.X);
 
             Vector2? jointCtrlPt = MyMath.GetIntersectionOfLines(pt1, 
                 tan1_adj, 
