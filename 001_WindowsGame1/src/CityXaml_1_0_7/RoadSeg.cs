@@ -651,17 +651,17 @@ namespace WindowsGame1.CityXaml_1_0_7
                 normalAvg.Y,
                 -normalAvg.X);
 
-            Vector2? jointCtrlPt = MyMath.GetIntersectionOfLines(pt1, 
+            Vector2? arc1Ccp = MyMath.GetIntersectionOfLines(pt1, 
                 tan1_adj, 
                 joinPoint, 
                 tanAvg);
 
-            Vector2? overallCcp = MyMath.GetIntersectionOfLines(joinPoint, 
+            Vector2? arc2Ccp = MyMath.GetIntersectionOfLines(joinPoint, 
                 tanAvg, 
                 pt2, 
                 tan2_adj);
 
-            if (jointCtrlPt == null || overallCcp == null)
+            if (arc1Ccp == null || arc2Ccp == null)
             {
                 return null;
             }
@@ -669,12 +669,12 @@ namespace WindowsGame1.CityXaml_1_0_7
             CircularArc ret1 = new CircularArc();
             ret1.Coord1 = pt1;
             ret1.Coord2 = joinPoint;
-            ret1.CurvatureCtrlPt = jointCtrlPt.Value;
+            ret1.CurvatureCtrlPt = arc1Ccp.Value;
 
             CircularArc ret2 = new CircularArc();
             ret2.Coord1 = joinPoint;
             ret2.Coord2 = pt2;
-            ret2.CurvatureCtrlPt = overallCcp.Value;
+            ret2.CurvatureCtrlPt = arc2Ccp.Value;
 
             return new Tuple<CircularArc, CircularArc>(ret1, ret2);
         }
