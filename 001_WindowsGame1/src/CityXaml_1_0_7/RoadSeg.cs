@@ -972,7 +972,7 @@ namespace WindowsGame1.CityXaml_1_0_7
         private bool isHoverHelper(Vector2 position2d)
         {
             // Deal with radii
-            double radius_mine, radius_theirs;
+            double radius_inner, radius_outer;
             // Intersection segments may declare their own selectable width; when it is null, the
             // full pavement width is used.
             float width_road = Attributes.SelectableWidthInIntersection ?? Attributes.PavementWidth;
@@ -981,23 +981,23 @@ namespace WindowsGame1.CityXaml_1_0_7
             // occupy.
             if (Direction == 1)
             {
-                radius_mine = this.Radius;
+                radius_inner = this.Radius;
             }
             else if (Direction == -1)
             {
-                radius_mine = this.Radius - width_road;
+                radius_inner = this.Radius - width_road;
             }
             else
             {
                 throw new Exception("Direction should only be 1 or -1");
             }
-            if (Vector2.Distance(position2d, Center) < radius_mine)
+            if (Vector2.Distance(position2d, Center) < radius_inner)
             {
                 return false;
             }
 
-            radius_theirs = radius_mine + width_road;
-            if (Vector2.Distance(position2d, Center) > radius_theirs)
+            radius_outer = radius_inner + width_road;
+            if (Vector2.Distance(position2d, Center) > radius_outer)
             {
                 return false;
             }
