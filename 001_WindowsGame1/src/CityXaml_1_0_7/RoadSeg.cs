@@ -1598,8 +1598,8 @@ namespace WindowsGame1.CityXaml_1_0_7
                 }
 
                 List<EditPoint> ret = new List<EditPoint>();
-                EditPoint asB = new EditPoint(this.editingGeom.Coord1, UpdateCoord1);
-                ret.Add(asB);
+                EditPoint asStart = new EditPoint(this.editingGeom.Coord1, UpdateCoord1);
+                ret.Add(asStart);
 
                 EditPoint asEnd = new EditPoint(this.editingGeom.Coord2, UpdateCoord2);
                 ret.Add(asEnd);
@@ -1620,12 +1620,12 @@ namespace WindowsGame1.CityXaml_1_0_7
                 pointToMoveRoadSeg.Priority = -1;
                 ret.Add(pointToMoveRoadSeg);
 
-                asB.MoveStarted += MoveStarted;
+                asStart.MoveStarted += MoveStarted;
                 asEnd.MoveStarted += MoveStarted;
                 asCtrl.MoveStarted += MoveStarted;
                 pointToMoveRoadSeg.MoveStarted += MoveStarted;
 
-                asB.MoveEnded += MoveEnded;
+                asStart.MoveEnded += MoveEnded;
                 asEnd.MoveEnded += MoveEnded;
                 asCtrl.MoveEnded += MoveEnded;
                 pointToMoveRoadSeg.MoveEnded += MoveEnded;
