@@ -1665,11 +1665,11 @@ namespace WindowsGame1.CityXaml_1_0_7
                     if (seg.Attributes != Attributes)
                     {
                         Vector2 offset = new Vector2(seg.TanEnd.Y, -seg.TanEnd.X);
-                        EditPoint transitionEnd = new EditPoint(this.editingGeom.Coord1 - offset * transitionWidth, creatingTransitionAtStart_locationChanged);
-                        transitionEnd.MoveStarted += creatingTransitionAtStart_moveStarted;
-                        transitionEnd.MoveEnded += creatingTransitionAtStart_moveEnded;
-                        transitionEnd.Color = Color.Yellow;
-                        ret.Add(transitionEnd);
+                        EditPoint transitionStart = new EditPoint(this.editingGeom.Coord1 - offset * transitionWidth, creatingTransitionAtStart_locationChanged);
+                        transitionStart.MoveStarted += creatingTransitionAtStart_moveStarted;
+                        transitionStart.MoveEnded += creatingTransitionAtStart_moveEnded;
+                        transitionStart.Color = Color.Yellow;
+                        ret.Add(transitionStart);
                     }
                 }
             }
