@@ -1403,11 +1403,11 @@ namespace WindowsGame1.CityXaml_1_0_7
             // one hugging the left edge of the junction.
             bool isLeftEdge = distClockwise.Item1 == 1 || distClockwise.Item2 == 1;
 
-            // The last lane in each list is treated as innermost. Both lists must be non-empty.
-            LaneSeg otherInnerMost = this.Crossing.Dest.LaneSegments[this.Crossing.Dest.LaneSegments.Count - 1];
-            LaneSeg myInnerMost = this.Crossing.Src.LaneSegments[this.Crossing.Src.LaneSegments.Count - 1];
+            // The last lane in each list is treated as outermost. Both lists must be non-empty.
+            LaneSeg otherOutermost = this.Crossing.Dest.LaneSegments[this.Crossing.Dest.LaneSegments.Count - 1];
+            LaneSeg myOutermost = this.Crossing.Src.LaneSegments[this.Crossing.Src.LaneSegments.Count - 1];
 
-            bool isRoadEdge = this.Partition.To.Contains(otherInnerMost) && this.Partition.From.Contains(myInnerMost);
+            bool isRoadEdge = this.Partition.To.Contains(otherOutermost) && this.Partition.From.Contains(myOutermost);
 
             return isRoadEdge && isLeftEdge;
         }
