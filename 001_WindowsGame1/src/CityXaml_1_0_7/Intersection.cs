@@ -107,10 +107,10 @@ namespace WindowsGame1.CityXaml_1_0_7
 
             // Existing pairs are kept for reuse so regenerating a crossing keeps the same RoadSeg
             // objects and their state, rather than creating new ones each time.
-            List<SegPair> newSegPairs = new List<SegPair>();
+            List<SegPair> reusableSegPairs = new List<SegPair>();
             foreach (SegPair sp in crossingInfo.CrossingPairs)
             {
-                newSegPairs.Add(sp);
+                reusableSegPairs.Add(sp);
             }
             // The crossing's pairs are rebuilt from the fresh map results below, so any stored
             // pairs left over after reuse are dropped.
@@ -144,7 +144,7 @@ namespace WindowsGame1.CityXaml_1_0_7
 
                 SegPair p1;
                 // New segments are made only when the reused pool has run out.
-                if (newSegPairs.Count == 0)
+                if (reusableSegPairs.Count == 0)
                 {
                     RoadSeg seg_0 = new RoadSeg(City, new CircularArc(), new RoadAttributes());
                     RoadSeg seg_1 = new RoadSeg(City, new CircularArc(), new RoadAttributes());
@@ -152,8 +152,8 @@ namespace WindowsGame1.CityXaml_1_0_7
                 }
                 else
                 {
-                    p1 = newSegPairs[0];
-                    newSegPairs.RemoveAt(0);
+                    p1 = reusableSegPairs[0];
+                    reusableSegPairs.RemoveAt(0);
                 }
                 p1.Item1.EditingGeom = customGeometries.Item1;
                 p1.Item2.EditingGeom = customGeometries.Item2;
