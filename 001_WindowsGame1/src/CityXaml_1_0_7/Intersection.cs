@@ -761,16 +761,16 @@ namespace WindowsGame1.CityXaml_1_0_7
                 }
                 foreach (LaneSeg curLs in cr.Src.LaneSegments)
                 {
-                    // curLs is a lane of the source road, prevLs is its successor, and conflictLs
+                    // curLs is a lane of the source road, nextLs is its successor, and conflictLs
                     // is the lane after that.
-                    foreach (LaneSeg prevLs in curLs.NextList)
+                    foreach (LaneSeg nextLs in curLs.NextList)
                     {
-                        if (prevLs.RoadSeg == myLs1.RoadSeg)
+                        if (nextLs.RoadSeg == myLs1.RoadSeg)
                         {
                             continue;
                         }
 
-                        LaneSeg conflictLs = prevLs.NextList.First();
+                        LaneSeg conflictLs = nextLs.NextList.First();
                         // Paths that lead into our own second half are shared lanes, not
                         // conflicts.
                         if (conflictLs.RoadSeg == myLs2.RoadSeg)
@@ -786,7 +786,7 @@ namespace WindowsGame1.CityXaml_1_0_7
                             lsInfo.Crossing = cr;
                             lsInfo.MyLs = myLs1;
                             lsInfo.ConflictingLs = conflictLs;
-                            lsInfo.ConflictingLsPriors.Add(prevLs);
+                            lsInfo.ConflictingLsPriors.Add(nextLs);
                             lsInfo.ConflictingLsPriors.Add(curLs);
                             lsInfo.Location = merge1CoordA.Value;
                             ret.Add(lsInfo);
@@ -801,7 +801,7 @@ namespace WindowsGame1.CityXaml_1_0_7
                             lsInfo.Crossing = cr;
                             lsInfo.MyLs = myLs2;
                             lsInfo.ConflictingLs = conflictLs;
-                            lsInfo.ConflictingLsPriors.Add(prevLs);
+                            lsInfo.ConflictingLsPriors.Add(nextLs);
                             lsInfo.ConflictingLsPriors.Add(curLs);
                             // A conflict on the second half also lists the first half in MyPriors,
                             // since the vehicle has to pass it first.
@@ -811,28 +811,28 @@ namespace WindowsGame1.CityXaml_1_0_7
                         }
 
 
-                        // Check second conflicting Ls (prevLs) with fist primary Ls (myLs1)
-                        Vector2? merge2CoordA = getLsIntersectWithMinDistOnMy(LaneSeg.GetLsLsEdgeIntersections(prevLs, myLs1), myLs1);
+                        // Check second conflicting Ls (nextLs) with fist primary Ls (myLs1)
+                        Vector2? merge2CoordA = getLsIntersectWithMinDistOnMy(LaneSeg.GetLsLsEdgeIntersections(nextLs, myLs1), myLs1);
                         if (merge2CoordA != null)
                         {
                             ConflictingLsInfo lsInfo = new ConflictingLsInfo();
                             lsInfo.Crossing = cr;
                             lsInfo.MyLs = myLs1;
-                            lsInfo.ConflictingLs = prevLs;
+                            lsInfo.ConflictingLs = nextLs;
                             lsInfo.ConflictingLsPriors.Add(curLs);
                             lsInfo.Location = merge2CoordA.Value;
                             ret.Add(lsInfo);
                         }
 
 
-                        // Check second conflicting Ls (prevLs) with second primary Ls (myLs2)
-                        Vector2? merge2CoordB = getLsIntersectWithMinDistOnMy(LaneSeg.GetLsLsEdgeIntersections(prevLs, myLs2), myLs2);
+                        // Check second conflicting Ls (nextLs) with second primary Ls (myLs2)
+                        Vector2? merge2CoordB = getLsIntersectWithMinDistOnMy(LaneSeg.GetLsLsEdgeIntersections(nextLs, myLs2), myLs2);
                         if (merge2CoordB != null)
                         {
                             ConflictingLsInfo lsInfo = new ConflictingLsInfo();
                             lsInfo.Crossing = cr;
                             lsInfo.MyLs = myLs2;
-                            lsInfo.ConflictingLs = prevLs;
+                            lsInfo.ConflictingLs = nextLs;
                             lsInfo.ConflictingLsPriors.Add(curLs);
                             lsInfo.MyPriors.Add(myLs1);
                             lsInfo.Location = merge2CoordB.Value;
