@@ -283,19 +283,19 @@ namespace WindowsGame1.CityXaml_1_0_7
 
         #region distance measurement methods
         // note that we don't know which is in front and which is behind
-        public static double? DistanceBothDirections(Vehicle inBack, Tuple<LaneSeg, double> inFront)
+        public static double? DistanceBothDirections(Vehicle vehicle, Tuple<LaneSeg, double> location)
         {
-            var b = new BasicOnLsAtDist(inFront.Item1, inFront.Item2);
-            return DistanceBothDirections(inBack.State, b);
+            var b = new BasicOnLsAtDist(location.Item1, location.Item2);
+            return DistanceBothDirections(vehicle.State, b);
         }
         /// <summary>
         /// Tries both orders and returns the smaller positive gap. A negative result means the
         /// first argument is actually ahead of the second.
         /// </summary>
-        public static double? DistanceBothDirections(IOnLsAtDist inBack, IOnLsAtDist inFront)
+        public static double? DistanceBothDirections(IOnLsAtDist a, IOnLsAtDist b)
         {
-            var aMinusB = distanceHelper(inBack, inFront);
-            var bMinusA = distanceHelper(inFront, inBack);
+            var aMinusB = distanceHelper(a, b);
+            var bMinusA = distanceHelper(b, a);
 
             if (aMinusB.HasValue && !bMinusA.HasValue)
                 return aMinusB;
