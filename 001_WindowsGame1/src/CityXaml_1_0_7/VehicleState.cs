@@ -67,16 +67,16 @@ namespace WindowsGame1.CityXaml_1_0_7
             }
 
             // choose randomly based on plan
-            int minOrMax = int.MinValue;
+            int maxRanking = int.MinValue;
             // Without a plan every successor is a candidate; with a plan only those sharing the
             // highest ranking are kept, and ties are broken at random.
             IEnumerable<LaneSeg> filteredCandidates = _laneSegment.NextList;
             if (Plan != null)
             {
-                // The highest ranking is kept; minOrMax is only a starting value and is
-                // overwritten whenever a plan exists.
-                minOrMax = _laneSegment.NextList.Max(ls => Plan.GetRankingReachabilityNonNull(ls));
-                filteredCandidates = _laneSegment.NextList.Where(ls => Plan.GetRankingReachabilityNonNull(ls) == minOrMax);
+                // The highest ranking is kept; the starting value of maxRanking is overwritten
+                // whenever a plan exists.
+                maxRanking = _laneSegment.NextList.Max(ls => Plan.GetRankingReachabilityNonNull(ls));
+                filteredCandidates = _laneSegment.NextList.Where(ls => Plan.GetRankingReachabilityNonNull(ls) == maxRanking);
             }
             int randIndex = Game1.Rand.Next(filteredCandidates.Count());
             // The filtered set is lazy and is counted and walked again here. Because at least one
