@@ -146,12 +146,12 @@ namespace WindowsGame1.CityXaml_1_0_7
             // directions rotated by +90 degrees, which match increasing angle.
             Vector2 coord1 = new Vector2((float)(center.X + radius * Math.Cos(startAngle)), (float)(center.Y + radius * Math.Sin(startAngle)));
             Vector2 coord2 = new Vector2((float)(center.X + radius * Math.Cos(endAngle)), (float)(center.Y + radius * Math.Sin(endAngle)));
-            Vector2 tan1 = coord1 - center;
-            Vector2 tan2 = coord2 - center;
-            tan1.Normalize();
-            tan2.Normalize();
-            Vector2 tanStart = new Vector2(-tan1.Y, tan1.X);
-            Vector2 tanEnd = new Vector2(-tan2.Y, tan2.X);
+            Vector2 radial1 = coord1 - center;
+            Vector2 radial2 = coord2 - center;
+            radial1.Normalize();
+            radial2.Normalize();
+            Vector2 tanStart = new Vector2(-radial1.Y, radial1.X);
+            Vector2 tanEnd = new Vector2(-radial2.Y, radial2.X);
             Vector2 ccp = GetSnappedCurvatureCtrlPointFromCoordsAndTangents(coord1, tanStart, coord2, tanEnd);
             editingGeom = new CircularArc();
             editingGeom.Coord1 = coord1;
@@ -608,9 +608,9 @@ namespace WindowsGame1.CityXaml_1_0_7
             Vector2 midpt1 = (pt1 + joinPoint)/2;
             Vector2 dirPt1JoinPt = joinPoint - pt1;
             Vector2 dirPt1JoinPtPerpendicular = new Vector2(dirPt1JoinPt.Y, -dirPt1JoinPt.X);
-            // Each arc's control point is where the normal at its end point meets the bisector of
-            // the chord to the join point, which is the centre of a circle through both points.
-            Vector2? arc1_CCP = MyMath.GetIntersectionOfPoints(pt1, 
+            // Each arc's centre is where the normal at its end point meets the bisector of the
+            // chord to the join point, so a circle about it passes through both points.
+            Vector2? arc1Center = MyMath.GetIntersectionOfPoints(pt1, 
                 pt1 + new Vector2(tan1_adj.Y, -tan1_adj.X), 
                 midpt1, 
                 midpt1 + dirPt1JoinPtPerpendicular);
@@ -618,50 +618,50 @@ namespace WindowsGame1.CityXaml_1_0_7
             Vector2 midpt2 = (pt2 + joinPoint) / 2;
             Vector2 dirPt2JoinPt = joinPoint - pt2;
             Vector2 dirPt2JoinPtPerpendicular = new Vector2(dirPt2JoinPt.Y, -dirPt2JoinPt.X);
-            Vector2? arc2_CCP = MyMath.GetIntersectionOfPoints(pt2,
+            Vector2? arc2Center = MyMath.GetIntersectionOfPoints(pt2,
                 pt2 + new Vector2(tan2_adj.Y, -tan2_adj.X),
                 midpt2,
                 midpt2 + dirPt2JoinPtPerpendicular);
 
             // Null signals a degenerate case with parallel lines, and the caller then tries the
             // next tangent rotation.
-            if (arc1_CCP == null || arc2_CCP == null)
+            if (arc1Center == null || arc2Center == null)
             {
                 return null;
             }
 
-            Vector2 dummyTanOfJoint1 = joinPoint - arc1_CCP.Value;
-            Vector2 dummyTanOfJoint2 = joinPoint - arc2_CCP.Value;
+            Vector2 normalAtJoin1 = joinPoint - arc1Center.Value;
+            Vector2 normalAtJoin2 = joinPoint - arc2Center.Value;
 
-            dummyTanOfJoint1.Normalize();
-            dummyTanOfJoint2.Normalize();
+            normalAtJoin1.Normalize();
+            normalAtJoin2.Normalize();
 
-            // idea: flip dummyTanOfJoint2
-            if (Vector2.Distance(dummyTanOfJoint1, -dummyTanOfJoint2) < Vector2.Distance(dummyTanOfJoint1, dummyTanOfJoint2))
+            // idea: flip normalAtJoin2
+            if (Vector2.Distance(normalAtJoin1, -normalAtJoin2) < Vector2.Distance(normalAtJoin1, normalAtJoin2))
             {
-                dummyTanOfJoint2 = -dummyTanOfJoint2;
+                normalAtJoin2 = -normalAtJoin2;
             }
 
-            Vector2 tanAvgPreNormalize = (dummyTanOfJoint1 + dummyTanOfJoint2)/2;
-            tanAvgPreNormalize.Normalize();
+            Vector2 normalAvg = (normalAtJoin1 + normalAtJoin2)/2;
+            normalAvg.Normalize();
 
             // The averaged radial direction is rotated 90 degrees to give one shared tangent at
             // the join, which keeps the two arcs tangent-continuous.
             Vector2 tanAvg = new Vector2(
-                tanAvgPreNormalize.Y,
-                -tanAvgPreNormalize.X);
+                normalAvg.Y,
+                -normalAvg.X);
 
-            Vector2? jointCtrlPt = MyMath.GetIntersectionOfLines(pt1, 
+            Vector2? arc1Ccp = MyMath.GetIntersectionOfLines(pt1, 
                 tan1_adj, 
                 joinPoint, 
                 tanAvg);
 
-            Vector2? overallCcp = MyMath.GetIntersectionOfLines(joinPoint, 
+            Vector2? arc2Ccp = MyMath.GetIntersectionOfLines(joinPoint, 
                 tanAvg, 
                 pt2, 
                 tan2_adj);
 
-            if (jointCtrlPt == null || overallCcp == null)
+            if (arc1Ccp == null || arc2Ccp == null)
             {
                 return null;
             }
@@ -669,12 +669,12 @@ namespace WindowsGame1.CityXaml_1_0_7
             CircularArc ret1 = new CircularArc();
             ret1.Coord1 = pt1;
             ret1.Coord2 = joinPoint;
-            ret1.CurvatureCtrlPt = jointCtrlPt.Value;
+            ret1.CurvatureCtrlPt = arc1Ccp.Value;
 
             CircularArc ret2 = new CircularArc();
             ret2.Coord1 = joinPoint;
             ret2.Coord2 = pt2;
-            ret2.CurvatureCtrlPt = overallCcp.Value;
+            ret2.CurvatureCtrlPt = arc2Ccp.Value;
 
             return new Tuple<CircularArc, CircularArc>(ret1, ret2);
         }
@@ -972,7 +972,7 @@ namespace WindowsGame1.CityXaml_1_0_7
         private bool isHoverHelper(Vector2 position2d)
         {
             // Deal with radii
-            double radius_mine, radius_theirs;
+            double radius_inner, radius_outer;
             // Intersection segments may declare their own selectable width; when it is null, the
             // full pavement width is used.
             float width_road = Attributes.SelectableWidthInIntersection ?? Attributes.PavementWidth;
@@ -981,23 +981,23 @@ namespace WindowsGame1.CityXaml_1_0_7
             // occupy.
             if (Direction == 1)
             {
-                radius_mine = this.Radius;
+                radius_inner = this.Radius;
             }
             else if (Direction == -1)
             {
-                radius_mine = this.Radius - width_road;
+                radius_inner = this.Radius - width_road;
             }
             else
             {
                 throw new Exception("Direction should only be 1 or -1");
             }
-            if (Vector2.Distance(position2d, Center) < radius_mine)
+            if (Vector2.Distance(position2d, Center) < radius_inner)
             {
                 return false;
             }
 
-            radius_theirs = radius_mine + width_road;
-            if (Vector2.Distance(position2d, Center) > radius_theirs)
+            radius_outer = radius_inner + width_road;
+            if (Vector2.Distance(position2d, Center) > radius_outer)
             {
                 return false;
             }
@@ -1403,11 +1403,11 @@ namespace WindowsGame1.CityXaml_1_0_7
             // one hugging the left edge of the junction.
             bool isLeftEdge = distClockwise.Item1 == 1 || distClockwise.Item2 == 1;
 
-            // The last lane in each list is treated as innermost. Both lists must be non-empty.
-            LaneSeg otherInnerMost = this.Crossing.Dest.LaneSegments[this.Crossing.Dest.LaneSegments.Count - 1];
-            LaneSeg myInnerMost = this.Crossing.Src.LaneSegments[this.Crossing.Src.LaneSegments.Count - 1];
+            // The last lane in each list is treated as outermost. Both lists must be non-empty.
+            LaneSeg otherOutermost = this.Crossing.Dest.LaneSegments[this.Crossing.Dest.LaneSegments.Count - 1];
+            LaneSeg myOutermost = this.Crossing.Src.LaneSegments[this.Crossing.Src.LaneSegments.Count - 1];
 
-            bool isRoadEdge = this.Partition.To.Contains(otherInnerMost) && this.Partition.From.Contains(myInnerMost);
+            bool isRoadEdge = this.Partition.To.Contains(otherOutermost) && this.Partition.From.Contains(myOutermost);
 
             return isRoadEdge && isLeftEdge;
         }
@@ -1598,8 +1598,8 @@ namespace WindowsGame1.CityXaml_1_0_7
                 }
 
                 List<EditPoint> ret = new List<EditPoint>();
-                EditPoint asB = new EditPoint(this.editingGeom.Coord1, UpdateCoord1);
-                ret.Add(asB);
+                EditPoint asStart = new EditPoint(this.editingGeom.Coord1, UpdateCoord1);
+                ret.Add(asStart);
 
                 EditPoint asEnd = new EditPoint(this.editingGeom.Coord2, UpdateCoord2);
                 ret.Add(asEnd);
@@ -1620,12 +1620,12 @@ namespace WindowsGame1.CityXaml_1_0_7
                 pointToMoveRoadSeg.Priority = -1;
                 ret.Add(pointToMoveRoadSeg);
 
-                asB.MoveStarted += MoveStarted;
+                asStart.MoveStarted += MoveStarted;
                 asEnd.MoveStarted += MoveStarted;
                 asCtrl.MoveStarted += MoveStarted;
                 pointToMoveRoadSeg.MoveStarted += MoveStarted;
 
-                asB.MoveEnded += MoveEnded;
+                asStart.MoveEnded += MoveEnded;
                 asEnd.MoveEnded += MoveEnded;
                 asCtrl.MoveEnded += MoveEnded;
                 pointToMoveRoadSeg.MoveEnded += MoveEnded;
@@ -1665,11 +1665,11 @@ namespace WindowsGame1.CityXaml_1_0_7
                     if (seg.Attributes != Attributes)
                     {
                         Vector2 offset = new Vector2(seg.TanEnd.Y, -seg.TanEnd.X);
-                        EditPoint transitionEnd = new EditPoint(this.editingGeom.Coord1 - offset * transitionWidth, creatingTransitionAtStart_locationChanged);
-                        transitionEnd.MoveStarted += creatingTransitionAtStart_moveStarted;
-                        transitionEnd.MoveEnded += creatingTransitionAtStart_moveEnded;
-                        transitionEnd.Color = Color.Yellow;
-                        ret.Add(transitionEnd);
+                        EditPoint transitionStart = new EditPoint(this.editingGeom.Coord1 - offset * transitionWidth, creatingTransitionAtStart_locationChanged);
+                        transitionStart.MoveStarted += creatingTransitionAtStart_moveStarted;
+                        transitionStart.MoveEnded += creatingTransitionAtStart_moveEnded;
+                        transitionStart.Color = Color.Yellow;
+                        ret.Add(transitionStart);
                     }
                 }
             }

@@ -67,16 +67,16 @@ namespace WindowsGame1.CityXaml_1_0_7
             }
 
             // choose randomly based on plan
-            int minOrMax = int.MinValue;
+            int maxRanking = int.MinValue;
             // Without a plan every successor is a candidate; with a plan only those sharing the
             // highest ranking are kept, and ties are broken at random.
             IEnumerable<LaneSeg> filteredCandidates = _laneSegment.NextList;
             if (Plan != null)
             {
-                // The highest ranking is kept; minOrMax is only a starting value and is
-                // overwritten whenever a plan exists.
-                minOrMax = _laneSegment.NextList.Max(ls => Plan.GetRankingReachabilityNonNull(ls));
-                filteredCandidates = _laneSegment.NextList.Where(ls => Plan.GetRankingReachabilityNonNull(ls) == minOrMax);
+                // The highest ranking is kept; the starting value of maxRanking is overwritten
+                // whenever a plan exists.
+                maxRanking = _laneSegment.NextList.Max(ls => Plan.GetRankingReachabilityNonNull(ls));
+                filteredCandidates = _laneSegment.NextList.Where(ls => Plan.GetRankingReachabilityNonNull(ls) == maxRanking);
             }
             int randIndex = Game1.Rand.Next(filteredCandidates.Count());
             // The filtered set is lazy and is counted and walked again here. Because at least one
@@ -283,19 +283,19 @@ namespace WindowsGame1.CityXaml_1_0_7
 
         #region distance measurement methods
         // note that we don't know which is in front and which is behind
-        public static double? DistanceBothDirections(Vehicle inBack, Tuple<LaneSeg, double> inFront)
+        public static double? DistanceBothDirections(Vehicle vehicle, Tuple<LaneSeg, double> location)
         {
-            var b = new BasicOnLsAtDist(inFront.Item1, inFront.Item2);
-            return DistanceBothDirections(inBack.State, b);
+            var b = new BasicOnLsAtDist(location.Item1, location.Item2);
+            return DistanceBothDirections(vehicle.State, b);
         }
         /// <summary>
         /// Tries both orders and returns the smaller positive gap. A negative result means the
         /// first argument is actually ahead of the second.
         /// </summary>
-        public static double? DistanceBothDirections(IOnLsAtDist inBack, IOnLsAtDist inFront)
+        public static double? DistanceBothDirections(IOnLsAtDist a, IOnLsAtDist b)
         {
-            var aMinusB = distanceHelper(inBack, inFront);
-            var bMinusA = distanceHelper(inFront, inBack);
+            var aMinusB = distanceHelper(a, b);
+            var bMinusA = distanceHelper(b, a);
 
             if (aMinusB.HasValue && !bMinusA.HasValue)
                 return aMinusB;
