@@ -291,6 +291,35 @@ namespace Tests
         }
 
         [Fact]
+        public void RunDropDown_GivesTheKeysBackToTheMainWindow_WhenClosed()
+        {
+            MyUIManager.Instance = new MyWinFormsPlatformUIManager();
+            using (var form = new Form1())
+            using (var game = new Game1(form.PictureBox1.Handle, null))
+            {
+                form.game = game;
+                typeof(Form1).GetMethod("continueInit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+                typeof(Game1).GetProperty("City").SetValue(game, new TIntersection().GetSample());
+                form.Show();
+                var run = (ToolStripSplitButton)typeof(Form1).GetField("toolStripButtonRun", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                // The form doesn't dispose the drop-down, and Mono's finalizer can't.
+                using (ToolStripDropDown dropDown = run.DropDown)
+                {
+                    run.ShowDropDown();
+                    Application.DoEvents();
+                    dropDown.Close(ToolStripDropDownCloseReason.Keyboard);
+                    Application.DoEvents();
+
+                    // F9 goes where the focus is, and runs the city only if that is in the main window.
+                    game.EventInput.Clear();
+                    var f9 = Message.Create(IntPtr.Zero, 0x100, (IntPtr)Keys.F9, IntPtr.Zero);
+                    Assert.True(allControls(form).Concat(allControls(dropDown)).Single(c => c.Focused).PreProcessMessage(ref f9));
+                    Assert.IsType<RunCmd>(game.EventInput.Single());
+                }
+            }
+        }
+
+        [Fact]
         public void CrossingDialog_ListsOnlyTheCurrentCrossingsOptions_WhenShownForAnother()
         {
             City city = new TIntersection().GetSample();

@@ -3,6 +3,8 @@
 // program's only message loop.
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework.Content;
@@ -65,6 +67,8 @@ namespace Microsoft.Xna.Framework
             Initialize();
             // Mono's Application.DoEvents skips PreProcessMessage, so forms never see their command keys.
             Application.AddMessageFilter(new KeyPreProcessFilter());
+            // Mono's Application.DoEvents doesn't close the open drop-downs on a mouse press outside them.
+            Application.AddMessageFilter(new DropDownCloseFilter());
 
             TimeSpan totalGameTime = TimeSpan.Zero;
             TimeSpan nextTick = TimeSpan.Zero;
@@ -150,6 +154,37 @@ namespace Microsoft.Xna.Framework
             if (m.Msg != WM_KEYDOWN && m.Msg != WM_SYSKEYDOWN)
                 return false;
             return Control.FromChildHandle(m.HWnd)?.PreProcessMessage(ref m) ?? false;
+        }
+    }
+
+    /// <summary>
+    /// Closes the open drop-downs and menus when the mouse is pressed on a form, as Mono's own message
+    /// loop does; the press still reaches what was pressed. A press on the button that opened them is
+    /// left to the button.
+    /// </summary>
+    internal class DropDownCloseFilter : IMessageFilter
+    {
+        // Mono keeps the drop-down last opened in Application.KeyboardCapture, and its loop closes them
+        // all with ToolStripManager.FireAppClicked; both are internal.
+        private static readonly PropertyInfo keyboardCapture = typeof(Application).GetProperty("KeyboardCapture", BindingFlags.Static | BindingFlags.NonPublic);
+        private static readonly MethodInfo fireAppClicked = typeof(ToolStripManager).GetMethod("FireAppClicked", BindingFlags.Static | BindingFlags.NonPublic);
+
+        public bool PreFilterMessage(ref Message m)
+        {
+            const int WM_LBUTTONDOWN = 0x201, WM_RBUTTONDOWN = 0x204, WM_MBUTTONDOWN = 0x207;
+            if (m.Msg != WM_LBUTTONDOWN && m.Msg != WM_RBUTTONDOWN && m.Msg != WM_MBUTTONDOWN)
+                return false;
+            ToolStripDropDown open = keyboardCapture.GetValue(null) as ToolStripDropDown;
+            // Only a press on a form counts: drop-downs and popups such as a date picker's calendar are not forms.
+            if (open == null || !(Control.FromChildHandle(m.HWnd)?.TopLevelControl is Form))
+                return false;
+            ToolStripItem button = open.OwnerItem;
+            while (button?.Owner is ToolStripDropDown parent)
+                button = parent.OwnerItem;
+            Point at = new Point((short)(long)m.LParam, (short)((long)m.LParam >> 16));
+            if (button == null || Control.FromHandle(m.HWnd) != button.Owner || !button.Bounds.Contains(at))
+                fireAppClicked.Invoke(null, null);
+            return false;
         }
     }
 
