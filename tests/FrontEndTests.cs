@@ -291,7 +291,7 @@ namespace Tests
         }
 
         [Fact]
-        public void RunDropDown_GivesTheKeysBackToTheMainWindow_WhenClosed()
+        public void RunAndAddRoadsDropDowns_GiveTheKeysBackToTheMainWindow_WhenClosed()
         {
             MyUIManager.Instance = new MyWinFormsPlatformUIManager();
             using (var form = new Form1())
@@ -301,20 +301,24 @@ namespace Tests
                 typeof(Form1).GetMethod("continueInit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
                 typeof(Game1).GetProperty("City").SetValue(game, new TIntersection().GetSample());
                 form.Show();
-                var run = (ToolStripSplitButton)typeof(Form1).GetField("toolStripButtonRun", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-                // The form doesn't dispose the drop-down, and Mono's finalizer can't.
-                using (ToolStripDropDown dropDown = run.DropDown)
+                // F9 runs the city after the first drop-down, and stops it after the second.
+                foreach (var (name, command) in new[] { ("toolStripButtonRun", typeof(RunCmd)), ("toolStripButtonRoads", typeof(StopCmd)) })
                 {
-                    run.ShowDropDown();
-                    Application.DoEvents();
-                    dropDown.Close(ToolStripDropDownCloseReason.Keyboard);
-                    Application.DoEvents();
+                    var button = (ToolStripSplitButton)typeof(Form1).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                    // The form doesn't dispose the drop-down, and Mono's finalizer can't.
+                    using (ToolStripDropDown dropDown = button.DropDown)
+                    {
+                        button.ShowDropDown();
+                        Application.DoEvents();
+                        dropDown.Close(ToolStripDropDownCloseReason.Keyboard);
+                        Application.DoEvents();
 
-                    // F9 goes where the focus is, and runs the city only if that is in the main window.
-                    game.EventInput.Clear();
-                    var f9 = Message.Create(IntPtr.Zero, 0x100, (IntPtr)Keys.F9, IntPtr.Zero);
-                    Assert.True(allControls(form).Concat(allControls(dropDown)).Single(c => c.Focused).PreProcessMessage(ref f9));
-                    Assert.IsType<RunCmd>(game.EventInput.Single());
+                        // F9 goes where the focus is, and reaches the city only if that is in the main window.
+                        game.EventInput.Clear();
+                        var f9 = Message.Create(IntPtr.Zero, 0x100, (IntPtr)Keys.F9, IntPtr.Zero);
+                        Assert.True(allControls(form).Concat(allControls(dropDown)).Single(c => c.Focused).PreProcessMessage(ref f9));
+                        Assert.IsType(command, game.EventInput.Single());
+                    }
                 }
             }
         }

@@ -26,5 +26,12 @@ namespace WinFormsGameUi.Panels
             base.OnOpened(e);
             control.Focus();
         }
+
+        protected override void OnClosed(ToolStripDropDownClosedEventArgs e)
+        {
+            base.OnClosed(e);
+            // Mono leaves the focus on the hidden control, where the main window's keys don't reach it.
+            OwnerItem?.Owner?.FindForm()?.Focus();
+        }
     }
 }
