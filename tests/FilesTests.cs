@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Packaging;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 using WindowsGame1;
@@ -253,9 +255,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// Logs the frames and reads the file back once the logger's thread has written the last of
-        /// them and the blank lines that end it. The file is watched with write sharing, as Mono
-        /// refuses the writer's append while a plain reader has the file open.
+        /// Logs the frames and reads the file back once the logger's thread has taken the last of
+        /// them and ended. The file is not opened before that: Mono keeps the share mode of a
+        /// file's first open while any handle to it is open, so a reader that opens the file
+        /// during the writer's append makes the writer's next append fail, and that ends the
+        /// process.
         /// </summary>
         static List<FrameDebugInfo> logAndReadBack(InputLogger logger, string file, IList<FrameDebugInfo> frames)
         {
@@ -263,21 +267,14 @@ namespace Tests
             {
                 logger.LogFrameIfEnabled(frame);
             }
-            string last = "ID=\"" + frames.Last().ID + "\"";
-            for (int i = 0; i < 100; i++)
+            var queue = (ConcurrentQueue<FrameDebugInfo>)typeof(InputLogger).GetField("q", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logger);
+            for (int i = 0; i < 100 && !queue.IsEmpty; i++)
             {
-                if (File.Exists(file))
-                {
-                    using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                    {
-                        string text = reader.ReadToEnd();
-                        if (text.Contains(last) && text.EndsWith("\n\n"))
-                            break;
-                    }
-                }
                 Thread.Sleep(100);
             }
+            // The writer finishes the pass that took the last frame, then stops.
             logger.FileName = null;
+            ((Thread)typeof(InputLogger).GetField("writerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logger)).Join();
             return logger.GetFrames(file).ToList();
         }
 
